@@ -1,0 +1,9 @@
+namespace TORVOBEX.EquipBaseInfo
+{
+    /// <summary>
+    /// Placeholder type with no members.
+    /// </summary>
+    public class EquipMonitoring
+    { 
+    }
+}
