@@ -24,11 +24,8 @@ using DORDEBEX_Core.Enums;
 
 namespace TORVOBEX.Jobs
 {
-    public class EquipmentExecutor : SchedulerExecuteBase
+    public partial class EquipmentExecutor : SchedulerExecuteBase
     {
-        static int _readFGYUPSignalso = 0; //静态变量标记当前定时器所在执行状态
-        static int _readFINOUTSignalso = 0; //静态变量标记当前定时器所在执行状态
-        public static object requestFJJK;
 
         public static void F_GYSB_UpTask()
         {

@@ -19,12 +19,8 @@ using TORVOBEX.WCSClient;
 
 namespace TORVOBEX.Jobs
 {
-    public class EquipmentExecutor : SchedulerExecuteBase
+    public partial class EquipmentExecutor : SchedulerExecuteBase
     {
-        private static int _readGMHKUPSignalso = 0;//格林晟卷绕对比
-
-        private static int _readJROutBindSignalso = 0;
-        private static int _readJRSignalso = 0;
 
 
 

@@ -14,7 +14,6 @@ using DORDEBEX_Services.IServices;
 using DORDEBEX_Services.Repositories;
 using DORDEBEX_Services.Services;
 using TORVOBEX.WCSClient;
-using TORVOBEX.WCSServer;
 
 namespace TORVOBEX.Jobs
 {

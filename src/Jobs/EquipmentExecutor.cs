@@ -20,13 +20,8 @@ using DORDEBEX_Core.Utilities;
 
 namespace TORVOBEX.Jobs
 {
-    public class EquipmentExecutor : SchedulerExecuteBase
+    public partial class EquipmentExecutor : SchedulerExecuteBase
     {
-        static int _readFJCBJSignalso;
-        //负FQ_DOWN
-        static int _readFFQDOWNSignalso;
-        //负CBJSignalso
-        static int _readCBJSignalso;
 
         public static void CBJtask()
         {

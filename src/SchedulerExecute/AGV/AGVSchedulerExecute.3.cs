@@ -6,35 +6,27 @@ using System.Collections.Generic;
 using DORDEBEX_Core.DB;
 using DORDEBEX_Core.EFDbContext;
 using DORDEBEX_Model.Models;
-using TORVOBEX.Services.AGV_SchedulerServices;
-using TORVOBEX.Services.WebAPIServices;
 using DORDEBEX_Common.StockEnum;
 using DORDEBEX_Common.TaskEnum;
 using DORDEBEX_DTO.WCS;
 using DORDEBEX_DTO.WMS;
-using TORVOBEX.BasicInfoServices;
 using DORDEBEX_Common;
 using HslCommunication;
 using DORDEBEX_DTO.MES;
 using TORVOBEX.WCSClient;
-using TORVOBEX.HttpHelper;
 using DORDEBEX_Common.Tools;
 using HslCommunication.Profinet.Melsec;
 using DORDEBEX_Services.Repositories;
-using HslCommunication.Profinet.Keyence;
 using HslCommunication.Profinet.Siemens;
 using HslCommunication.Profinet.Omron;
-using HslCommunication.Profinet.AllenBradley;
 using Microsoft.Extensions.DependencyInjection;
-using TORVOBEX.Dispatcher;
-using TORVOBEX.Services.Interfaces.AGV_SchedulerServices;
 
 
 
 
 namespace TORVOBEX.SchedulerExecute.AGV
 {
-    public class AGVSchedulerExecute
+    public partial class AGVSchedulerExecute
     {
         /// <summary>
         /// Runs one relay cycle over every oven: for each oven it pushes the oven's Y outputs and D

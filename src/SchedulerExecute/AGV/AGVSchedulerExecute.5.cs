@@ -29,9 +29,6 @@ using DORDEBEX_Services.IRepositories;
 using DORDEBEX_Services.IServices;
 using DORDEBEX_Services.Repositories;
 using DORDEBEX_Services.Services;
-using TORVOBEX.SchedulerExecute.localTask;
-using TORVOBEX.Services;
-using TORVOBEX.Services.IServices;
 using TORVOBEX.WCSClient;
 using Task = System.Threading.Tasks.Task;
 

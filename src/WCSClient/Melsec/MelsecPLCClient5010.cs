@@ -11,7 +11,6 @@ using HslCommunication.LogNet;
 using DORDEBEX_Entity;
 using HslCommunication.Profinet.Omron;
 using DORDEBEX_Core.Helper;
-using TORVOBEXService;
 using DORDEBEX_Core.BaseRepository;
 using System.Diagnostics;
 using DORDEBEX_Common.StockEnum;

@@ -1,5 +1,4 @@
 using HslCommunication.Core;
-using HslCommunication.Core.Net;
 using HslCommunication.LogNet;
 using HslCommunication;
 using HslCommunication.Profinet.Melsec;

@@ -1,5 +1,4 @@
 using HslCommunication;
-using HslCommunication.Core.Net;
 using HslCommunication.Profinet.Omron;
 using Newtonsoft.Json;
 using System;

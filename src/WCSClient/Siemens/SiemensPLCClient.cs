@@ -1,4 +1,3 @@
-using HslCommunication.Core.Address;
 using HslCommunication.Profinet.Siemens;
 using Newtonsoft.Json;
 using System;

@@ -1,0 +1,6 @@
+namespace DORDEBEX_Common.CutomerModel
+{
+    public class LocationworkRequest
+    {
+    }
+}

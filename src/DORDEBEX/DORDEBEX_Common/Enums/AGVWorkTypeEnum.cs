@@ -1,0 +1,7 @@
+namespace DORDEBEX_Common
+{
+    public enum AGVWorkTypeEnum
+    {
+        Car,
+    }
+}

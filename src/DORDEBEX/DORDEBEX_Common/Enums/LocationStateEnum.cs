@@ -1,0 +1,36 @@
+namespace DORDEBEX_Common
+{
+    public enum LocationStateEnum
+    {
+        Create,
+        EMPTY,
+        Empty,
+        Free,
+        InStock,
+        InTask,
+        Inbound,
+        Inbounding,
+        Locking,
+        NoStock,
+        None,
+        Null,
+        OCCUPY,
+        OStock,
+        OutboundLocked,
+        Outing,
+        ReservedOutStock,
+        Stored,
+        UsedFree,
+        入货,
+        出货,
+        可用,
+        库存无货,
+        库存有货,
+        库存锁定,
+        有货,
+        空货位,
+        空闲,
+        锁定,
+        非可用,
+    }
+}

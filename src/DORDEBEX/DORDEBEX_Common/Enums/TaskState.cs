@@ -1,0 +1,8 @@
+namespace DORDEBEX_Common
+{
+    public enum TaskState
+    {
+        Create,
+        WaitStockOut,
+    }
+}

@@ -1,0 +1,9 @@
+namespace DORDEBEX_Common
+{
+    public enum TaskStatusEnum
+    {
+        Create,
+        WaitBind,
+        WaitStockOut,
+    }
+}

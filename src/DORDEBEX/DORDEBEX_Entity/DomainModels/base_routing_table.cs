@@ -1,0 +1,8 @@
+using System;
+
+namespace DORDEBEX_Entity.DomainModels
+{
+    public class base_routing_table
+    {
+    }
+}

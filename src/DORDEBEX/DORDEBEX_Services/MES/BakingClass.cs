@@ -1,0 +1,6 @@
+namespace DORDEBEX_Services
+{
+    public class BakingClass
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace DORDEBEX
+{
+    public static class Helper
+    {
+    }
+}
