@@ -3,6 +3,7 @@ using Quartz.Impl;
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
+using System.Reflection;
 using System.Threading.Tasks;
 using DORDEBEX_Common.CutomerModel;
 using DORDEBEX_Common;
@@ -68,8 +69,8 @@ namespace TORVOBEX
             try
             {
                 //1和第三个参数先获取到IJobDetail，然后通过DLL的方式通过反射获取实例。
-                IJobDetail jobDetail = JobBuilder.Create().WithIdentity(job.JobName, job.JobGroup)
-                        .UsingJobData("JobParams", Extension.ObjToString(job.PlcClient))
+                IJobDetail jobDetail = JobBuilder.Create(Assembly.Load(job.AssemblyName).GetType(job.ClassName, true)).WithIdentity(job.JobName, job.JobGroup)
+                        .UsingJobData(new JobDataMap { { "JobParams", job.JobParams } })
                         .UsingJobData("TriggerOrderNo", job.JobName)
                         .UsingJobData("TriggerName", job.JobName + ".trigger")
                         .UsingJobData("TriggerGroup", job.JobGroup + ".triggerGroup")
@@ -97,13 +98,6 @@ namespace TORVOBEX
                 // ScheduleJob throws if a job or trigger with the same key already exists, which
                 // the catch turns into a failed response.
                 await Scheduler.ScheduleJob(jobDetail, trigger);
-
-                // The scheduler starts lazily on the first successful add, so jobs fire without a
-                // separate StartScheduleAsync call.
-                if (!Scheduler.IsStarted)
-                {
-                    await Scheduler.Start();
-                }
 
                 Response.Status = true;
             }

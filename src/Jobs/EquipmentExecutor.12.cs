@@ -306,7 +306,7 @@ namespace TORVOBEX.Jobs
                                                                     tasks.agv_toaddress = route.route_began; ;
                                                                 }
                                                                 //调用MES接口出库需求
-                                                                string outneed = MESAPIInvoke.OutNeedStosk(tasks.agv_tasknum, null, 1, material, batch, plc.PLCDescroption);
+                                                                var outneed = MESAPIInvoke.OutNeedStosk(tasks.agv_tasknum, null, 1, material, batch, plc.PLCDescroption);
                                                                 // A null reply means the outbound request was not
                                                                 // accepted. Nothing has been locked yet, so skipping
                                                                 // to the next machine leaves no state behind.

@@ -55,7 +55,7 @@ namespace TORVOBEX.Jobs
                 {
                         // One context is shared by every repository below. Changes made through
                         // any of them land in the same context and transactions.
-                        EFDbContext.VOLContext dordebex_400Context = new EFDbContext.VOLContext();
+                        DORDEBEX_Core.EFDbContext.VOLContext dordebex_400Context = new DORDEBEX_Core.EFDbContext.VOLContext();
 
                         Idt_task_numberRepository tasknumberRep = new dt_task_numberRepository(dordebex_400Context);
                         dt_task_numberService tasknumber = new dt_task_numberService(tasknumberRep);
@@ -211,7 +211,7 @@ namespace TORVOBEX.Jobs
                                                                     agv_userid = "WCS",
 												                    agv_worktype = 1
 											                    };
-																var wrc =null as WebResponseContent;
+																var wrc =null as MESback;
 
 																// The roll store must accept the material request
 																// before anything is reserved locally.

@@ -355,7 +355,7 @@ namespace TORVOBEX.Jobs
                                                             // The approval call runs inside the transaction; an
                                                             // error result returns before anything is added, so
                                                             // no state changes.
-                                                            if (MESAPIInvoke.PreTask(2) == null)
+                                                            if (MESAPIInvoke.PreTask(MESStationType.PreProOutPreTask) == null)
                                                             {
                                                                 return WebResponseContent.Instance.Error("负极大极卷库不通过入库申请");
                                                             }

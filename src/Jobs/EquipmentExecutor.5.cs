@@ -298,9 +298,9 @@ namespace TORVOBEX.Jobs
                                                     jjkloc.location_state = LocationStateEnum.锁定.ToString();
                                                     locRepository.Update(jjkloc, true);
 
-                                                    var updatelocation = locRepository.FindFirst(f => f.down_code == emptyHCJ[0] || f.upper_code == emptyHCJ[0]);
-                                                    updatelocation.location_state = LocationStateEnum.锁定.ToString();
-                                                    locRepository.Update(updatelocation, true);
+                                                    var updatelocation2 = locRepository.FindFirst(f => f.down_code == emptyHCJ[0] || f.upper_code == emptyHCJ[0]);
+                                                    updatelocation2.location_state = LocationStateEnum.锁定.ToString();
+                                                    locRepository.Update(updatelocation2, true);
                                                     agvRepository.Add(task, true);
                                                     WriteLog.Info("F_TBSB_UpTask").Write("F_TBSB_UpTask" + task.agv_tasknum + DateTime.Now.ToString(), "F_TBSB_UpTask");
                                                     // Leaves the machine loop once a request has been

@@ -1,6 +1,7 @@
 using HslCommunication.Profinet.Omron;
 using HslCommunication.Profinet.Siemens;
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using DORDEBEX_Core.BaseProvider;
 using DORDEBEX_Entity.DomainModels;
@@ -49,6 +50,14 @@ namespace TORVOBEX.WCSClient
     }
 
     /// <summary>
+    /// 信号项所属的设备
+    /// </summary>
+    public class PLCDevice
+    {
+        public string DeviceCode { get; set; }
+    }
+
+    /// <summary>
     /// Wraps one controller connection and routes each call to the vendor client chosen by PLCType.
     /// Each method has its own set of case labels, so a type string may be handled by one method
     /// and fall to the default in another.
@@ -87,6 +96,11 @@ namespace TORVOBEX.WCSClient
         /// track later link drops.
         /// </summary>
         public bool IsConnected { get; set; }
+
+        /// <summary>
+        /// 本PLC信号项所属的设备
+        /// </summary>
+        public List<PLCDevice> MyDevices { get; set; }
 
         /// <summary>
         /// Builds only the vendor client whose name matches type exactly (ordinal, case-sensitive).
@@ -240,6 +254,8 @@ namespace TORVOBEX.WCSClient
                 default:
                     break;
             }
+            MyDevices = dt_plcinfodetailRepository.Instance.Find(x => x.plcdetail_headid == plcinfohead.plcinfo_id)
+                .Select(x => x.plcdetail_number.Trim()).Distinct().Select(x => new PLCDevice { DeviceCode = x }).ToList();
         }
 
         /// <summary>

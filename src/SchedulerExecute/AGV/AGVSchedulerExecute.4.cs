@@ -20,6 +20,13 @@ namespace TORVOBEX.SchedulerExecute.AGV
     /// </summary>
     public partial class AGVSchedulerExecute
     {
+        // SendAGVTask 与 SendAGVTask1 的待确认标记及其 PLC 名称，单次执行标记
+        private static bool isTrue;
+        private static string name = "";
+        private static bool isTrue1;
+        private static string name1 = "";
+        private static int _readSendAGVTaskSignalso = 0;
+
         /// <summary>
         /// One polling pass for one PLC. It renumbers a short task number, reads the handshake
         /// signals, and then resends, sends or confirms a forklift task depending on IsTestRequest

@@ -36,6 +36,8 @@ namespace TORVOBEX.SchedulerExecute.AGV
 {
     public partial class AGVSchedulerExecute
     {
+        private static int _readUpdateAGVTaskSignalso = 0;
+
         public static void UpdateState(PLCClient plcClient)
         {
             //原子操作，防止多线程重复读取
@@ -785,7 +787,7 @@ namespace TORVOBEX.SchedulerExecute.AGV
 
                                 dt_agvtask tasknum = new dt_agvtask
                                 {
-                                    agv_id = new Guid(),
+                                    agv_id = Guid.NewGuid(),
                                     //新任务号点位和取消的一致
                                     agv_barcode = agvTask.agv_barcode,
                                     agv_code = agvTask.agv_code,

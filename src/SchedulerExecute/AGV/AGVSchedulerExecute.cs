@@ -20,12 +20,25 @@ namespace TORVOBEX.SchedulerExecute.AGV
         /// </summary>
         public static void AgvAndEquiWork()
         {
+            AgvAndEquiWork("正极1号AGV", new List<string> { "正极1号涂布机", "正极2号涂布机", "正极3号涂布机" }, new List<string> { "正极清洗机" }, new List<string> { "正极1号辊压机", "正极2号辊压机", "正极3号辊压机" });
+        }
+
+        /// <summary>
+        /// 负极：负极1号AGV 与负极涂布机、清洗机、辊压机之间的信号传递
+        /// </summary>
+        public static void AgvAndEquiWorkF()
+        {
+            AgvAndEquiWork("负极1号AGV", new List<string> { "负极1号涂布机", "负极2号涂布机", "负极3号涂布机" }, new List<string> { "负极清洗机" }, new List<string> { "负极1号辊压机", "负极2号辊压机", "负极3号辊压机" });
+        }
+
+        private static void AgvAndEquiWork(string agvName, List<string> coaters, List<string> cleaners, List<string> presses)
+        {
             VOLContext vOLContext = new VOLContext();
             dt_plcinfodetailRepository plcinfodetailRepository = new dt_plcinfodetailRepository(vOLContext);
             dt_plcinfoheadRepository plcinfoheadRepository = new dt_plcinfoheadRepository(vOLContext);
 
             //正极+号AGV client
-            PLCClient plcclientaglhead1 = WCSService.Clients.Find(v => v.PLCName == "正极1号AGV");
+            PLCClient plcclientaglhead1 = WCSService.Clients.Find(v => v.PLCName == agvName);
             //负极+号AGV client
             PLCClient plcclientaglheadf1 = WCSService.Clients.Find(v => v.PLCName == "负极1号AGV");
             //正极-号AGV client
@@ -87,7 +100,7 @@ namespace TORVOBEX.SchedulerExecute.AGV
                 // A coater's position in this list fixes its slice: the first starts at 0, the
                 // second at 400, the third at 800. Reordering or inserting names moves every later
                 // coater to another slice.
-                foreach (string tbsb in new List<string> { "正极1号涂布机", "正极2号涂布机", "正极3号涂布机" })
+                foreach (string tbsb in coaters)
                 {
                     if (plcclientaglhead1 != null)
                     {
@@ -445,7 +458,7 @@ namespace TORVOBEX.SchedulerExecute.AGV
                 // The list has one entry, so the 400 advance only matters if more cleaners are
                 // appended. A second cleaner would start at 1600, which the roller section also
                 // uses.
-                foreach (string QXSB in new List<string> { "正极清洗机" })
+                foreach (string QXSB in cleaners)
                 {
                     if (plcclientaglhead1 != null)
                     {
@@ -777,7 +790,7 @@ namespace TORVOBEX.SchedulerExecute.AGV
             try
             {
                 // A press's position in this list fixes its slice, as with the coaters.
-                foreach (string GYSBMeg in new List<string> { "正极1号辊压机", "正极2号辊压机", "正极3号辊压机" })
+                foreach (string GYSBMeg in presses)
                 {
                     PLCClient plcclienthn = null;
                     // The AGV controller is chosen by the polarity character in the machine name.

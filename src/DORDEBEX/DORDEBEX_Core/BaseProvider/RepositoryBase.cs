@@ -71,15 +71,28 @@ namespace DORDEBEX_Core.BaseProvider
                 }
                 else
                 {
-                    transaction.Rollback();
+                    Rollback(transaction);
                 }
                 return content;
             }
             catch (Exception ex)
             {
-                transaction.Rollback();
+                Rollback(transaction);
                 return WebResponseContent.Instance.Error(ex.Message);
             }
+            finally
+            {
+                DbContext.Database.UseTransaction(null);
+            }
+        }
+
+        /// <summary>
+        /// 回滚并丢弃上下文中已失效的跟踪状态
+        /// </summary>
+        private void Rollback(SqliteTransaction transaction)
+        {
+            transaction.Rollback();
+            DbContext.ChangeTracker.Clear();
         }
     }
 }

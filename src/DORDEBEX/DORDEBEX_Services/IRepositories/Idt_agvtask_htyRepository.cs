@@ -5,5 +5,6 @@ namespace DORDEBEX_Services.IRepositories
 {
     public interface Idt_agvtask_htyRepository : IRepository<dt_agvtask_hty>
     {
+        int AddTaskHistory(dt_agvtask task, string operateType);
     }
 }
