@@ -29,9 +29,9 @@ namespace TORVOBEX
             WCSClient.PLCClient client = clientObj as WCSClient.PLCClient;
 
             // Sending comes before completion handling within one run.
-            LineOutboundExecutor.SendLineOutboundTask(client);
+            LineInboundExecutor.SendLineInboundTask(client);
 
-            LineOutboundExecutor.LineOutboundTaskCompleted(client);
+            LineInboundExecutor.LineInboundTaskCompleted(client);
             return "";
         }
     }

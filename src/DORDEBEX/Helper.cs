@@ -16,10 +16,14 @@ namespace DORDEBEX
         public static string Token { get; private set; }
 
         /// <summary>
-        /// 从 MES 获取 token，失败只记录日志
+        /// token 为空时从 MES 获取，失败只记录日志
         /// </summary>
         public static string GetToken()
         {
+            if (!string.IsNullOrEmpty(Token))
+            {
+                return Token;
+            }
             try
             {
                 string answer = _client.PostAsync(AppSetting.MESUrl.TrimEnd('/') + "/api/GetToken", null).Result.EnsureSuccessStatusCode().Content.ReadAsStringAsync().Result;
