@@ -509,6 +509,12 @@ namespace TORVOBEX.WCSClient
                 case "MecselPLCClient5010":
                     result = MelsecPLCClient5010.ReadValue(itemName, equipNum);
                     break;
+                case "MecselPLCClient5011":
+                    result = MelsecPLCClient5011.ReadValue(itemName, equipNum);
+                    break;
+                case "MecselPLCClient5002":
+                    result = MelsecPLCClient5002.ReadValue(itemName, equipNum);
+                    break;
                 case "OmronCIPPLCClient":
                     result = OmronCIPPLCClient.ReadValue(itemName, equipNum);
                     break;
@@ -600,6 +606,15 @@ namespace TORVOBEX.WCSClient
                     break;
                 case "MecselPLCClient":
                     result = MelsecPLCClient.WriteValue(itemName, equipNum, value);
+                    break;
+                case "DeltaPLCClient":
+                    result = DeltaPLCClient.WriteValue(itemName, equipNum, value);
+                    break;
+                case "MecselPLCClient5011":
+                    result = MelsecPLCClient5011.WriteValue(itemName, equipNum, value);
+                    break;
+                case "MecselPLCClient5002":
+                    result = MelsecPLCClient5002.WriteValue(itemName, equipNum, value);
                     break;
                 case "OmronCIPPLCClient":
                     result = OmronCIPPLCClient.WriteValue(itemName, equipNum, value);

@@ -1,0 +1,85 @@
+using System;
+using System.Linq;
+using DORDEBEX_Core.Utilities;
+using DORDEBEX_Entity.DomainModels;
+using TORVOBEX.WCSClient;
+using Xunit;
+
+namespace TORVOBEX.Tests
+{
+    public class PlcClientTests
+    {
+        /// <summary>
+        /// Enters a PLC row with its items ("name db value valtype" on equipment E1) and an enabled
+        /// job of the same name, as the plant's operators would.
+        /// </summary>
+        private static dt_plcinfohead AddPlc(WcsHost host, string type, string name, string ip, params string[] items)
+        {
+            var head = new dt_plcinfohead { plcinfo_name = name, plcinfo_type = type, plcinfo_ip = ip, plcinfo_remark = "E1", plcinfo_down = "" };
+            host.Add(head);
+            host.Add(items.Select(i => i.Split(' ')).Select(i => new dt_plcinfodetail
+            {
+                plcdetail_headid = head.plcinfo_id, plcdetail_name = i[0], plcdetail_db = i[1], plcdetail_value = i[2],
+                plcdetail_valtype = i[3], plcdetail_number = "E1", plcdetail_remark = ""
+            }).ToArray());
+            host.Add(new dt_equipmentinfo { equipment_name = name, equipment_type = "Equi", equipment_state = "Normal", job_assemblyname = "TORVOBEX", job_classname = "TORVOBEX.EquiJob" });
+            return head;
+        }
+
+        // count, ready, code: "db|value" of the int, bool and string items; hand: where the int
+        // item's value 258 lies in the stand-in ("area offset hex"). CIP string items are
+        // "tag.index" by the code's design. 5011 reads every item by name and equipment from D1960
+        // (a fixed address in its ReadValue), so its items lie there. By name alone PLCClient
+        // dispatches only Siemens and Omron FINS.
+        [Theory]
+        [InlineData("SiemensPLCClient", "127.0.3.2:102", "DB1002|10", "DB1002|20.3", "DB1002|32", "DB1002 10 0102", true)]
+        [InlineData("OmronPLCClient", "127.0.3.3:9600", "D100|0", "D101|3", "D110|0", "D 200 0102", true)]
+        [InlineData("OmronCIPPLCClient", "127.0.3.4:44818", "Count|", "Ready|", "Code.0|", "COUNT 0 0201", false)]
+        [InlineData("MecselPLCClient", "127.0.3.5:5001", "D100|0", "M10|0", "D110|0", "D 200 0201", false)]
+        [InlineData("MecselPLCClient5011", "127.0.3.6:5011", "D1960|0", "D1960|0", "D1960|0", "D 3920 0201", false)]
+        [InlineData("DeltaPLCClient", "127.0.3.7:502", "D100|0", "D101|3", "D110|0", "D 200 0201", false)]
+        public void ConnectedClientReadsAndWritesIntBoolAndStringItems(string type, string endPoint, string count, string ready, string code, string hand, bool byName)
+        {
+            using var host = new WcsHost();
+            var plcServer = host.StartPlc(endPoint);
+            string Item(string name, string address, string valtype) => name + " " + address.Replace('|', ' ') + " " + valtype;
+            AddPlc(host, type, "PLC", endPoint.Split(':')[0], Item("Count", count, "int"), Item("Ready", ready, "bool"), Item("Code", code, "string"));
+            Assert.True(host.Post<WebResponseContent>("/api/WCS/ConnectServer").Status);
+            var plc = WCSService.Clients.Single();
+
+            string[] at = hand.Split(' ');
+            plcServer.Memory.Write(at[0], int.Parse(at[1]), Convert.FromHexString(at[2]));
+            Assert.Equal(258, Convert.ToInt32(plc.ReadValue("Count", "E1")));
+            Assert.True(plc.WriteValue("Count", "E1", 6));
+            Assert.Equal(6, Convert.ToInt32(plc.ReadValue("Count", "E1")));
+            Assert.True(plc.WriteValue("Ready", "E1", true));
+            Assert.Equal(true, plc.ReadValue("Ready", "E1"));
+            Assert.True(plc.WriteValue("Code", "E1", "A12"));
+            Assert.Equal("A12", plc.ReadValue("Code", "E1"));
+            if (byName)
+            {
+                Assert.True(plc.WriteValue("Ready", false));
+                Assert.Equal(false, plc.ReadValue("Ready", "E1"));
+                Assert.True(plc.WriteValue("Code", "B34"));
+                Assert.Equal("B34", plc.ReadValue("Code"));
+                Assert.Equal(6, Convert.ToInt32(plc.ReadValue("Count")));
+            }
+        }
+
+        [Fact]
+        public void ConnectLeavesOutThePlcWithNoStandInAndTellsWhy()
+        {
+            using var host = new WcsHost();
+            host.StartPlc("127.0.3.8:9600");
+            AddPlc(host, "OmronPLCClient", "served", "127.0.3.8");
+            var unserved = AddPlc(host, "SiemensPLCClient", "unserved", "127.0.3.9");
+
+            Assert.True(host.Post<WebResponseContent>("/api/WCS/ConnectServer").Status);
+            Assert.Equal(new[] { "served" }, WCSService.Clients.Select(x => x.PLCName));
+
+            var plc = new PLCClient(unserved.plcinfo_type, unserved) { PLCName = unserved.plcinfo_name };
+            Assert.StartsWith("连接失败,错误信息：", plc.Connect());
+            Assert.False(plc.IsConnected);
+        }
+    }
+}
