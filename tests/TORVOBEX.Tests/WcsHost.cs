@@ -69,6 +69,7 @@ namespace TORVOBEX.Tests
         public void Dispose()
         {
             WCSService.CloseService();
+            WCSService.DisconnectServer();
             _plcs.ForEach(p => p.Stop());
             Client.Dispose();
             _factory.Dispose();
