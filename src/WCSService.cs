@@ -1755,7 +1755,7 @@ namespace TORVOBEX
                         if (stock == null)
                         {
                             //正常数据不会为空，为空就已经出了问题
-                            bill_group_stock bill_Group_Stock_Entity = new bill_group_stock()
+                            stock = new bill_group_stock()
                             {
                                 BarCode = agvTask.agv_materbarcode,
                                 MaterialType = agvTask.agv_materielid,
@@ -1771,7 +1771,7 @@ namespace TORVOBEX
                                 updated_time = DateTime.Now,
                                 updated_user = "WCS"
                             };
-                            group_StockRepository.Add(bill_Group_Stock_Entity, true);
+                            group_StockRepository.Add(stock, true);
                         }
                         else
                         {
@@ -2338,14 +2338,20 @@ namespace TORVOBEX
                     MESAPIInvoke.GetInterfaceInfo("DeleteTask", request.taskid, "", re.Code, re.Message);
                     return re;
                 }
-                // Both ends of the task must exist as locations; a null location throws and the
-                // task is kept. Both ends are marked empty before the task is archived as Cancel.
+                // Each end that is a location is marked empty before the task is archived as
+                // Cancel. An end such as "nou" or a winding machine is not a location.
                 var location1 = locationRepository.FindFirst(f => f.down_code == agvtask.agv_fromaddress || f.upper_code == agvtask.agv_fromaddress);
-                location1.location_state = LocationStateEnum.NoStock.ToString();
-                locationRepository.Update(location1, true);
+                if (location1 != null)
+                {
+                    location1.location_state = LocationStateEnum.NoStock.ToString();
+                    locationRepository.Update(location1, true);
+                }
                 var location2 = locationRepository.FindFirst(f => f.down_code == agvtask.agv_toaddress || f.upper_code == agvtask.agv_toaddress);
-                location2.location_state = LocationStateEnum.NoStock.ToString();
-                locationRepository.Update(location2, true);
+                if (location2 != null)
+                {
+                    location2.location_state = LocationStateEnum.NoStock.ToString();
+                    locationRepository.Update(location2, true);
+                }
                 agvtask_HtyRepository.AddTaskHistory(agvtask, OperateType.Cancel.ToString());
                 agvtaskRepository.Delete(agvtask, true);
                 re.Code = 0;

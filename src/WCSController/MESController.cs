@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using DORDEBEX_Common.CutomerModel;
 using Microsoft.AspNetCore.Mvc;
+using Microsoft.AspNetCore.Mvc.ModelBinding;
 
 namespace TORVOBEX.WCSController
 {
@@ -15,7 +16,7 @@ namespace TORVOBEX.WCSController
         public ResultMaterstateUp Updatestockstate([FromBody] MESupdateMaterStateRequest request) => WCSService.Updatestockstate(request);
 
         [HttpPost]
-        public List<ResultLocationState> GetLocationState([FromBody] string Devid) => WCSService.GetLocationState(Devid);
+        public List<ResultLocationState> GetLocationState([FromBody(EmptyBodyBehavior = EmptyBodyBehavior.Allow)] string Devid) => WCSService.GetLocationState(Devid);
 
         [HttpPost]
         public ResultMaterstateUp Uprequest([FromBody] UpThreerequest request) => WCSService.Uprequest(request);

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace DORDEBEX_Common.CutomerModel
 {
     /// <summary>
@@ -9,7 +11,7 @@ namespace DORDEBEX_Common.CutomerModel
         public string Devid { get; set; }
         public string CacheDevid { get; set; }
         public string BarCode { get; set; }
-        public string BarCodes { get; set; }
+        public List<string> BarCodes { get; set; }
         public string MaterialType { get; set; }
         public string MaterialStatus { get; set; }
         public int sum { get; set; }
