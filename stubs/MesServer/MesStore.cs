@@ -150,13 +150,13 @@ namespace MesServer
         {
             return Do(r, Missing(("Devid", r.Devid)), () =>
             {
-                List<Material> held = Held(r.Devid);
-                if (held.Count == 0)
+                if (!places.TryGetValue(r.Devid, out List<Material> held) || held.Count == 0)
                 {
                     if (string.IsNullOrEmpty(r.MaterialType))
                     {
                         return Refuse(r.Devid + "没有物料");
                     }
+                    held = Held(r.Devid);
                     held.Add(new Material { MaterialType = r.MaterialType });
                 }
                 return new MesAnswer { BarCode = held.Last().BarCode, MaterialType = held.Last().MaterialType };
