@@ -13,7 +13,7 @@ namespace DORDEBEX
         /// <summary>
         /// 调用 MES 接口所带的 token
         /// </summary>
-        public static string Token { get; private set; }
+        public static string Token { get; set; }
 
         /// <summary>
         /// token 为空时从 MES 获取，失败只记录日志

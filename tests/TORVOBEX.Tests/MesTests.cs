@@ -390,7 +390,6 @@ namespace TORVOBEX.Tests
 
             public void Dispose()
             {
-                WCSService.DisconnectServer();
                 Host.Dispose();
                 mes.StopAsync().Wait();
             }

@@ -6,6 +6,7 @@ using DORDEBEX_Common.CutomerModel;
 using DORDEBEX_Core.Utilities;
 using DORDEBEX_Entity.DomainModels;
 using DORDEBEX_Services.Repositories;
+using MesServer;
 using Xunit;
 
 namespace TORVOBEX.Tests
@@ -37,7 +38,9 @@ namespace TORVOBEX.Tests
         [Fact]
         public void ServiceRunsScheduledJobsAndAnswersControlCalls()
         {
-            using var host = new WcsHost();
+            var mes = MesApp.Build("--urls", "http://127.0.4.1:0");
+            mes.StartAsync().Wait();
+            using var host = new WcsHost(mes.Urls.Single());
             var agv = host.StartPlc("127.0.4.2:102");
             host.Add(Plc(1, "正极1号AGV", "127.0.4.2"), Plc(2, "负极1号AGV", "127.0.4.3"),
                 Item(1, "IsTestRequest", "DB1001.0.0", "bool"), Item(1, "IsRequest", "DB1001.0.1", "bool"),
@@ -46,6 +49,7 @@ namespace TORVOBEX.Tests
                 new dt_agvtask { agv_id = Guid.NewGuid(), agv_tasknum = "KH-0001", agv_code = "正极1号AGV", agv_taskstate = "NoStart", agv_tasktype = "AGVFORK", agv_fromaddress = "A", agv_toaddress = "B", agv_createtime = DateTime.Now });
 
             Assert.True(host.Post<WebResponseContent>("/api/WCS/StartService").Status);
+            Assert.False(string.IsNullOrEmpty(DORDEBEX.Helper.Token));
             Assert.True(host.Post<WebResponseContent>("/api/WCS/CheckServerState").Status);
             var rows = host.Post<PageGridData<TaskInfoDto>>("/api/WCS/GetPageData").rows;
             // A trigger reads 阻塞 (blocked) while its run is under way.
@@ -72,6 +76,7 @@ namespace TORVOBEX.Tests
             Assert.True(host.Post<WebResponseContent>("/api/WCS/CloseService").Status);
             Assert.Equal("服务已关闭", host.Post<WebResponseContent>("/api/WCS/CheckServerState").Message);
             Assert.Equal("不存在", host.Post<PageGridData<TaskInfoDto>>("/api/WCS/GetPageData").rows.First().TriggerStatus);
+            mes.StopAsync().Wait();
         }
 
         [Fact]

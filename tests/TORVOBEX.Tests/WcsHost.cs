@@ -30,6 +30,8 @@ namespace TORVOBEX.Tests
                 .UseSetting("ConnectionStrings:DefaultConnection", "Data Source=" + Path.Combine(Folder, "wcs.db"))
                 .UseSetting("MES:Url", mesUrl));
             Client = _factory.CreateClient();
+            // A new program starts with no MES token.
+            DORDEBEX.Helper.Token = null;
         }
 
         public string Folder { get; }
