@@ -193,9 +193,6 @@ namespace TORVOBEX.SchedulerExecute.AGV
                                
 
 
-                            // FinishedStart is assigned now but saved only at the Update after the
-                            // MES steps.
-                            agvTask.agv_taskstate = AGVTaskStateEnum.FinishedStart.ToString();
                                 bill_group_stock bill_Group_Stock = new bill_group_stock();
                                 // Three route kinds skip clearing stock location at pickup:
                                 // empty-frame returns from 0201 to ZZLJ, WLX to 0101, and any GMHX
@@ -340,7 +337,9 @@ namespace TORVOBEX.SchedulerExecute.AGV
                                     }
                                 }
                                 // The task is saved as FinishedStart only after the location,
-                                // stock and MES steps above succeed.
+                                // stock and MES steps above succeed; it is set only here because
+                                // those updates save the shared context, state included.
+                                agvTask.agv_taskstate = AGVTaskStateEnum.FinishedStart.ToString();
                                 dt_AGVTaskRepository.Update(agvTask, true);
                                 plcClient.WriteValue(TaskDBName.FeedBackAGV_DataOver.ToString(), 1);
                                 for (int i = 0; i < 5; i++)
