@@ -45,15 +45,9 @@ namespace TORVOBEX.SchedulerExecute.AGV
         /// <returns></returns>
         public static byte[] SpiltByte_0(byte[] ReadByte)
         {
-            byte[] WriteByte = new byte[8];
-            // The index steps by two over odd positions, so each pair is swapped: for 16 bytes the
-            // output is b1,b0,b3,b2,b5,b4,b7,b6.
-            for (int i = 1; i <= (ReadByte.Count() - 8); i = i + 2)
-            {
-                WriteByte[i - 1] = ReadByte[i];
-                WriteByte[i] = ReadByte[i - 1];
-            }
-            return WriteByte;
+            // The lower byte (bits 0-7) of the first word read; a word comes back high byte first.
+            // One byte is returned, so the write that follows fills exactly one DB byte.
+            return new[] { ReadByte[1] };
         }
 
         /// <summary>
@@ -63,14 +57,8 @@ namespace TORVOBEX.SchedulerExecute.AGV
         /// <returns></returns>
         public static byte[] SpiltByte_8(byte[] ReadByte)
         {
-            byte[] WriteByte = new byte[8];
-            // For 16 bytes, i runs 9,11,13,15, giving b9,b8,b11,b10,b13,b12,b15,b14.
-            for (int i = 9; i <= ReadByte.Count(); i = i + 2)
-            {
-                WriteByte[i - 9] = ReadByte[i];
-                WriteByte[i - 8] = ReadByte[i - 1];
-            }
-            return WriteByte;
+            // The upper byte (bits 8-15) of the first word read, as one byte.
+            return new[] { ReadByte[0] };
         }
     }
 }
