@@ -40,20 +40,7 @@ namespace TORVOBEX.Tests
             var client = StartAgv(host, out PlcServer plc);
             host.Add(AgvTask("KH-001", "NoStart"));
 
-            // The AGV answers a request with IsTestRequest 1 and drops it when the request is cleared.
-            bool answering = true;
-            var agv = new Thread(() =>
-            {
-                while (Volatile.Read(ref answering))
-                {
-                    SetWord(plc, "DB1001", 2, Word(plc, "DB1001", 0));
-                    Thread.Sleep(50);
-                }
-            });
-            agv.Start();
-            AGVSchedulerExecute.SendAGVTask1(client);
-            Volatile.Write(ref answering, false);
-            agv.Join();
+            Answered(plc, () => AGVSchedulerExecute.SendAGVTask1(client));
 
             byte[] block = plc.Memory.Read("DB1000", 0, 114);
             Assert.Equal(new byte[] { 30, 6 }, block[..2]);
@@ -73,6 +60,9 @@ namespace TORVOBEX.Tests
             Assert.Equal(("NoStart", 1), (Tasks().Last().agv_taskstate, Word(plc, "DB1001", 0)));
             AGVSchedulerExecute.SendAGVTask1(client);
             Assert.Equal(("NoStart", 0), (Tasks().Last().agv_taskstate, Word(plc, "DB1001", 0)));
+            // With all signals back at 0 the pass leaves recovery and sends the task again.
+            Answered(plc, () => AGVSchedulerExecute.SendAGVTask1(client));
+            Assert.Equal("Execute", Tasks().Last().agv_taskstate);
         }
 
         [Fact]
@@ -209,6 +199,27 @@ namespace TORVOBEX.Tests
         }
 
         // ---- helpers ----
+
+        /// <summary>
+        /// Runs a pass while the AGV answers as its PLC does: IsTestRequest follows IsRequest, 1 when
+        /// a request is up and 0 once it is cleared.
+        /// </summary>
+        private static void Answered(PlcServer plc, Action pass)
+        {
+            bool answering = true;
+            var agv = new Thread(() =>
+            {
+                while (Volatile.Read(ref answering))
+                {
+                    SetWord(plc, "DB1001", 2, Word(plc, "DB1001", 0));
+                    Thread.Sleep(50);
+                }
+            });
+            agv.Start();
+            pass();
+            Volatile.Write(ref answering, false);
+            agv.Join();
+        }
 
         /// <summary>
         /// Sends the AGV's feedback for one stage as the AGV PLC would and runs UpdateState.
