@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using DORDEBEX_Common.CutomerModel;
 using DORDEBEX_Core.Utilities;
 using DORDEBEX_Entity.DomainModels;
@@ -36,10 +37,10 @@ namespace TORVOBEX.Tests
         };
 
         [Fact]
-        public void ServiceRunsScheduledJobsAndAnswersControlCalls()
+        public async Task ServiceRunsScheduledJobsAndAnswersControlCalls()
         {
             var mes = MesApp.Build("--urls", "http://127.0.4.1:0");
-            mes.StartAsync().Wait();
+            await mes.StartAsync();
             using var host = new WcsHost(mes.Urls.Single());
             var agv = host.StartPlc("127.0.4.2:102");
             host.Add(Plc(1, "正极1号AGV", "127.0.4.2"), Plc(2, "负极1号AGV", "127.0.4.3"),
@@ -76,7 +77,7 @@ namespace TORVOBEX.Tests
             Assert.True(host.Post<WebResponseContent>("/api/WCS/CloseService").Status);
             Assert.Equal("服务已关闭", host.Post<WebResponseContent>("/api/WCS/CheckServerState").Message);
             Assert.Equal("不存在", host.Post<PageGridData<TaskInfoDto>>("/api/WCS/GetPageData").rows.First().TriggerStatus);
-            mes.StopAsync().Wait();
+            await mes.StopAsync();
         }
 
         [Fact]
