@@ -1,8 +1,6 @@
 using System;
 using DORDEBEX_Common;
-using DORDEBEX_Core.DB.Models;
 using DORDEBEX_Core.Utilities;
-using DORDEBEX_Core.WCSEnum;
 using DORDEBEX_Entity.DomainModels;
 using TORVOBEX.Jobs;
 

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Threading;
 using DORDEBEX_Common;
 using DORDEBEX_Common.Tools;
-using DORDEBEX_Core.Enums;
 using DORDEBEX_Core.EFDbContext;
 using DORDEBEX_Core.Utilities;
 using DORDEBEX_Entity.DomainModels;

@@ -8,12 +8,9 @@ using System;
 using System.Collections.Generic;
 using System.Net.Http;
 using System.Threading;
-using DORDEBEX_Common.JobEnum;
 using DORDEBEX_Core;
 using DORDEBEX_Core.Utilities;
 using DORDEBEX_Entity.DomainModels;
-using DORDEBEX_Entity.TaskMsg;
-using DORDEBEX_Services.IServices;
 using DORDEBEX_Services.IRepositories;
 using DORDEBEX_Services.Repositories;
 using DORDEBEX_Services.Services;
@@ -23,15 +20,11 @@ using System.Linq;
 using System.Collections.Concurrent;
 using Microsoft.Extensions.Logging.Abstractions;
 using System.Net.NetworkInformation;
-using DORDEBEX_ExternalServices;
-using DORDEBEX_Common.OutTaskEnum;
 using DORDEBEX_Common.Tools;
 using System.Data;
 using Microsoft.EntityFrameworkCore;
-using static DORDEBEX_Common.LogEnum;
 using TORVOBEX.WCSController;
 using DORDEBEX_Common;
-using DORDEBEX_Entity.WMSBaseEntity;
 using HslCommunication;
 
 namespace TORVOBEX.Jobs

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading;
 using DORDEBEX_Common;
 using DORDEBEX_Core.BaseProvider;
-using DORDEBEX_Core.Helper;
 using DORDEBEX_Entity.DomainModels;
 using DORDEBEX_Services.IRepositories;
 using DORDEBEX_Services.Repositories;

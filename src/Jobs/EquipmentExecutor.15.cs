@@ -10,7 +10,6 @@ using DORDEBEX_Common.Tools;
 using DORDEBEX_Core;
 using DORDEBEX_Core.BaseProvider;
 using DORDEBEX_Core.EFDbContext;
-using DORDEBEX_Core.Enums;
 using DORDEBEX_Core.Utilities;
 using DORDEBEX_Entity;
 using DORDEBEX_Entity.DomainModels;

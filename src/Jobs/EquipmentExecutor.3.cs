@@ -17,10 +17,8 @@ using DORDEBEX_Services.Services;
 using TORVOBEX;
 using TORVOBEX.WCSClient;
 using System.Linq;
-using DORDEBEX.Model.OpcUaModels;
 using System.Linq.Expressions;
 using DORDEBEX_Entity;
-using DORDEBEX_Core.Enums;
 
 namespace TORVOBEX.Jobs
 {

@@ -12,7 +12,6 @@ using DORDEBEX_Entity.DomainModels;
 using DORDEBEX_Services.Services;
 using DORDEBEX_Services.Repositories;
 using TORVOBEX.WCSClient;
-using DORDEBEX_Core.Enums;
 using Newtonsoft.Json.Linq;
 using DORDEBEX_Core.Utilities;
 using DORDEBEX_Services.IRepositories;

@@ -6,7 +6,6 @@ using DORDEBEX_Common;
 using DORDEBEX_Common.Tools;
 using DORDEBEX_Core.BaseProvider;
 using DORDEBEX_Core.EFDbContext;
-using DORDEBEX_Core.Enums;
 using DORDEBEX_Core.Utilities;
 using DORDEBEX_Entity.DomainModels;
 using DORDEBEX_Services;

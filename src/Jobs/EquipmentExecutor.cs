@@ -3,7 +3,6 @@ using Newtonsoft.Json;
 using DORDEBEX_Common;
 using DORDEBEX_Common.Tools;
 using DORDEBEX_Core.EFDbContext;
-using DORDEBEX_Core.Enums;
 using DORDEBEX_Entity.DomainModels;
 using DORDEBEX_Services;
 using DORDEBEX_Services.IRepositories;

@@ -11,9 +11,6 @@ using TORVOBEX.WCSClient.Melsec;
 using TORVOBEX.WCSClient.Omron;
 using TORVOBEX.WCSClient.Siemens;
 using DORDEBEX_Core.Extensions;
-using DORDEBEX_Common.WareHouseEnum;
-using DORDEBEX_Entity.Enum;
-using DORDEBEX_Common.WCSEnum;
 
 namespace TORVOBEX.WCSClient
 {

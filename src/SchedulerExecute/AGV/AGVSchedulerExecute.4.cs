@@ -1,7 +1,6 @@
 using DORDEBEX_Common;
 using DORDEBEX_Common.Tools;
 using DORDEBEX_Core.EFDbContext;
-using DORDEBEX_Core.Enums;
 using DORDEBEX_Entity.DomainModels;
 using DORDEBEX_Services.Repositories;
 using DORDEBEX_Services.IRepositories;

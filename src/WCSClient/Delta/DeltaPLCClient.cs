@@ -1,7 +1,6 @@
 using HslCommunication.Profinet.Delta;
 using Newtonsoft.Json;
 using Quartz;
-using DORDEBEX_Common.PlanEnum;
 using DORDEBEX_Common.Tools;
 using System;
 using System.Collections.Generic;

@@ -10,11 +10,7 @@ using HslCommunication.Core;
 using HslCommunication.LogNet;
 using DORDEBEX_Entity;
 using HslCommunication.Profinet.Omron;
-using DORDEBEX_Core.Helper;
-using DORDEBEX_Core.BaseRepository;
 using System.Diagnostics;
-using DORDEBEX_Common.StockEnum;
-using DORDEBEX_Common.BasicsEnum;
 
 namespace TORVOBEX.WCSClient.Melsec
 {
