@@ -19,7 +19,7 @@ namespace DORDEBEX_Core.BaseProvider
             DbContext = dbContext;
         }
 
-        public VOLContext DbContext { get; }
+        protected VOLContext DbContext { get; }
 
         private DbSet<TEntity> DBSet => DbContext.Set<TEntity>();
 

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using DORDEBEX_Entity.DomainModels;
 using Microsoft.EntityFrameworkCore;
 

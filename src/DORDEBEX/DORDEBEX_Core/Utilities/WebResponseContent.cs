@@ -5,15 +5,7 @@ namespace DORDEBEX_Core.Utilities
     /// </summary>
     public class WebResponseContent
     {
-        public WebResponseContent() { }
-
-        public WebResponseContent(bool status)
-        {
-            Status = status;
-        }
-
         public bool Status { get; set; }
-        public string Code { get; set; }
         public string Message { get; set; }
         public object Data { get; set; }
 

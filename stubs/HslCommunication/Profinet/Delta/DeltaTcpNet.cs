@@ -13,53 +13,21 @@ namespace HslCommunication.Profinet.Delta
     /// "D100.5" is bit 5 of D100 for bool access and D100 for any other access. Bit device M:
     /// bool access only. Lengths count words. Text is raw bytes, ending at a zero byte.
     /// </summary>
-    public class DeltaTcpNet
+    public class DeltaTcpNet : DeviceNet
     {
-        private readonly Device device = new Device(address => Location.ParseDevice(address, "D", "M", ""), bigEndian: false, wordBits: false, unit: 2);
-
-        public string IpAddress { get; set; }
-
-        public int Port { get; set; } = 502;
-
-        public int ConnectTimeOut { get; set; } = 10000;
+        public DeltaTcpNet() : base(new Device(address => Location.ParseDevice(address, "D", "M", ""), bigEndian: false, wordBits: false, unit: 2), 502)
+        {
+        }
 
         public DeltaSeries Series { get; set; }
 
-        public OperateResult ConnectServer() => device.Open(IpAddress, Port, ConnectTimeOut);
-
-        public OperateResult ConnectClose() => device.Close();
-
-        public OperateResult<bool> ReadBool(string address) => device.ReadBool(address);
-
-        public OperateResult<bool[]> ReadBool(string address, ushort length) => device.ReadBool(address, length);
-
         public OperateResult<ushort> ReadUInt16(string address) => device.ReadUInt16(address);
-
-        public OperateResult<ushort[]> ReadUInt16(string address, ushort length) => device.ReadUInt16(address, length);
-
-        public OperateResult<uint> ReadUInt32(string address) => device.ReadUInt32(address);
-
-        public OperateResult<uint[]> ReadUInt32(string address, ushort length) => device.ReadUInt32(address, length);
 
         /// <summary>Reads length words: 2 * length bytes.</summary>
         public OperateResult<byte[]> Read(string address, ushort length) => device.Read(address, length);
 
         /// <summary>Reads the text in length words.</summary>
         public OperateResult<string> ReadString(string address, ushort length) => device.ReadText(address, length);
-
-        public OperateResult Write(string address, bool value) => device.Write(address, value);
-
-        public OperateResult Write(string address, bool[] values) => device.Write(address, values);
-
-        public OperateResult Write(string address, byte[] values) => device.Write(address, values);
-
-        public OperateResult Write(string address, ushort value) => device.Write(address, value);
-
-        public OperateResult Write(string address, ushort[] values) => device.Write(address, values);
-
-        public OperateResult Write(string address, uint value) => device.Write(address, value);
-
-        public OperateResult Write(string address, int[] values) => device.Write(address, values);
 
         /// <summary>Writes the text and a zero byte, padded to whole words.</summary>
         public OperateResult Write(string address, string value) => device.WriteText(address, value, -1);

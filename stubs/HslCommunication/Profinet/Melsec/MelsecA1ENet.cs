@@ -10,31 +10,13 @@ namespace HslCommunication.Profinet.Melsec
     /// B (hexadecimal, "YC"): bool access only. Lengths count words. Text is raw bytes, ending
     /// at a zero byte.
     /// </summary>
-    public class MelsecA1ENet : IReadWriteNet
+    public class MelsecA1ENet : DeviceNet, IReadWriteNet
     {
-        private readonly Device device = new Device(address => Location.ParseDevice(address, "DW", "MXYB", "WXYB"), bigEndian: false, wordBits: false, unit: 2);
-
-        public string IpAddress { get; set; }
-
-        public int Port { get; set; }
-
-        public int ConnectTimeOut { get; set; } = 10000;
-
-        public OperateResult ConnectServer() => device.Open(IpAddress, Port, ConnectTimeOut);
-
-        public OperateResult ConnectClose() => device.Close();
-
-        public OperateResult<bool> ReadBool(string address) => device.ReadBool(address);
-
-        public OperateResult<bool[]> ReadBool(string address, ushort length) => device.ReadBool(address, length);
+        public MelsecA1ENet() : base(new Device(address => Location.ParseDevice(address, "DW", "MXYB", "WXYB"), bigEndian: false, wordBits: false, unit: 2), 0)
+        {
+        }
 
         public OperateResult<short> ReadInt16(string address) => device.ReadInt16(address);
-
-        public OperateResult<ushort[]> ReadUInt16(string address, ushort length) => device.ReadUInt16(address, length);
-
-        public OperateResult<uint> ReadUInt32(string address) => device.ReadUInt32(address);
-
-        public OperateResult<uint[]> ReadUInt32(string address, ushort length) => device.ReadUInt32(address, length);
 
         public OperateResult<float> ReadFloat(string address) => device.ReadFloat(address);
 
@@ -44,21 +26,7 @@ namespace HslCommunication.Profinet.Melsec
         /// <summary>Reads the text in length words.</summary>
         public OperateResult<string> ReadString(string address, ushort length) => device.ReadText(address, length);
 
-        public OperateResult Write(string address, bool value) => device.Write(address, value);
-
-        public OperateResult Write(string address, bool[] values) => device.Write(address, values);
-
-        public OperateResult Write(string address, byte[] values) => device.Write(address, values);
-
         public OperateResult Write(string address, short value) => device.Write(address, value);
-
-        public OperateResult Write(string address, ushort value) => device.Write(address, value);
-
-        public OperateResult Write(string address, ushort[] values) => device.Write(address, values);
-
-        public OperateResult Write(string address, uint value) => device.Write(address, value);
-
-        public OperateResult Write(string address, int[] values) => device.Write(address, values);
 
         /// <summary>Writes the text and a zero byte, padded to whole words.</summary>
         public OperateResult Write(string address, string value) => device.WriteText(address, value, -1);

@@ -8,31 +8,13 @@ namespace HslCommunication.Profinet.Omron
     /// area from byte 0, little-endian. A bool is bit 0 of the tag (bool arrays are packed bits).
     /// Lengths count bytes. A string is a 2-byte length followed by its text.
     /// </summary>
-    public class OmronConnectedCipNet
+    public class OmronConnectedCipNet : DeviceNet
     {
-        private readonly Device device = new Device(address => new Location((address ?? "").Trim(), 0, 0), bigEndian: false, wordBits: false, unit: 1);
-
-        public string IpAddress { get; set; }
-
-        public int Port { get; set; } = 44818;
-
-        public int ConnectTimeOut { get; set; } = 10000;
-
-        public OperateResult ConnectServer() => device.Open(IpAddress, Port, ConnectTimeOut);
-
-        public OperateResult ConnectClose() => device.Close();
-
-        public OperateResult<bool> ReadBool(string address) => device.ReadBool(address);
-
-        public OperateResult<bool[]> ReadBool(string address, ushort length) => device.ReadBool(address, length);
+        public OmronConnectedCipNet() : base(new Device(address => new Location((address ?? "").Trim(), 0, 0), bigEndian: false, wordBits: false, unit: 1), 44818)
+        {
+        }
 
         public OperateResult<ushort> ReadUInt16(string address) => device.ReadUInt16(address);
-
-        public OperateResult<ushort[]> ReadUInt16(string address, ushort length) => device.ReadUInt16(address, length);
-
-        public OperateResult<uint> ReadUInt32(string address) => device.ReadUInt32(address);
-
-        public OperateResult<uint[]> ReadUInt32(string address, ushort length) => device.ReadUInt32(address, length);
 
         /// <summary>Reads length bytes.</summary>
         public OperateResult<byte[]> Read(string address, ushort length) => device.Read(address, length);
@@ -44,20 +26,6 @@ namespace HslCommunication.Profinet.Omron
             byte[] header = device.ReadBytes(a.Area, 0, 2);
             return Device.Decode(device.ReadBytes(a.Area, 2, header[0] | header[1] << 8));
         });
-
-        public OperateResult Write(string address, bool value) => device.Write(address, value);
-
-        public OperateResult Write(string address, bool[] values) => device.Write(address, values);
-
-        public OperateResult Write(string address, byte[] values) => device.Write(address, values);
-
-        public OperateResult Write(string address, ushort value) => device.Write(address, value);
-
-        public OperateResult Write(string address, ushort[] values) => device.Write(address, values);
-
-        public OperateResult Write(string address, uint value) => device.Write(address, value);
-
-        public OperateResult Write(string address, int[] values) => device.Write(address, values);
 
         /// <summary>Writes the 2-byte length of the text, then the text.</summary>
         public OperateResult Write(string address, string value) => device.Do(() =>

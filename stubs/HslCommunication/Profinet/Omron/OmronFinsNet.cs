@@ -12,34 +12,16 @@ namespace HslCommunication.Profinet.Omron
     /// "H497.00-07" bits 0-7, "H497.08-15" bits 8-15; "D100.0" is the whole word. Other access
     /// ignores the suffix. Lengths count words. Text is raw bytes, ending at a zero byte.
     /// </summary>
-    public class OmronFinsNet
+    public class OmronFinsNet : DeviceNet
     {
         private static readonly Regex Pattern = new Regex(@"^([DHWCA])(\d+)(?:\.(\d*)(?:-(\d+))?)?$", RegexOptions.IgnoreCase);
-        private readonly Device device = new Device(Parse, bigEndian: true, wordBits: true, unit: 2);
-
-        public string IpAddress { get; set; }
-
-        public int Port { get; set; } = 9600;
-
-        public int ConnectTimeOut { get; set; } = 10000;
+        public OmronFinsNet() : base(new Device(Parse, bigEndian: true, wordBits: true, unit: 2), 9600)
+        {
+        }
 
         public byte DA2 { get; set; }
 
-        public OperateResult ConnectServer() => device.Open(IpAddress, Port, ConnectTimeOut);
-
-        public OperateResult ConnectClose() => device.Close();
-
-        public OperateResult<bool> ReadBool(string address) => device.ReadBool(address);
-
-        public OperateResult<bool[]> ReadBool(string address, ushort length) => device.ReadBool(address, length);
-
         public OperateResult<ushort> ReadUInt16(string address) => device.ReadUInt16(address);
-
-        public OperateResult<ushort[]> ReadUInt16(string address, ushort length) => device.ReadUInt16(address, length);
-
-        public OperateResult<uint> ReadUInt32(string address) => device.ReadUInt32(address);
-
-        public OperateResult<uint[]> ReadUInt32(string address, ushort length) => device.ReadUInt32(address, length);
 
         /// <summary>Reads length words: 2 * length bytes.</summary>
         public OperateResult<byte[]> Read(string address, ushort length) => device.Read(address, length);
@@ -47,21 +29,7 @@ namespace HslCommunication.Profinet.Omron
         /// <summary>Reads the text in length words.</summary>
         public OperateResult<string> ReadString(string address, ushort length) => device.ReadText(address, length);
 
-        public OperateResult Write(string address, bool value) => device.Write(address, value);
-
-        public OperateResult Write(string address, bool[] values) => device.Write(address, values);
-
-        public OperateResult Write(string address, byte[] values) => device.Write(address, values);
-
         public OperateResult Write(string address, short value) => device.Write(address, value);
-
-        public OperateResult Write(string address, ushort value) => device.Write(address, value);
-
-        public OperateResult Write(string address, ushort[] values) => device.Write(address, values);
-
-        public OperateResult Write(string address, uint value) => device.Write(address, value);
-
-        public OperateResult Write(string address, int[] values) => device.Write(address, values);
 
         /// <summary>Writes the text and a zero byte, padded to whole words.</summary>
         public OperateResult Write(string address, string value) => device.WriteText(address, value, -1);

@@ -17,45 +17,24 @@ namespace HslCommunication.Profinet.Siemens
     /// "DB1002.192.3" (bit 3 of that byte), "M10", "M10.3", "I0.1", "Q2.0". Words are big-endian.
     /// A string is an S7 string: [max length][length][bytes], its header 2 bytes before its text.
     /// </summary>
-    public class SiemensS7Net
+    public class SiemensS7Net : DeviceNet
     {
         private static readonly Regex Pattern = new Regex(@"^(?:(DB\d+)\.|([MIQ]))(\d+)(?:\.(\d*))?$", RegexOptions.IgnoreCase);
-        private readonly Device device = new Device(Parse, bigEndian: true, wordBits: false, unit: 1);
 
-        public SiemensS7Net(SiemensPLCS siemens)
+        public SiemensS7Net(SiemensPLCS siemens) : base(new Device(Parse, bigEndian: true, wordBits: false, unit: 1), 102)
         {
         }
-
-        public string IpAddress { get; set; }
-
-        public int Port { get; set; } = 102;
 
         public byte Rack { get; set; }
 
         public byte Slot { get; set; }
 
-        public int ConnectTimeOut { get; set; } = 10000;
-
-        public OperateResult ConnectServer() => device.Open(IpAddress, Port, ConnectTimeOut);
-
-        public OperateResult ConnectClose() => device.Close();
-
         /// <summary>Success when the PLC at IpAddress:Port accepts a TCP connection.</summary>
         public IPStatus IpAddressPing() => Link.CanConnect(IpAddress, Port, ConnectTimeOut) ? IPStatus.Success : IPStatus.DestinationUnreachable;
-
-        public OperateResult<bool> ReadBool(string address) => device.ReadBool(address);
-
-        public OperateResult<bool[]> ReadBool(string address, ushort length) => device.ReadBool(address, length);
 
         public OperateResult<byte> ReadByte(string address) => device.ReadByte(address);
 
         public OperateResult<ushort> ReadUInt16(string address) => device.ReadUInt16(address);
-
-        public OperateResult<ushort[]> ReadUInt16(string address, ushort length) => device.ReadUInt16(address, length);
-
-        public OperateResult<uint> ReadUInt32(string address) => device.ReadUInt32(address);
-
-        public OperateResult<uint[]> ReadUInt32(string address, ushort length) => device.ReadUInt32(address, length);
 
         /// <summary>Reads length bytes.</summary>
         public OperateResult<byte[]> Read(string address, ushort length) => device.Read(address, length);
@@ -84,21 +63,7 @@ namespace HslCommunication.Profinet.Siemens
             return Device.Decode(device.ReadBytes(a.Area, a.Offset + 2, header[1]));
         });
 
-        public OperateResult Write(string address, bool value) => device.Write(address, value);
-
-        public OperateResult Write(string address, bool[] values) => device.Write(address, values);
-
         public OperateResult Write(string address, byte value) => device.Write(address, value);
-
-        public OperateResult Write(string address, byte[] values) => device.Write(address, values);
-
-        public OperateResult Write(string address, ushort value) => device.Write(address, value);
-
-        public OperateResult Write(string address, ushort[] values) => device.Write(address, values);
-
-        public OperateResult Write(string address, uint value) => device.Write(address, value);
-
-        public OperateResult Write(string address, int[] values) => device.Write(address, values);
 
         /// <summary>Writes an S7 string (max length 254) with its header at address and its text 2 bytes later.</summary>
         public OperateResult Write(string address, string value) => device.Do(() =>
