@@ -20,28 +20,11 @@ namespace DORDEBEX_Services.Repositories
         /// </summary>
         public int AddTaskHistory(dt_agvtask task, string operateType)
         {
-            return Add(new dt_agvtask_hty
-            {
-                agv_id = task.agv_id,
-                agv_tasknum = task.agv_tasknum,
-                agv_tasktype = task.agv_tasktype,
-                agv_taskstate = task.agv_taskstate,
-                agv_code = task.agv_code,
-                agv_fromaddress = task.agv_fromaddress,
-                agv_toaddress = task.agv_toaddress,
-                agv_materbarcode = task.agv_materbarcode,
-                agv_materielid = task.agv_materielid,
-                agv_barcode = task.agv_barcode,
-                agv_qty = task.agv_qty,
-                agv_grade = task.agv_grade,
-                agv_worktype = task.agv_worktype,
-                agv_userid = task.agv_userid,
-                agv_remark = task.agv_remark,
-                agv_createtime = task.agv_createtime,
-                agv_realesstime = task.agv_realesstime,
-                agv_finishedtime = DateTime.Now,
-                agv_operatetype = operateType
-            }, true);
+            dt_agvtask_hty history = new dt_agvtask_hty();
+            DbContext.Entry(history).CurrentValues.SetValues(task);
+            history.agv_finishedtime = DateTime.Now;
+            history.agv_operatetype = operateType;
+            return Add(history, true);
         }
     }
 }
