@@ -37,6 +37,15 @@ namespace TORVOBEX
         {
             // Each F step runs under Frequest and each Z step under Zrequest, so work on the same
             // side never interleaves with other holders of that lock.
+            // PDA组盘记录
+            lock (Frequest)
+            {
+                EquipmentExecutor.CBJtask();
+            }
+            lock (Zrequest)
+            {
+                EquipmentExecutor.Z_CBJtask();
+            }
             lock (Frequest)
             {
                 //执行出入库的地面任务
@@ -78,25 +87,40 @@ namespace TORVOBEX
             {
                 EquipmentExecutor.F_FQSB_UpTask();
             }
+            // 清洗机上料
+            lock (Zrequest)
+            {
+                EquipmentExecutor.Z_QXSB_UpTask();
+            }
+            lock (Frequest)
+            {
+                EquipmentExecutor.F_QXSB_UpTask();
+            }
             //堆垛机的货空的任务
             EquipmentExecutor.Z_HKSB_UpTask();
 
             //堆垛机的提升机的出库的任务
             EquipmentExecutor.Z_TBSB_DownTask();
+            EquipmentExecutor.F_TBSB_DownTask();
             //堆垛机的共亿科技的出库任务
             EquipmentExecutor.Z_GYSB_DownTask();
             //堆垛机的犯区下滑的任务
             EquipmentExecutor.Z_FQSB_DownTask();
+            // 清洗机下料
+            EquipmentExecutor.Z_QXSB_DownTask();
           
 
             //犯区下滑的任务
             EquipmentExecutor.F_FQSB_DownTask();
             //共亿科技的出库任务
             EquipmentExecutor.F_GYSB_DownTask();
+            EquipmentExecutor.F_QXSB_DownTask();
             //堆垛机的通知接驳台的任务
             EquipmentExecutor.Z_TSJ_DownTask();       
             //堆垛机的顺入分出的任务
             EquipmentExecutor.ZF_XJJK_DownTask();
+            // 空托盘下线
+            EquipmentExecutor.ZF_KPHLX_DownTask();
             //堆垛机的最终离开的任务
             lock (request)
             {

@@ -432,10 +432,10 @@ namespace TORVOBEX.Jobs
                                 continue;
                             }
                             WebResponseContent content = new WebResponseContent();
-                            string[] taskNumbers = task_NumberService.GetTaskNumber(repositoryTaskNumberRepository, 2).Split(";");
-                            // Creates four WaitStockOut tasks for the oven. Each takes its number
-                            // by index from the split number list, and each stays unplaced ("nou")
-                            // until later assignment.
+                            string[] taskNumbers = Enumerable.Range(0, 4).Select(i => task_NumberService.GetTaskNumber(repositoryTaskNumberRepository, 1)).ToArray();
+                            // Creates four WaitStockOut tasks for the oven. Each takes one of the
+                            // four numbers drawn above, and each stays unplaced ("nou") until later
+                            // assignment.
                             for (int i = 0; i < 4; i++)
                             {
                                 dt_agvtask model = new dt_agvtask

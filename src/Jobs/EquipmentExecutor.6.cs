@@ -438,14 +438,14 @@ namespace TORVOBEX.Jobs
                                                 // well.
                                                 break;
                                             }
-                                            // One dt_Agvtask instance is filled for each requested
-                                            // port. Every port overwrites the fields set by the
-                                            // port before it.
+                                            // Each requested port adds its own dt_Agvtask instance;
+                                            // the ports below start a new one.
                                             dt_AgvTaskRepository.Add(dt_Agvtask, isSaveChanges: true);
                                         }
                                     }
                                     if (bool.Parse(F_in.ToString()))
                                     {
+                                        dt_Agvtask = new dt_agvtask();
                                         int dh = (Convert.ToInt32(JRSB.Substring(3, 1)));
                                         if (JRSB == "格林晟10号卷绕机")
                                         {
@@ -489,6 +489,7 @@ namespace TORVOBEX.Jobs
                                     }
                                     if (bool.Parse(Y_in.ToString()))
                                     {
+                                        dt_Agvtask = new dt_agvtask();
                                         int dh = (Convert.ToInt32(JRSB.Substring(3, 1)));
                                         if (JRSB == "格林晟10号卷绕机")
                                         {
@@ -532,6 +533,7 @@ namespace TORVOBEX.Jobs
                                     }
                                     if (bool.Parse(H_in.ToString()))
                                     {
+                                        dt_Agvtask = new dt_agvtask();
                                         int dh = (Convert.ToInt32(JRSB.Substring(3, 1)));
                                         if (JRSB == "格林晟10号卷绕机")
                                         {
@@ -573,7 +575,7 @@ namespace TORVOBEX.Jobs
                                             dt_AgvTaskRepository.Add(dt_Agvtask, isSaveChanges: true);
                                         }
                                     }
-                                    // This log shows the task number held by the shared instance,
+                                    // This log shows the task number held by dt_Agvtask,
                                     // which is the number drawn for the last port that requested
                                     // material.
                                     WriteLog.Info("格林晟卷绕上料").Write(JRSB + "\t" + dt_Agvtask.agv_tasknum + "\t上料口1:" + Z_in + "\t上料口2:" + F_in + "\t上料口3:" + Y_in + "\t上料口4:" + H_in + "\t" + mid + "\t" + DateTime.Now.ToString(), "格林晟卷绕上料");
