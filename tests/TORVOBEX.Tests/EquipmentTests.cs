@@ -439,11 +439,7 @@ namespace TORVOBEX.Tests
 
             public void HasStates(params string[] codeStates) => Assert.Equal(codeStates, codeStates.Select(s => s.Split('=')[0] + "=" + State(s.Split('=')[0])));
 
-            public void Dispose()
-            {
-                WCSService.Clients = null;
-                _host.Dispose();
-            }
+            public void Dispose() => _host.Dispose();
         }
     }
 }
