@@ -143,6 +143,26 @@ namespace TORVOBEX.Tests
             Assert.Equal(1, Word(plc, "DB1001", 10));
         }
 
+        [Fact]
+        public void UpdateState_PutDownAtACoaterWritesItsBatchNumber()
+        {
+            using var host = new WcsHost();
+            var agvPlc = host.StartPlc("127.0.7.2:102");
+            var coater = host.StartPlc("127.0.7.8:102");
+            var client = Connect(host, (Agv, "SiemensPLCClient", "127.0.7.2", "TORVOBEX.AGVJob", AgvItems),
+                ("正极1号涂布机", "SiemensPLCClient", "127.0.7.8", "TORVOBEX.EquiJob", new[] { ("TBSB_BatchNo_W", "DB2000.2", "string", "ZJSL-TBSB001") })).Single(c => c.PLCName == Agv);
+            var task = AgvTask("KH-001", "ExecutingEnd");
+            task.agv_toaddress = "ZJSL-TBSB001";
+            task.agv_materbarcode = "LOT1*01";
+            host.Add(task, new bill_group_stock { stock_id = Guid.NewGuid(), BarCode = "LOT1*01", MaterialType = "M1", MaterialStatus = "OK", created_time = DateTime.Now });
+
+            Feedback(agvPlc, client, "KH-001", 4);
+
+            Assert.Empty(Tasks());
+            byte[] batch = coater.Memory.Read("DB2000", 0, 110);
+            Assert.Equal("LOT1", Encoding.ASCII.GetString(batch, 2, batch[1]).TrimEnd('\0'));
+        }
+
         [Theory]
         [InlineData("正极1号AGV", "127.0.7.2", "正极1号涂布机", "127.0.7.3", "D", 100, 18050, 0, 18000)]
         [InlineData("负极1号AGV", "127.0.7.6", "负极1号辊压机", "127.0.7.7", "W", 1700, 150, 1600, 100)]

@@ -658,7 +658,7 @@ namespace TORVOBEX.SchedulerExecute.AGV
                                         // The write goes to whichever controller client owns the
                                         // device with this destination code, not to the client
                                         // passed in.
-                                        var resultTBSB_Batchno = WCSService.Clients.Find(p => p.MyDevices.Exists(p => p.DeviceCode == agvTask.agv_toaddress)).WriteValue(ConveyorLineInfoDBName.TBSB_BatchNo_W.ToString(), agvTask.agv_toaddress, data);
+                                        var resultTBSB_Batchno = WCSService.Clients.Find(p => p.MyDevices.Exists(p => p.DeviceCode == agvTask.agv_toaddress)).WriteValue(ConveyorLineInfoDBName.TBSB_BatchNo_W.ToString(), agvTask.agv_toaddress, new string(data));
                                         WriteLog.Info("W_TBSB_BatchNo").Write("W_TBSB_BatchNo" + agvTask.agv_tasknum + "\t" + agvTask.agv_toaddress + "\t" + batchno + DateTime.Now.ToString(), "W_TBSB_BatchNo");
                                     }
                                     else if(agvTask.agv_toaddress.Contains("GYSB"))
