@@ -28,15 +28,15 @@ namespace TORVOBEX.Tests
 
         // count, ready, code: "db|value" of the int, bool and string items; hand: where the int
         // item's value 258 lies in the stand-in ("area offset hex"). CIP string items are
-        // "tag.index" by the code's design. 5011 reads every item by name and equipment from D1960
-        // (a fixed address in its ReadValue), so its items lie there. By name alone PLCClient
-        // dispatches only Siemens and Omron FINS.
+        // "tag.index" by the code's design. By name alone PLCClient dispatches only Siemens and
+        // Omron FINS.
         [Theory]
         [InlineData("SiemensPLCClient", "127.0.3.2:102", "DB1002|10", "DB1002|20.3", "DB1002|32", "DB1002 10 0102", true)]
         [InlineData("OmronPLCClient", "127.0.3.3:9600", "D100|0", "D101|3", "D110|0", "D 200 0102", true)]
         [InlineData("OmronCIPPLCClient", "127.0.3.4:44818", "Count|", "Ready|", "Code.0|", "COUNT 0 0201", false)]
         [InlineData("MecselPLCClient", "127.0.3.5:5001", "D100|0", "M10|0", "D110|0", "D 200 0201", false)]
-        [InlineData("MecselPLCClient5011", "127.0.3.6:5011", "D1960|0", "D1960|0", "D1960|0", "D 3920 0201", false)]
+        [InlineData("MecselPLCClient5011", "127.0.3.6:5011", "D100|0", "M10|0", "D110|0", "D 200 0201", false)]
+        [InlineData("MecselPLCClient5002", "127.0.3.10:5002", "D100|0", "M10|0", "D110|0", "D 200 0201", false)]
         [InlineData("DeltaPLCClient", "127.0.3.7:502", "D100|0", "D101|3", "D110|0", "D 200 0201", false)]
         public void ConnectedClientReadsAndWritesIntBoolAndStringItems(string type, string endPoint, string count, string ready, string code, string hand, bool byName)
         {

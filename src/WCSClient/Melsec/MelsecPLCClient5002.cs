@@ -218,7 +218,7 @@ namespace TORVOBEX.WCSClient.Melsec
                     // The same -1 is returned as for a failed read.
                     return -1;
                 }
-                string adress = "D1960";
+                string adress = item.ItemAddress;
                 string type = item.ItemDataType;
 
                 try

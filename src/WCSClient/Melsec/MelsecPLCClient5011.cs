@@ -227,9 +227,7 @@ namespace TORVOBEX.WCSClient.Melsec
                     // Callers cannot tell these two cases apart.
                     return -1;
                 }
-                // The read address here is fixed and does not come from the item. Only the data
-                // type is taken from the matched item.
-                string address = "D1960";
+                string address = itemAddress.ItemAddress;
                 string type = itemAddress.ItemDataType;
 
                 try
