@@ -87,15 +87,6 @@ namespace TORVOBEX
             {
                 EquipmentExecutor.F_FQSB_UpTask();
             }
-            // 清洗机上料
-            lock (Zrequest)
-            {
-                EquipmentExecutor.Z_QXSB_UpTask();
-            }
-            lock (Frequest)
-            {
-                EquipmentExecutor.F_QXSB_UpTask();
-            }
             //堆垛机的货空的任务
             EquipmentExecutor.Z_HKSB_UpTask();
 
@@ -138,6 +129,15 @@ namespace TORVOBEX
             EquipmentExecutor.JROutBind();
             // 盖膜换空的任务
             EquipmentExecutor.GMHKSB_UpTask();
+            // 清洗机上料: last, since a cleaner asking for a roll while the store is busy throws
+            lock (Zrequest)
+            {
+                EquipmentExecutor.Z_QXSB_UpTask();
+            }
+            lock (Frequest)
+            {
+                EquipmentExecutor.F_QXSB_UpTask();
+            }
             // Steps run strictly in the order written; an exception in one skips all later steps.
             return "";
         }

@@ -430,9 +430,9 @@ namespace TORVOBEX.Jobs
                                             // execution system before the task is saved, so a task
                                             // is stored only when the request returned Code ≤ 0.
                                             MESback backmes = MESAPIInvoke.OutNeedStosk(dt_Agvtask.agv_tasknum, task_Devid, 4, mid, "", dt_Agvtask.agv_toaddress);
-                                            if (backmes.Code > 0)
+                                            if (backmes == null || backmes.Code > 0)
                                             {
-                                                WriteLog.Info("格林晟卷绕上料").Write(JRSB + "要料失败" + backmes.Message + "\t" + DateTime.Now.ToString(), "格林晟卷绕上料");
+                                                WriteLog.Info("格林晟卷绕上料").Write(JRSB + "要料失败" + backmes?.Message + "\t" + DateTime.Now.ToString(), "格林晟卷绕上料");
                                                 // A failed request ends the whole machine loop, and
                                                 // the later ports of this machine are skipped as
                                                 // well.
@@ -479,9 +479,9 @@ namespace TORVOBEX.Jobs
                                         {
                                             List<string> task_Devid = new List<string>() { "FJXL-FBT001", "FJXL-FBT002" };
                                             MESback backmes = MESAPIInvoke.OutNeedStosk(dt_Agvtask.agv_tasknum, task_Devid, 4, mid, "", dt_Agvtask.agv_toaddress);
-                                            if (backmes.Code > 0)
+                                            if (backmes == null || backmes.Code > 0)
                                             {
-                                                WriteLog.Info("格林晟卷绕上料").Write(JRSB + "要料失败" + backmes.Message + "\t" + DateTime.Now.ToString(), "格林晟卷绕上料");
+                                                WriteLog.Info("格林晟卷绕上料").Write(JRSB + "要料失败" + backmes?.Message + "\t" + DateTime.Now.ToString(), "格林晟卷绕上料");
                                                 break;
                                             }
                                             dt_AgvTaskRepository.Add(dt_Agvtask, isSaveChanges: true);
@@ -523,9 +523,9 @@ namespace TORVOBEX.Jobs
                                         {
                                             List<string> task_Devid = new List<string>() { "FJXL-FBT001", "FJXL-FBT002" };
                                             MESback backmes = MESAPIInvoke.OutNeedStosk(dt_Agvtask.agv_tasknum, task_Devid, 4, mid, "", dt_Agvtask.agv_toaddress);
-                                            if (backmes.Code > 0)
+                                            if (backmes == null || backmes.Code > 0)
                                             {
-                                                WriteLog.Info("格林晟卷绕上料").Write(JRSB + "要料失败" + backmes.Message + "\t" + DateTime.Now.ToString(), "格林晟卷绕上料");
+                                                WriteLog.Info("格林晟卷绕上料").Write(JRSB + "要料失败" + backmes?.Message + "\t" + DateTime.Now.ToString(), "格林晟卷绕上料");
                                                 break;
                                             }
                                             dt_AgvTaskRepository.Add(dt_Agvtask, isSaveChanges: true);
@@ -567,9 +567,9 @@ namespace TORVOBEX.Jobs
                                         {
                                             List<string> task_Devid = new List<string>() { "FJXL-FBT001", "FJXL-FBT002" };
                                             MESback backmes = MESAPIInvoke.OutNeedStosk(dt_Agvtask.agv_tasknum, task_Devid, 4, mid, "", dt_Agvtask.agv_toaddress);
-                                            if (backmes.Code > 0)
+                                            if (backmes == null || backmes.Code > 0)
                                             {
-                                                WriteLog.Info("格林晟卷绕上料").Write(JRSB + "要料失败" + backmes.Message + "\t" + DateTime.Now.ToString(), "格林晟卷绕上料");
+                                                WriteLog.Info("格林晟卷绕上料").Write(JRSB + "要料失败" + backmes?.Message + "\t" + DateTime.Now.ToString(), "格林晟卷绕上料");
                                                 break;
                                             }
                                             dt_AgvTaskRepository.Add(dt_Agvtask, isSaveChanges: true);

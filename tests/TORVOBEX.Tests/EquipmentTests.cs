@@ -25,9 +25,12 @@ namespace TORVOBEX.Tests
         /// In-test MES on this developer's loopback range: every call is answered with Code 0 and
         /// material M1, which is what the unload steps and the winder step need to go on.
         /// </summary>
-        private static readonly string MesUrl = StartMes("http://127.0.6.1:18006/");
+        private static readonly string MesUrl = StartMes("http://127.0.6.1:18006/", "{\"Code\":0,\"Message\":\"ok\",\"MaterialType\":\"M1\"}");
 
-        private static string StartMes(string url)
+        /// <summary>In-test MES that refuses every call.</summary>
+        private static readonly string RefusingMesUrl = StartMes("http://127.0.6.1:18007/", "{\"Code\":1,\"Message\":\"refused\"}");
+
+        private static string StartMes(string url, string answer)
         {
             var listener = new HttpListener();
             listener.Prefixes.Add(url);
@@ -37,7 +40,7 @@ namespace TORVOBEX.Tests
                 while (true)
                 {
                     HttpListenerContext call = listener.GetContext();
-                    call.Response.OutputStream.Write(Encoding.UTF8.GetBytes("{\"Code\":0,\"Message\":\"ok\",\"MaterialType\":\"M1\"}"));
+                    call.Response.OutputStream.Write(Encoding.UTF8.GetBytes(answer));
                     call.Response.Close();
                 }
             });
@@ -238,6 +241,20 @@ namespace TORVOBEX.Tests
         }
 
         [Fact]
+        public void AStepThatAsksTheMesMakesNoTaskAndReservesNothingWhenTheMesRefuses()
+        {
+            using var p = new Plant(RefusingMesUrl);
+            p.Plc("负极1号AGV", "", "", ("Position", "FJXL-ZZLJ001", 1));
+            p.Route("FJXL-KPHLX001", "FJXL-ZZLJ001");
+            p.Loc("FJSL-ZZLJ001", "None", "FJXL-ZZLJ001");
+
+            EquipmentExecutor.ZF_XJJK_DownTask();
+
+            Assert.Empty(p.Tasks());
+            p.HasStates("FJXL-ZZLJ001=None");
+        }
+
+        [Fact]
         public void LogisticsLineTakesTheNextFreeRackRowOnlyWhenOneIsFree()
         {
             using var p = new Plant();
@@ -319,6 +336,24 @@ namespace TORVOBEX.Tests
             Assert.Equal("M1", p.AgvTasks().Single().agv_materielid);
         }
 
+        [Fact]
+        public void EquiJobUnloadsAMachineWhileACleanerAsksForARollItsRackDoesNotHold()
+        {
+            using var p = new Plant();
+            const string Z = "ZJSL-QXSB001", F = "FJSL-TBSB001";
+            p.Plc("正极清洗机", Z, "ZJXL-QXSB001", ("Requttosto", Z, true), ("Task_CompleteSignal", Z, true), ("MaterialType", Z, "M2"), ("Batch", Z, "B2"));
+            p.Plc("正极1号AGV", "", "", ("JKGRequst", "ZJXL-JJK001", false), ("LocationState", "ZJSL-QXHCJ001", 2));
+            p.Feeds("ZJSL-QXHCJ001", Z, "Null");
+            p.Plc("负极1号涂布机", F, "FJXL-TBSB001", ("SBsfkxwl", F, true), ("SBlwlh", F, "W1"));
+            p.Plc("负极1号AGV", "", "", ("huowei", "FJSL-GYHCJ001", 1));
+            p.Unloads("FJXL-TBSB001", "FJSL-GYHCJ001", "Null");
+
+            // The cleaner's feed step throws on the rack with no stock row, as it always has.
+            Assert.ThrowsAny<Exception>(() => new EquiJob().Run(null));
+
+            p.HasTasks("FJXL-TBSB001>FJSL-GYHCJ001 Create");
+        }
+
         /// <summary>
         /// The program on a fresh database with stand-in Siemens PLCs, each given its own address
         /// in 127.0.6.0/24 and joined to WCSService.Clients as the service joins them.
@@ -326,11 +361,12 @@ namespace TORVOBEX.Tests
         private sealed class Plant : IDisposable
         {
             private static int _lastIp = 1;
-            private readonly WcsHost _host = new WcsHost(MesUrl);
+            private readonly WcsHost _host;
             private readonly Dictionary<(string, string, string), (PlcServer Plc, int Offset)> _signals = new Dictionary<(string, string, string), (PlcServer, int)>();
 
-            public Plant()
+            public Plant(string mesUrl = null)
             {
+                _host = new WcsHost(mesUrl ?? MesUrl);
                 WCSService.Clients = new List<PLCClient>();
             }
 

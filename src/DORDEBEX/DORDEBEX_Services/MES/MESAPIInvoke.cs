@@ -17,11 +17,11 @@ namespace DORDEBEX_Services
         private static readonly HttpClient _client = new HttpClient { Timeout = TimeSpan.FromSeconds(10) };
 
         /// <summary>
-        /// 出库需求：kind 1 正极，2 负极，3 空托盘/烘箱，4 卷绕
+        /// 出库需求：kind 1 正极，2 负极，3 空托盘/烘箱，4 卷绕；MES 不通过时为 null
         /// </summary>
         public static MESback OutNeedStosk(string taskNum, List<string> areas, int kind, string materialType, string process, string target)
         {
-            return Post("OutNeedStosk", new { TaskNum = taskNum, Areas = areas, Kind = kind, MaterialType = materialType, Process = process, Target = target });
+            return Accepted(Post("OutNeedStosk", new { TaskNum = taskNum, Areas = areas, Kind = kind, MaterialType = materialType, Process = process, Target = target }));
         }
 
         /// <summary>
@@ -57,11 +57,11 @@ namespace DORDEBEX_Services
         }
 
         /// <summary>
-        /// 预任务申请
+        /// 预任务申请；MES 不通过时为 null
         /// </summary>
         public static MESback PreTask(MESStationType stationType)
         {
-            return Post("PreTask", new { StationType = stationType.ToString() });
+            return Accepted(Post("PreTask", new { StationType = stationType.ToString() }));
         }
 
         /// <summary>
@@ -71,6 +71,8 @@ namespace DORDEBEX_Services
         {
             WriteLog.Info("MES接口").Write($"接口:{interfaceName}\t{info}\t设备:{devid}\t结果:{code}\t{message}", interfaceName);
         }
+
+        private static MESback Accepted(MESback back) => back.Code == 0 ? back : null;
 
         private static MESback Post(string method, object body)
         {
