@@ -26,10 +26,10 @@ namespace TORVOBEX.Tests
         // and feedback words in DB1001, station flags in DB1003.
         private static readonly (string, string, string, string)[] AgvItems =
         {
-            ("TaskTarget", "DB1000.2", "string", Agv), ("IsRequest", "DB1001.0", "int", Agv), ("IsTestRequest", "DB1001.2", "int", Agv),
+            ("TaskTarget", "DB1000.0", "string", Agv), ("IsRequest", "DB1001.0", "int", Agv), ("IsTestRequest", "DB1001.2", "int", Agv),
             ("IsTaskComplete", "DB1001.4", "int", Agv), ("IsStop", "DB1001.6", "int", Agv), ("ReadUpdateAGVTask", "DB1001.8", "int", Agv),
             ("FeedBackAGV_DataOver", "DB1001.10", "int", Agv), ("FeedBackAGV_ReportAck", "DB1001.12", "int", Agv),
-            ("FeedBackAGV_TaskState", "DB1001.14", "int", Agv), ("FeedBackAGV_TaskNum", "DB1001.18", "string", Agv),
+            ("FeedBackAGV_TaskState", "DB1001.14", "int", Agv), ("FeedBackAGV_TaskNum", "DB1001.16", "string", Agv),
             ("OnStation", "DB1003.0", "int", From), ("NGStation", "DB1003.2", "int", From), ("OnStation", "DB1003.4", "int", To), ("NGStation", "DB1003.6", "int", To),
         };
 
@@ -179,6 +179,8 @@ namespace TORVOBEX.Tests
             SetWord(agv, "DB1002", agvIn + 24, 7);
             agv.Memory.WriteBit("DB1002", agvIn + 92, 3, true);
             agv.Memory.Write("DB1002", agvIn + 94, new byte[] { 0x21, 0x22 });
+            agv.Memory.Write("DB1002", agvIn + 2, S7String("PAL01", 20));
+            agv.Memory.Write("DB1002", agvIn + 26, S7String("OWN1", 30));
             SetWord(plc, area, machineOut * 2, 1);
             SetWord(plc, area, (machineOut + 12) * 2, 9);
             SetWord(plc, area, (machineOut + 46) * 2, 0x0008);
@@ -190,10 +192,12 @@ namespace TORVOBEX.Tests
             job();
 
             Assert.Equal((1, 7, 0x0008, 0x2221), (Word(plc, area, machineIn * 2), Word(plc, area, (machineIn + 12) * 2), Word(plc, area, (machineIn + 46) * 2), Word(plc, area, (machineIn + 47) * 2)));
+            string Text(int word, int words) => Encoding.ASCII.GetString(plc.Memory.Read(area, word * 2, words * 2)).TrimEnd('\0');
+            Assert.Equal(("PAL01", "OWN1"), (Text(machineIn + 1, 10), Text(machineIn + 13, 15)));
             Assert.True(agv.Memory.ReadBit("DB1002", agvOut, 0));
             Assert.Equal(9, Word(agv, "DB1002", agvOut + 24));
             Assert.True(agv.Memory.ReadBit("DB1002", agvOut + 92, 3));
-            Assert.Equal(new byte[] { 0x32, 0x31, 0, 0, 0, 0, 1, 0, 0, 0, 0, 0, 0 }, agv.Memory.Read("DB1002", agvOut + 94, 13));
+            Assert.Equal(new byte[] { 0x32, 0x31, 0, 0, 0, 0, 1, 0, 20, 5, 0x50, 0x41, 0x4C }, agv.Memory.Read("DB1002", agvOut + 94, 13));
         }
 
         [Fact]
@@ -202,7 +206,13 @@ namespace TORVOBEX.Tests
             using var host = new WcsHost();
             var agv = host.StartPlc("127.0.7.4:102");
             var oven = host.StartPlc("127.0.7.5:5001");
-            Connect(host, ("负极2号AGV", "SiemensPLCClient", "127.0.7.4", "TORVOBEX.AGVJob", Machine("负极2号AGV")), ("负极3号烘烤机", "MecselPLCClient", "127.0.7.5", "TORVOBEX.EquiJob", Machine("负极3号烘烤机")));
+            var positiveAgv = host.StartPlc("127.0.7.9:102");
+            var positiveOvens = new[] { host.StartPlc("127.0.7.10:5001"), host.StartPlc("127.0.7.11:5001") };
+            Connect(host, ("负极2号AGV", "SiemensPLCClient", "127.0.7.4", "TORVOBEX.AGVJob", Machine("负极2号AGV")), ("负极3号烘烤机", "MecselPLCClient", "127.0.7.5", "TORVOBEX.EquiJob", Machine("负极3号烘烤机")),
+                ("正极2号AGV", "SiemensPLCClient", "127.0.7.9", "TORVOBEX.AGVJob", Machine("正极2号AGV")), ("正极1号烘烤机", "MecselPLCClient", "127.0.7.10", "TORVOBEX.EquiJob", Machine("正极1号烘烤机")),
+                ("正极3号烘烤机", "MecselPLCClient", "127.0.7.11", "TORVOBEX.EquiJob", Machine("正极3号烘烤机")));
+            // YE = 1 and YF = 0 on an oven of each group.
+            Array.ForEach(positiveOvens.Append(oven).ToArray(), o => o.Memory.WriteBit("Y", 1, 6, true));
             // Oven YC, D1960 and D1950; the AGV's answer bytes for the oven's first exchange.
             oven.Memory.WriteBit("Y", 1, 4, true);
             oven.Memory.Write("D", 3920, new byte[] { 3, 0 });
@@ -216,6 +226,10 @@ namespace TORVOBEX.Tests
             Assert.Equal(new byte[] { 3, 0, 0, 4 }, agv.Memory.Read("DB1002", 4894, 4));
             Assert.Equal(new byte[] { 6, 0 }, oven.Memory.Read("D", 3910, 2));
             Assert.True(oven.Memory.ReadBit("M", 86, 3));
+            // YE and YF reach bits .6 and .7 of the group's transfer byte: 正极1号 at 3493 and
+            // 正极3号 at 293 on 正极2号AGV, 负极3号 at 5093 on 负极2号AGV.
+            (bool, bool) Transfer(PlcServer to, int at) => (to.Memory.ReadBit("DB1002", at, 6), to.Memory.ReadBit("DB1002", at, 7));
+            Assert.Equal(new[] { (true, false), (true, false), (true, false) }, new[] { Transfer(positiveAgv, 3493), Transfer(positiveAgv, 293), Transfer(agv, 5093) });
         }
 
         // ---- helpers ----
@@ -246,13 +260,15 @@ namespace TORVOBEX.Tests
         /// </summary>
         private static void Feedback(PlcServer plc, WCSClient.PLCClient client, string taskNum, int stage)
         {
-            byte[] text = Encoding.ASCII.GetBytes(taskNum);
-            plc.Memory.Write("DB1001", 16, new byte[] { 30, (byte)text.Length }.Concat(text).ToArray());
+            plc.Memory.Write("DB1001", 16, S7String(taskNum, 30));
             SetWord(plc, "DB1001", 14, stage);
             SetWord(plc, "DB1001", 10, 0);
             SetWord(plc, "DB1001", 8, 1);
             AGVSchedulerExecute.UpdateState(client);
         }
+
+        /// <summary>An S7 String[max]: max, length, the text.</summary>
+        private static byte[] S7String(string text, byte max) => new byte[] { max, (byte)text.Length }.Concat(Encoding.ASCII.GetBytes(text)).ToArray();
 
         private static WCSClient.PLCClient StartAgv(WcsHost host, out PlcServer plc)
         {

@@ -384,7 +384,7 @@ namespace TORVOBEX.Tests
                 {
                     (string item, string num, object value) = signals[i];
                     string type = value is bool ? "bool" : value is int ? "int" : "string";
-                    string place = type == "bool" ? i * 64 + ".0" : type == "int" ? (i * 64).ToString() : (i * 64 + 2).ToString();
+                    string place = type == "bool" ? i * 64 + ".0" : (i * 64).ToString();
                     Add(new dt_plcinfodetail { plcdetail_headid = head.plcinfo_id, plcdetail_name = item, plcdetail_db = "DB1", plcdetail_value = place, plcdetail_valtype = type, plcdetail_number = num, plcdetail_remark = item });
                     _signals[(name, item, num)] = (plc, i * 64);
                     Set(name, item, num, value);

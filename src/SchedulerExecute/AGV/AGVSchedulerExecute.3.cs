@@ -119,8 +119,8 @@ namespace TORVOBEX.SchedulerExecute.AGV
 
                 FuhongkaoiClienttwo.SiemensPLCClient.SiemensS7NetClient.Write("DB1002." + (SiangongkaocaozuomoshiOne + leixingint).ToString(), (bool)YCStr.Content);
                 FuhongkaoiClienttwo.SiemensPLCClient.SiemensS7NetClient.Write("DB1002." + (SiangongkaocaozuomoshiTwo + leixingint).ToString(), (bool)YDStr.Content);
-                FuhongkaoiClienttwo.SiemensPLCClient.SiemensS7NetClient.Write("DB1002." + (SiangongkaochuanxlOne + leixingint).ToString(), (bool)YEStr.Content);
-                FuhongkaoiClienttwo.SiemensPLCClient.SiemensS7NetClient.Write("DB1002." + (SiangongkaochuanxlTwo + leixingint).ToString(), (bool)YFStr.Content);
+                YanghongkaoiClienttwo.SiemensPLCClient.SiemensS7NetClient.Write("DB1002." + (SiangongkaochuanxlOne + leixingint).ToString(), (bool)YEStr.Content);
+                YanghongkaoiClienttwo.SiemensPLCClient.SiemensS7NetClient.Write("DB1002." + (SiangongkaochuanxlTwo + leixingint).ToString(), (bool)YFStr.Content);
 
                 // The values copied in the rest of this oven's exchange are read and written only
                 // when D1960 can be read. The offset increment at the end of this block also runs
@@ -246,9 +246,7 @@ namespace TORVOBEX.SchedulerExecute.AGV
             double SifangkaocaozuomoshiOne = 4893.6;
             double SifangkaocaozuomoshiTwo = 4893.7;
             double SifangkaochuanxlOne = 5093.6;
-            // Both transfer bits use the same address 5093.6, so the YF value written second
-            // overwrites the YE value in that bit.
-            double SifangkaochuanxlTwo = 5093.6;
+            double SifangkaochuanxlTwo = 5093.7;
             double SifangkaoAdj = 4894;
             double SifangkaoAdr = 4895;
             double SifangkaoAnr = 4896;
@@ -395,8 +393,7 @@ namespace TORVOBEX.SchedulerExecute.AGV
             double SizhengkaocaozuomoshiOne = 1693.6;
             double SizhengkaocaozuomoshiTwo = 1693.7;
             double SizhengkaochuanxlOne = 293.6;
-            // Both transfer bits share address 293.6, so the YF value overwrites the YE value.
-            double SizhengkaochuanxlTwo = 293.6;
+            double SizhengkaochuanxlTwo = 293.7;
             double SizhengkaoAdj = 1694;
             double SizhengkaoAdr = 1695;
             double SizhengkaoAnr = 1696;

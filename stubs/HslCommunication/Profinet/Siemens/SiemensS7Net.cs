@@ -15,7 +15,8 @@ namespace HslCommunication.Profinet.Siemens
     /// <summary>
     /// Siemens S7 client on a stand-in PLC. Addresses: "DB1002.192" (data block DB1002, byte 192),
     /// "DB1002.192.3" (bit 3 of that byte), "M10", "M10.3", "I0.1", "Q2.0". Words are big-endian.
-    /// A string is an S7 string: [max length][length][bytes], its header 2 bytes before its text.
+    /// A string is an S7 string: [max length][length][bytes], its header at its address and its text
+    /// 2 bytes later.
     /// </summary>
     public class SiemensS7Net : DeviceNet
     {
@@ -43,13 +44,8 @@ namespace HslCommunication.Profinet.Siemens
         public OperateResult<byte[]> Read(S7AddressData[] items) => device.Try(() =>
             items.SelectMany(item => device.ReadBytes(item.Area, item.AddressStart / 8, item.Length)).ToArray());
 
-        /// <summary>Reads the text of the S7 string whose header is the 2 bytes before address.</summary>
-        public OperateResult<string> ReadString(string address) => device.Try(() =>
-        {
-            Location a = device.ByteLocation(address);
-            byte[] header = device.ReadBytes(a.Area, a.Offset - 2, 2);
-            return Device.Decode(device.ReadBytes(a.Area, a.Offset, header[1]));
-        });
+        /// <summary>Reads the text of the S7 string whose header is at address.</summary>
+        public OperateResult<string> ReadString(string address) => ReadString(address, 0);
 
         /// <summary>Length 0: reads the S7 string whose header is at address. Otherwise reads length bytes of text.</summary>
         public OperateResult<string> ReadString(string address, ushort length) => device.Try(() =>
