@@ -159,7 +159,7 @@ namespace TORVOBEX.Tests
             Feedback(agvPlc, client, "KH-001", 4);
 
             Assert.Empty(Tasks());
-            byte[] batch = coater.Memory.Read("DB2000", 0, 110);
+            byte[] batch = coater.Memory.Read("DB2000", 2, 110);
             Assert.Equal("LOT1", Encoding.ASCII.GetString(batch, 2, batch[1]).TrimEnd('\0'));
         }
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using DORDEBEX_Common.CutomerModel;
 using DORDEBEX_Core.EFDbContext;
@@ -220,7 +221,7 @@ namespace TORVOBEX.Tests
         }
 
         [Fact]
-        public void DeleteAGVTaskState_RefusesWithoutItsPlcOrWhenTheAgvReadsBackAnotherId()
+        public async Task DeleteAGVTaskState_CancelsThroughTheAgvHandshakeOrRefusesWithoutItsPlc()
         {
             using var rig = new Rig();
             rig.Host.Add(Location("ZJSL-TBHCJ001", "ZJSL", "TBHCJ", "InStock"), Location("ZJSL-GYHCJ001", "ZJSL", "GYHCJ", "InStock"),
@@ -229,17 +230,27 @@ namespace TORVOBEX.Tests
                 new bill_group_stock { BarCode = "P1" });
             PlcServer agv = rig.Plc("正极1号AGV", Z1, ("task_Id", "AGV", "string"), ("taskInteractiveW", "AGV", "int"), ("taskInteractiveR", "AGV", "int"));
             rig.Connect();
+            // The AGV's side of the handshake: R follows W (2 -> 1, then 0 -> 0).
+            using var stop = new CancellationTokenSource();
+            Task vehicle = Task.Run(() =>
+            {
+                while (!stop.IsCancellationRequested)
+                {
+                    SetWord(agv, 2, Word(agv, 1) == 2 ? (ushort)1 : Word(agv, 1) == 0 ? (ushort)0 : Word(agv, 2));
+                    Thread.Sleep(100);
+                }
+            });
 
             Assert.Equal((1, "取消任务失败"), Result(rig.Host.Post<ResultMaterstateUp>("/api/MES/DeleteAGVTaskState", new MEStockMaterBindRequest { TaskID = "KH-2" })));
-            // A Siemens string item is written with its header 2 bytes before the item and read
-            // with its header at the item, so the id read back differs and no handshake starts.
-            Assert.Equal((1, "取消任务失败"), Result(rig.Host.Post<ResultMaterstateUp>("/api/MES/DeleteAGVTaskState", new MEStockMaterBindRequest { TaskID = "KH-1" })));
+            Assert.Equal(0, rig.Host.Post<ResultMaterstateUp>("/api/MES/DeleteAGVTaskState", new MEStockMaterBindRequest { TaskID = "KH-1" }).Code);
+            stop.Cancel();
+            await vehicle;
 
-            Assert.Equal(("KH-1", 0), (Text(agv, 0), Word(agv, 1)));
-            Assert.All(Rows<base_ware_location>(), l => Assert.Equal("InStock", l.location_state));
-            Assert.Single(Rows<bill_group_stock>());
-            Assert.Equal(new[] { "KH-1", "KH-2" }, Rows<dt_agvtask>().Select(t => t.agv_tasknum).OrderBy(t => t));
-            Assert.Empty(Rows<dt_agvtask_hty>());
+            Assert.Equal("KH-1", Text(agv, 0));
+            Assert.All(Rows<base_ware_location>(), l => Assert.Equal("NoStock", l.location_state));
+            Assert.Empty(Rows<bill_group_stock>());
+            Assert.Equal("KH-2", Rows<dt_agvtask>().Single().agv_tasknum);
+            Assert.Equal(("KH-1", "Delete"), Rows<dt_agvtask_hty>().Select(h => (h.agv_tasknum, h.agv_operatetype)).Single());
         }
 
         [Fact]
@@ -325,7 +336,7 @@ namespace TORVOBEX.Tests
             return db.Set<T>().ToList();
         }
 
-        // Item i of a stand-in PLC sits at DB2000 byte 40 * i + 2 (a string's header in the 2 bytes before).
+        // Item i of a stand-in PLC sits at DB2000 byte 40 * i + 2 (a string's header there, its text 2 bytes later).
         private static int Offset(int item) => 40 * item + 2;
 
         private static ushort Word(PlcServer plc, int item) => (ushort)(plc.Memory.Read("DB2000", Offset(item), 2)[0] << 8 | plc.Memory.Read("DB2000", Offset(item), 2)[1]);
@@ -335,7 +346,7 @@ namespace TORVOBEX.Tests
         private static void SetBit(PlcServer plc, int item, bool value) => plc.Memory.WriteBit("DB2000", Offset(item), 0, value);
 
         private static string Text(PlcServer plc, int item) =>
-            System.Text.Encoding.ASCII.GetString(plc.Memory.Read("DB2000", Offset(item), plc.Memory.Read("DB2000", Offset(item) - 1, 1)[0]));
+            System.Text.Encoding.ASCII.GetString(plc.Memory.Read("DB2000", Offset(item) + 2, plc.Memory.Read("DB2000", Offset(item) + 1, 1)[0]));
 
         /// <summary>
         /// The program on a fresh database, the MES stand-in on 127.0.5.1 (its token fetched as

@@ -27,24 +27,23 @@ namespace TORVOBEX.Tests
         }
 
         // count, ready, code: "db|value" of the int, bool and string items; hand: where the int
-        // item's value 258 lies in the stand-in ("area offset hex"); codeRead: where a string
-        // written to code is read back, if not at code (Siemens writes a string's header 2 bytes
-        // before its item and reads it at the item). CIP string items are "tag.index" by the
-        // code's design. By name alone PLCClient dispatches only Siemens and Omron FINS.
+        // item's value 258 lies in the stand-in ("area offset hex"). CIP string items are
+        // "tag.index" by the code's design. By name alone PLCClient dispatches only Siemens and
+        // Omron FINS.
         [Theory]
-        [InlineData("SiemensPLCClient", "127.0.3.2:102", "DB1002|10", "DB1002|20.3", "DB1002|32", "DB1002 10 0102", true, "DB1002|30")]
+        [InlineData("SiemensPLCClient", "127.0.3.2:102", "DB1002|10", "DB1002|20.3", "DB1002|32", "DB1002 10 0102", true)]
         [InlineData("OmronPLCClient", "127.0.3.3:9600", "D100|0", "D101|3", "D110|0", "D 200 0102", true)]
         [InlineData("OmronCIPPLCClient", "127.0.3.4:44818", "Count|", "Ready|", "Code.0|", "COUNT 0 0201", false)]
         [InlineData("MecselPLCClient", "127.0.3.5:5001", "D100|0", "M10|0", "D110|0", "D 200 0201", false)]
         [InlineData("MecselPLCClient5011", "127.0.3.6:5011", "D100|0", "M10|0", "D110|0", "D 200 0201", false)]
         [InlineData("MecselPLCClient5002", "127.0.3.10:5002", "D100|0", "M10|0", "D110|0", "D 200 0201", false)]
         [InlineData("DeltaPLCClient", "127.0.3.7:502", "D100|0", "D101|3", "D110|0", "D 200 0201", false)]
-        public void ConnectedClientReadsAndWritesIntBoolAndStringItems(string type, string endPoint, string count, string ready, string code, string hand, bool byName, string codeRead = null)
+        public void ConnectedClientReadsAndWritesIntBoolAndStringItems(string type, string endPoint, string count, string ready, string code, string hand, bool byName)
         {
             using var host = new WcsHost();
             var plcServer = host.StartPlc(endPoint);
             string Item(string name, string address, string valtype) => name + " " + address.Replace('|', ' ') + " " + valtype;
-            AddPlc(host, type, "PLC", endPoint.Split(':')[0], Item("Count", count, "int"), Item("Ready", ready, "bool"), Item("Code", code, "string"), Item("CodeRead", codeRead ?? code, "string"));
+            AddPlc(host, type, "PLC", endPoint.Split(':')[0], Item("Count", count, "int"), Item("Ready", ready, "bool"), Item("Code", code, "string"));
             Assert.True(host.Post<WebResponseContent>("/api/WCS/ConnectServer").Status);
             var plc = WCSService.Clients.Single();
 
@@ -56,13 +55,13 @@ namespace TORVOBEX.Tests
             Assert.True(plc.WriteValue("Ready", "E1", true));
             Assert.Equal(true, plc.ReadValue("Ready", "E1"));
             Assert.True(plc.WriteValue("Code", "E1", "A12"));
-            Assert.Equal("A12", plc.ReadValue("CodeRead", "E1"));
+            Assert.Equal("A12", plc.ReadValue("Code", "E1"));
             if (byName)
             {
                 Assert.True(plc.WriteValue("Ready", false));
                 Assert.Equal(false, plc.ReadValue("Ready", "E1"));
                 Assert.True(plc.WriteValue("Code", "B34"));
-                Assert.Equal("B34", plc.ReadValue("CodeRead"));
+                Assert.Equal("B34", plc.ReadValue("Code"));
                 Assert.Equal(6, Convert.ToInt32(plc.ReadValue("Count")));
             }
         }

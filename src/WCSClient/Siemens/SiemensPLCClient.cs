@@ -763,12 +763,9 @@ namespace TORVOBEX.WCSClient.Siemens
                     case "string":
                         string[] StringAdress = adress.Split('.');
 
-                        // For "string" the configured address is shifted back 2 bytes before
-                        // writing. The written value then begins 2 bytes earlier than the address
-                        // that Read uses, so Read and Write keep different address rules for the
-                        // same item. The address must be "block.offset" with a numeric second
-                        // part, or the parse throws and the throw is logged.
-                        result = SiemensS7NetClient.Write(StringAdress[0] + "." + (Convert.ToInt32(StringAdress[1]) - 2).ToString(), value.ToString());
+                        // The address must be "block.offset" with a numeric second part, or the
+                        // parse throws and the throw is logged.
+                        result = SiemensS7NetClient.Write(StringAdress[0] + "." + (Convert.ToInt32(StringAdress[1])).ToString(), value.ToString());
                         break;
                     case "bool":
 
@@ -807,9 +804,7 @@ namespace TORVOBEX.WCSClient.Siemens
                     case "string":
                         string[] StringAdress = adress.Split('.');
 
-                        // Unlike Write, the barcode path writes a string at the configured offset
-                        // unchanged. Keep WriteBarcode and Write apart when changing either offset
-                        // rule.
+                        // Like Write, the barcode path writes a string at the configured offset.
                         result = SiemensS7NetClient.Write(StringAdress[0] + "." + (Convert.ToInt32(StringAdress[1])).ToString(), value.ToString());
                         break;
                     case "bool":
