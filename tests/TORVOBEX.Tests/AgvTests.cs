@@ -232,6 +232,35 @@ namespace TORVOBEX.Tests
             Assert.Equal(new[] { (true, false), (true, false), (true, false) }, new[] { Transfer(positiveAgv, 3493), Transfer(positiveAgv, 293), Transfer(agv, 5093) });
         }
 
+        [Fact]
+        public void ToMesggeThreeJob_AnOfflineOvenKeepsTheNextOvensSlot()
+        {
+            // In each group the first oven goes offline and the second reports D1960 = 3, which
+            // belongs at the second oven's slot, 400 bytes on.
+            using var host = new WcsHost();
+            var agv = host.StartPlc("127.0.7.4:102");
+            host.StartPlc("127.0.7.9:102");
+            string[] ovens = { "正极1号烘烤机", "正极2号烘烤机", "负极3号烘烤机", "负极4号烘烤机", "正极3号烘烤机", "正极4号烘烤机", "负极1号烘烤机", "负极2号烘烤机" };
+            var plcs = ovens.Select((o, i) => host.StartPlc("127.0.7." + (10 + i) + ":5001")).ToArray();
+            Connect(host, ovens.Select((o, i) => (o, "MecselPLCClient", "127.0.7." + (10 + i), "TORVOBEX.EquiJob", Machine(o)))
+                .Append(("负极2号AGV", "SiemensPLCClient", "127.0.7.4", "TORVOBEX.AGVJob", Machine("负极2号AGV"))).Append(("正极2号AGV", "SiemensPLCClient", "127.0.7.9", "TORVOBEX.AGVJob", Machine("正极2号AGV"))).ToArray());
+            for (int i = 0; i < ovens.Length; i += 2)
+            {
+                plcs[i].Stop();
+                plcs[i + 1].Memory.Write("D", 3920, new byte[] { 3, 0 });
+            }
+
+            AGVSchedulerExecute.AgvAndEquiWorkThree();
+
+            Assert.Equal(new byte[] { 3, 3, 3, 3 }, new[] { 8494, 5294, 2094, 9294 }.Select(at => agv.Memory.Read("DB1002", at, 1)[0]).ToArray());
+
+            // Without 正极2号AGV the positive groups are skipped and the negative ones still run.
+            WCSService.Clients.RemoveAll(c => c.PLCName == "正极2号AGV");
+            plcs[3].Memory.Write("D", 3920, new byte[] { 5, 0 });
+            AGVSchedulerExecute.AgvAndEquiWorkThree();
+            Assert.Equal(5, agv.Memory.Read("DB1002", 5294, 1)[0]);
+        }
+
         // ---- helpers ----
 
         /// <summary>

@@ -50,7 +50,7 @@ namespace TORVOBEX.SchedulerExecute.AGV
             #region 更换信号
 
             // Each cart controller is looked up once per cycle. When a name is not found, Find
-            // returns null, and any later access through that variable throws.
+            // returns null, and each group that needs that controller is skipped.
             var YanghongkaoiClientone = WCSService.Clients.Find(v => v.PLCName == "正极1号AGV"); ;
 
             var FuhongkaoiClientone = WCSService.Clients.Find(v => v.PLCName == "负极1号AGV"); ;
@@ -100,6 +100,11 @@ namespace TORVOBEX.SchedulerExecute.AGV
 
             foreach (string ZHKSB in list_YanghongkaoEquipmentCode)
             {
+                // Without either cart controller, no oven in this group can be relayed.
+                if (FuhongkaoiClienttwo == null || YanghongkaoiClienttwo == null)
+                {
+                    break;
+                }
                 // When an oven has no client, the offset still advances by 400. The next oven
                 // therefore keeps its own slot instead of taking the missing oven's slot.
                 var YanghongkaoiClient = WCSService.Clients.Find(v => v.PLCName == ZHKSB);
@@ -123,8 +128,7 @@ namespace TORVOBEX.SchedulerExecute.AGV
                 YanghongkaoiClienttwo.SiemensPLCClient.SiemensS7NetClient.Write("DB1002." + (SiangongkaochuanxlTwo + leixingint).ToString(), (bool)YFStr.Content);
 
                 // The values copied in the rest of this oven's exchange are read and written only
-                // when D1960 can be read. The offset increment at the end of this block also runs
-                // only in that case.
+                // when D1960 can be read. The offset advances after this block either way.
                 OperateResult<short> RobotModeOS = YanghongkaoiClient.MelsecPLCClient.readWriteNet.ReadInt16("D1960");
                 if (RobotModeOS.IsSuccess)
                 {
@@ -228,11 +232,10 @@ namespace TORVOBEX.SchedulerExecute.AGV
                     YanghongkaoiClient.MelsecPLCClient.readWriteNet.Write("D1958", (short)SiangongkaoAnr2F.Content);
                     //PLC-可放标志位 
                     YanghongkaoiClient.MelsecPLCClient.readWriteNet.Write("M692", (bool)SiangongkaoAwrDB1.Content);
-
-                    // This must stay inside the D1960 success block. Moving it outside would shift
-                    // every later oven's slot whenever a read fails.
-                    leixingint = leixingint + 400;
                 }
+                // Outside the D1960 success block, so a failed read does not shift every later
+                // oven into this oven's slot.
+                leixingint = leixingint + 400;
             }
 
             #endregion
@@ -372,10 +375,10 @@ namespace TORVOBEX.SchedulerExecute.AGV
                     FuhongkaoiClient.MelsecPLCClient.readWriteNet.Write("M692", (bool)SifangkaoAwrDB1.Content);
 
 
-                    // Eight ovens with steps of 400 from 4894 reach 7694. That is still below
-                    // 8094, where the first group's slots start.
-                    fuleixingint = fuleixingint + 400;
                 }
+                // Eight ovens with steps of 400 from 4894 reach 7694. That is still below
+                // 8094, where the first group's slots start.
+                fuleixingint = fuleixingint + 400;
             }
 
             #endregion
@@ -416,10 +419,13 @@ namespace TORVOBEX.SchedulerExecute.AGV
             double SizhengkaoAwrDBtwo = 392.2;
 
 
-            // This loop does not check FuhongkaoiClienttwo or YanghongkaoiClienttwo for null,
-            // although it uses both.
             foreach (string ZHKSBthree in list_YanghongkaoEquipmentCodeThree)
             {
+                // Without either cart controller, no oven in this group can be relayed.
+                if (FuhongkaoiClienttwo == null || YanghongkaoiClienttwo == null)
+                {
+                    break;
+                }
                 var YanghongkaoiClient2 = WCSService.Clients.Find(v => v.PLCName == ZHKSBthree);
                 if (YanghongkaoiClient2 == null)
                 {
@@ -461,8 +467,8 @@ namespace TORVOBEX.SchedulerExecute.AGV
                 {
                     WriteLog.GetLog("信号传递sssss").Write($"Info：{ZHKSBthree}" + DateTime.Now.ToString() + "读D15失败" + NRobotModeOS.Content.ToString(), "信号传递sssss");
 
-                    // This continue skips the +400 at the end of the loop body, so the next oven
-                    // in the list runs with the current offset.
+                    // The offset advances before each continue, so the next oven keeps its own slot.
+                    zhengleixingint = zhengleixingint + 400;
                     continue;
                 }
                 OperateResult<short> PLCMX = YanghongkaoiClient2.MelsecPLCClient.readWriteNet.ReadInt16("D1961");
@@ -470,8 +476,7 @@ namespace TORVOBEX.SchedulerExecute.AGV
                 OperateResult<short> PStationNums = YanghongkaoiClient2.MelsecPLCClient.readWriteNet.ReadInt16("D1951");
 
                 FuhongkaoiClienttwo.SiemensPLCClient.SiemensS7NetClient.Write("DB1002." + (SizhengkaoAdj + zhengleixingint).ToString(), byte.Parse(RobotModeOS.Content.ToString()));
-                // When this write fails, the rest of the exchange is skipped for this oven. The
-                // same continue rule then applies to the offset.
+                // When this write fails, the rest of the exchange is skipped for this oven.
                 if (FuhongkaoiClienttwo.SiemensPLCClient.SiemensS7NetClient.Write("DB1002." + (SizhengkaoAdr + zhengleixingint).ToString(), byte.Parse(NRobotModeOS.Content.ToString())).IsSuccess)
                 {
                     WriteLog.GetLog("信号传递sssss").Write($"Info：{ZHKSBthree}" + DateTime.Now.ToString() + "写AGVDB1002." + (SizhengkaoAdr + zhengleixingint).ToString() + "成功" + NRobotModeOS.Content.ToString(), "信号传递sssss");
@@ -480,6 +485,7 @@ namespace TORVOBEX.SchedulerExecute.AGV
                 {
                     WriteLog.GetLog("信号传递sssss").Write($"Info：{ZHKSBthree}" + DateTime.Now.ToString() + "写AGVDB1002." + (SizhengkaoAdr + zhengleixingint).ToString() + "失败" + NRobotModeOS.Content.ToString(), "信号传递sssss");
 
+                    zhengleixingint = zhengleixingint + 400;
                     continue;
                 }
                 FuhongkaoiClienttwo.SiemensPLCClient.SiemensS7NetClient.Write("DB1002." + (SizhengkaoAnr + zhengleixingint).ToString(), byte.Parse(PLCMX.Content.ToString()));
@@ -501,6 +507,7 @@ namespace TORVOBEX.SchedulerExecute.AGV
                 {
                     WriteLog.GetLog("信号传递sssss").Write($"Info：{ZHKSBthree}" + DateTime.Now.ToString() + "读AGVDB1002." + (SizhengkaoAdi + zhengleixingint).ToString() + "失败" + SizhengkaoAdi1F.Content.ToString(), "信号传递sssss");
 
+                    zhengleixingint = zhengleixingint + 400;
                     continue;
                 }
                 OperateResult<byte> SizhengkaoAdio1F = FuhongkaoiClienttwo.SiemensPLCClient.SiemensS7NetClient.ReadByte("DB1002." + (SizhengkaoAdio + zhengleixingint).ToString());
@@ -518,6 +525,7 @@ namespace TORVOBEX.SchedulerExecute.AGV
                 {
                     WriteLog.GetLog("信号传递sssss").Write($"Info：{ZHKSBthree}" + DateTime.Now.ToString() + "写D1940失败" + SizhengkaoAdi1F.Content.ToString(), "信号传递sssss");
 
+                    zhengleixingint = zhengleixingint + 400;
                     continue;
                 }
                 YanghongkaoiClient2.MelsecPLCClient.readWriteNet.Write("D1941", (short)SizhengkaoAdio1F.Content);
@@ -573,8 +581,6 @@ namespace TORVOBEX.SchedulerExecute.AGV
 
 
 
-                // This is the only increment in this loop. It is reached only when an oven
-                // finishes without an earlier continue.
                 zhengleixingint = zhengleixingint + 400;
             }
 
@@ -645,8 +651,7 @@ namespace TORVOBEX.SchedulerExecute.AGV
                 if (RobotModeOS.IsSuccess)
                 {
                     OperateResult<short> NRobotModeOS = FuhongkaoiClient.MelsecPLCClient.readWriteNet.ReadInt16("D15");
-                    // This oven needs both the D1960 and the D15 reads to succeed. When D15 fails,
-                    // the continue skips this oven's offset increment.
+                    // This oven needs both the D1960 and the D15 reads to succeed.
                     if (NRobotModeOS.IsSuccess)
                     {
 
@@ -656,6 +661,7 @@ namespace TORVOBEX.SchedulerExecute.AGV
                     {
                         WriteLog.GetLog("信号传递sssss").Write($"Info：{FHKSB}" + DateTime.Now.ToString() + "读D15失败" + NRobotModeOS.Content.ToString(), "信号传递sssss");
 
+                        fuzhengleixingint = fuzhengleixingint + 400;
                         continue;
                     }
                     OperateResult<short> PLCMX = FuhongkaoiClient.MelsecPLCClient.readWriteNet.ReadInt16("D1961");
@@ -729,9 +735,9 @@ namespace TORVOBEX.SchedulerExecute.AGV
 
 
 
-                    // Two ovens at 400 bytes from 9194 give 9594 as the highest byte read.
-                    fuzhengleixingint = fuzhengleixingint + 400;
                 }
+                // Two ovens at 400 bytes from 9194 give 9594 as the highest byte read.
+                fuzhengleixingint = fuzhengleixingint + 400;
             }
 
             #endregion
