@@ -261,6 +261,24 @@ namespace TORVOBEX.Tests
             Assert.Equal(5, agv.Memory.Read("DB1002", 5294, 1)[0]);
         }
 
+        [Theory]
+        [InlineData("正极1号涂布机", "涂布机")]
+        [InlineData("正极1号辊压机", "辊压机")]
+        public void ToMesggeJob_LogsTheFailureOfAnOfflineMachine(string machine, string section)
+        {
+            using var host = new WcsHost();
+            host.StartPlc("127.0.7.2:102");
+            var plc = host.StartPlc("127.0.7.3:9600");
+            Connect(host, (Agv, "SiemensPLCClient", "127.0.7.2", "TORVOBEX.AGVJob", Machine(Agv)), (machine, "OmronPLCClient", "127.0.7.3", "TORVOBEX.EquiJob", Machine(machine)));
+            plc.Stop();
+            string log = System.IO.Path.Combine(AppContext.BaseDirectory, "Log", "信号传递", DateTime.Now.ToString("yyyy-MM-dd") + ".log");
+            int before = System.IO.File.Exists(log) ? System.IO.File.ReadAllLines(log).Length : 0;
+
+            AGVSchedulerExecute.AgvAndEquiWork();
+
+            Assert.Contains(System.IO.File.ReadAllLines(log).Skip(before), line => line.Contains(Agv + section + "信号传递异常"));
+        }
+
         // ---- helpers ----
 
         /// <summary>

@@ -92,8 +92,8 @@ namespace TORVOBEX.SchedulerExecute.AGV
             int DefaultTaskStateStart = 99;//读取请求Cmd6备用3
 
             #region 环形线+AGV 在Client切换
-            // Any exception thrown by a read, a write or a null Content ends this whole coater
-            // section for the run. Coaters later in the list are then not relayed until the next
+            // Any exception thrown by a read, a write or a null Content is logged and ends this
+            // whole coater section for the run. Coaters later in the list are then not relayed until the next
             // run, while the cleaner and roller sections still run because each has its own try.
             try
             {
@@ -217,15 +217,12 @@ namespace TORVOBEX.SchedulerExecute.AGV
                             plcclienttb.OmronPLCClient.OmronFinsNetClient.Write("D18096.13", owbt13.Content);//工位/工装请求工装条码号请求
                             plcclienttb.OmronPLCClient.OmronFinsNetClient.Write("D18096.14", owbt14.Content);//工位/工装请求工装放热风枪请求
                             plcclienttb.OmronPLCClient.OmronFinsNetClient.Write("D18096.15", owbt15.Content);//工位/工装请求备用3请求
-                            // Each command byte is widened to short and written to half of a word.
-                            // The pairs are KZJY/Cmd2 in D18097, Cmd3/Cmd4 in D18098 and Cmd5/Cmd6
-                            // in D18099, with ".8" marking the upper half.
-                            plcclienttb.OmronPLCClient.OmronFinsNetClient.Write("D18097", (short)KZJY.Content);//工位/工装请求转移地址
-                            plcclienttb.OmronPLCClient.OmronFinsNetClient.Write("D18097.8", (short)KZFLCmd2.Content);
-                            plcclienttb.OmronPLCClient.OmronFinsNetClient.Write("D18098", (short)KZFLCmd3.Content);
-                            plcclienttb.OmronPLCClient.OmronFinsNetClient.Write("D18098.8", (short)KZFLCmd4.Content);
-                            plcclienttb.OmronPLCClient.OmronFinsNetClient.Write("D18099", (short)KZFLCmd5.Content);
-                            plcclienttb.OmronPLCClient.OmronFinsNetClient.Write("D18099.8", (short)KZFLCmd6.Content);
+                            // Each pair of command bytes is written as one word, the first byte in
+                            // the lower half: KZJY/Cmd2 in D18097, Cmd3/Cmd4 in D18098 and
+                            // Cmd5/Cmd6 in D18099. A word write cannot fill half a word.
+                            plcclienttb.OmronPLCClient.OmronFinsNetClient.Write("D18097", (short)(KZFLCmd2.Content << 8 | KZJY.Content));//工位/工装请求转移地址
+                            plcclienttb.OmronPLCClient.OmronFinsNetClient.Write("D18098", (short)(KZFLCmd4.Content << 8 | KZFLCmd3.Content));
+                            plcclienttb.OmronPLCClient.OmronFinsNetClient.Write("D18099", (short)(KZFLCmd6.Content << 8 | KZFLCmd5.Content));
 
                             // The move-done block goes to D18150 onward using the same word layout
                             // as the request block at D18050.
@@ -251,12 +248,9 @@ namespace TORVOBEX.SchedulerExecute.AGV
                             plcclienttb.OmronPLCClient.OmronFinsNetClient.Write("D18196.13", GBwbt13.Content);//工位/工装请求工装条码号请求
                             plcclienttb.OmronPLCClient.OmronFinsNetClient.Write("D18196.14", GBwbt14.Content);//工位/工装请求工装放热风枪请求
                             plcclienttb.OmronPLCClient.OmronFinsNetClient.Write("D18196.15", GBwbt15.Content);//工位/工装请求备用3请求
-                            plcclienttb.OmronPLCClient.OmronFinsNetClient.Write("D18197", (short)GBKZJY.Content);//工位/工装请求转移地址
-                            plcclienttb.OmronPLCClient.OmronFinsNetClient.Write("D18197.8", (short)GBKZFLCmd2.Content);
-                            plcclienttb.OmronPLCClient.OmronFinsNetClient.Write("D18198", (short)GBKZFLCmd3.Content);
-                            plcclienttb.OmronPLCClient.OmronFinsNetClient.Write("D18198.8", (short)GBKZFLCmd4.Content);
-                            plcclienttb.OmronPLCClient.OmronFinsNetClient.Write("D18199", (short)GBKZFLCmd5.Content);
-                            plcclienttb.OmronPLCClient.OmronFinsNetClient.Write("D18199.8", (short)GBKZFLCmd6.Content);
+                            plcclienttb.OmronPLCClient.OmronFinsNetClient.Write("D18197", (short)(GBKZFLCmd2.Content << 8 | GBKZJY.Content));//工位/工装请求转移地址
+                            plcclienttb.OmronPLCClient.OmronFinsNetClient.Write("D18198", (short)(GBKZFLCmd4.Content << 8 | GBKZFLCmd3.Content));
+                            plcclienttb.OmronPLCClient.OmronFinsNetClient.Write("D18199", (short)(GBKZFLCmd6.Content << 8 | GBKZFLCmd5.Content));
 
                             // This reads the coater's own request area at D18000, which mirrors
                             // the D18050 layout 50 words lower. It goes to the AGV block at
@@ -439,8 +433,9 @@ namespace TORVOBEX.SchedulerExecute.AGV
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                WriteLog.GetLog("信号传递").Write("Info：" + DateTime.Now + agvName + "涂布机信号传递异常：" + ex, "信号传递");
             }
             #endregion
             #endregion
@@ -560,14 +555,11 @@ namespace TORVOBEX.SchedulerExecute.AGV
                             QXcheck.OmronPLCClient.OmronFinsNetClient.Write("H396.13", owbt13.Content);
                             QXcheck.OmronPLCClient.OmronFinsNetClient.Write("H396.14", owbt14.Content);
                             QXcheck.OmronPLCClient.OmronFinsNetClient.Write("H396.15", owbt15.Content);
-                            // The two command bytes of each word are written as ".00" and ".08"
-                            // halves, matching the lower and upper byte split on the read side.
-                            QXcheck.OmronPLCClient.OmronFinsNetClient.Write("H397.00", (short)KZJY.Content);
-                            QXcheck.OmronPLCClient.OmronFinsNetClient.Write("H397.08", (short)KZFLCmd2.Content);
-                            QXcheck.OmronPLCClient.OmronFinsNetClient.Write("H398.00", (short)KZFLCmd3.Content);
-                            QXcheck.OmronPLCClient.OmronFinsNetClient.Write("H398.08", (short)KZFLCmd4.Content);
-                            QXcheck.OmronPLCClient.OmronFinsNetClient.Write("H399.00", (short)KZFLCmd5.Content);
-                            QXcheck.OmronPLCClient.OmronFinsNetClient.Write("H399.08", (short)KZFLCmd6.Content);
+                            // The two command bytes of each word are written as its lower and upper
+                            // byte, matching the split on the read side.
+                            QXcheck.OmronPLCClient.OmronFinsNetClient.Write("H397.00", (short)(KZFLCmd2.Content << 8 | KZJY.Content));
+                            QXcheck.OmronPLCClient.OmronFinsNetClient.Write("H398.00", (short)(KZFLCmd4.Content << 8 | KZFLCmd3.Content));
+                            QXcheck.OmronPLCClient.OmronFinsNetClient.Write("H399.00", (short)(KZFLCmd6.Content << 8 | KZFLCmd5.Content));
 
                             // The completion-side copy starts at H450, which is 100 words after
                             // H350, the same spacing as the DB blocks.
@@ -593,16 +585,10 @@ namespace TORVOBEX.SchedulerExecute.AGV
                             QXcheck.OmronPLCClient.OmronFinsNetClient.Write("H496.13", GBowbt13.Content);
                             QXcheck.OmronPLCClient.OmronFinsNetClient.Write("H496.14", GBowbt14.Content);
                             QXcheck.OmronPLCClient.OmronFinsNetClient.Write("H496.15", GBowbt15.Content);
-                            // These address strings carry a bit range ("00-07", "08-15"). Whether
-                            // the library accepts this form decides whether the bytes arrive. When
-                            // it does not, Write returns a failed result, which is not checked
-                            // here.
-                            QXcheck.OmronPLCClient.OmronFinsNetClient.Write("H497.00-07", (short)GBowKZJY.Content);
-                            QXcheck.OmronPLCClient.OmronFinsNetClient.Write("H497.08-15", (short)GBowKZFLCmd2.Content);
-                            QXcheck.OmronPLCClient.OmronFinsNetClient.Write("H498.00-07", (short)GBowKZFLCmd3.Content);
-                            QXcheck.OmronPLCClient.OmronFinsNetClient.Write("H498.08-15", (short)GBowKZFLCmd4.Content);
-                            QXcheck.OmronPLCClient.OmronFinsNetClient.Write("H499.00-07", (short)GBowKZFLCmd5.Content);
-                            QXcheck.OmronPLCClient.OmronFinsNetClient.Write("H499.08-15", (short)GBowKZFLCmd6.Content);
+                            // The command bytes again go as one word per pair.
+                            QXcheck.OmronPLCClient.OmronFinsNetClient.Write("H497.00", (short)(GBowKZFLCmd2.Content << 8 | GBowKZJY.Content));
+                            QXcheck.OmronPLCClient.OmronFinsNetClient.Write("H498.00", (short)(GBowKZFLCmd4.Content << 8 | GBowKZFLCmd3.Content));
+                            QXcheck.OmronPLCClient.OmronFinsNetClient.Write("H499.00", (short)(GBowKZFLCmd6.Content << 8 | GBowKZFLCmd5.Content));
 
                             {
                                 // The cleaner's own request area at H300 goes to the AGV block at
@@ -774,8 +760,9 @@ namespace TORVOBEX.SchedulerExecute.AGV
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                WriteLog.GetLog("信号传递").Write("Info：" + DateTime.Now + agvName + "清洗机信号传递异常：" + ex, "信号传递");
             }
             #endregion
 
@@ -917,14 +904,10 @@ namespace TORVOBEX.SchedulerExecute.AGV
                             OperateResult1 = GYSBcheck.OmronPLCClient.OmronFinsNetClient.Write("W196.13", owbt13.Content);//工艺请求工装条码号请求
                             OperateResult1 = GYSBcheck.OmronPLCClient.OmronFinsNetClient.Write("W196.14", owbt14.Content);//工艺请求工装放热风枪请求
                             OperateResult1 = GYSBcheck.OmronPLCClient.OmronFinsNetClient.Write("W196.15", owbt15.Content);//工艺请求备用3请求
-                            // The command bytes are written with bit-range address strings, as in
-                            // the cleaner's second area.
-                            OperateResult1 = GYSBcheck.OmronPLCClient.OmronFinsNetClient.Write("W197.00-07", (short)KZJY.Content);//工艺请求转移地址
-                            OperateResult1 = GYSBcheck.OmronPLCClient.OmronFinsNetClient.Write("W197.08-15", (short)KZFLCmd2.Content);//工艺请求命令2
-                            OperateResult1 = GYSBcheck.OmronPLCClient.OmronFinsNetClient.Write("W198.00-07", (short)KZFLCmd3.Content);//工艺请求命令3
-                            OperateResult1 = GYSBcheck.OmronPLCClient.OmronFinsNetClient.Write("W198.08-15", (short)KZFLCmd4.Content);//工艺请求命令4
-                            OperateResult1 = GYSBcheck.OmronPLCClient.OmronFinsNetClient.Write("W199.00-07", (short)KZFLCmd5.Content);//工艺请求命令5
-                            OperateResult1 = GYSBcheck.OmronPLCClient.OmronFinsNetClient.Write("W199.08-15", (short)KZFLCmd6.Content);//工艺请求命令6
+                            // The command bytes go as one word per pair, as in the cleaner.
+                            OperateResult1 = GYSBcheck.OmronPLCClient.OmronFinsNetClient.Write("W197.00", (short)(KZFLCmd2.Content << 8 | KZJY.Content));//工艺请求转移地址
+                            OperateResult1 = GYSBcheck.OmronPLCClient.OmronFinsNetClient.Write("W198.00", (short)(KZFLCmd4.Content << 8 | KZFLCmd3.Content));//工艺请求命令3
+                            OperateResult1 = GYSBcheck.OmronPLCClient.OmronFinsNetClient.Write("W199.00", (short)(KZFLCmd6.Content << 8 | KZFLCmd5.Content));//工艺请求命令5
 
                             // The completion-side copy to W250 and onward is not checked or
                             // logged.
@@ -950,12 +933,9 @@ namespace TORVOBEX.SchedulerExecute.AGV
                             GYSBcheck.OmronPLCClient.OmronFinsNetClient.Write("W296.13", GBowbt13.Content);
                             GYSBcheck.OmronPLCClient.OmronFinsNetClient.Write("W296.14", GBowbt14.Content);
                             GYSBcheck.OmronPLCClient.OmronFinsNetClient.Write("W296.15", GBowbt15.Content);
-                            GYSBcheck.OmronPLCClient.OmronFinsNetClient.Write("W297.00-07", (short)GBowKZJY.Content);
-                            GYSBcheck.OmronPLCClient.OmronFinsNetClient.Write("W297.08-15", (short)GBowKZFLCmd2.Content);
-                            GYSBcheck.OmronPLCClient.OmronFinsNetClient.Write("W298.00-07", (short)GBowKZFLCmd3.Content);
-                            GYSBcheck.OmronPLCClient.OmronFinsNetClient.Write("W298.08-15", (short)GBowKZFLCmd4.Content);
-                            GYSBcheck.OmronPLCClient.OmronFinsNetClient.Write("W299.00-07", (short)GBowKZFLCmd5.Content);
-                            GYSBcheck.OmronPLCClient.OmronFinsNetClient.Write("W299.08-15", (short)GBowKZFLCmd6.Content);
+                            GYSBcheck.OmronPLCClient.OmronFinsNetClient.Write("W297.00", (short)(GBowKZFLCmd2.Content << 8 | GBowKZJY.Content));
+                            GYSBcheck.OmronPLCClient.OmronFinsNetClient.Write("W298.00", (short)(GBowKZFLCmd4.Content << 8 | GBowKZFLCmd3.Content));
+                            GYSBcheck.OmronPLCClient.OmronFinsNetClient.Write("W299.00", (short)(GBowKZFLCmd6.Content << 8 | GBowKZFLCmd5.Content));
 
                             // The press's own request area at W100 goes to the AGV block at
                             // HNbanlStart.
@@ -1136,12 +1116,13 @@ namespace TORVOBEX.SchedulerExecute.AGV
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                WriteLog.GetLog("信号传递").Write("Info：" + DateTime.Now + agvName + "辊压机信号传递异常：" + ex, "信号传递");
             }
             #endregion
-            // This is written at the end of every run, even when a section failed silently. It
-            // shows that the job ran, not that any relay succeeded.
+            // This is written at the end of every run, even when a section failed (its error is
+            // logged above). It shows that the job ran, not that any relay succeeded.
             WriteLog.GetLog("信号传递").Write($"Info："+DateTime.Now, "信号传递");
         }
     }
