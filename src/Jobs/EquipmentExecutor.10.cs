@@ -224,7 +224,7 @@ namespace TORVOBEX.Jobs
                                                             break;
                                                         }
                                                     } 
-                                                    else if (intakecnum == 0 && intakeasize != 0) //一辆车最大可以接750MM且B接# 卷时车上有卷
+                                                    else if (intakecnum == 0 && intakeasize != 0 && intakeasize <= 750) //一辆车最大可以接750MM且B接# 卷时车上有卷
                                                     {
                                                         {
                                                             dt_agvtask Atask = new dt_agvtask()
@@ -406,16 +406,15 @@ namespace TORVOBEX.Jobs
                                 }
                                 else
                                 {
-                                    // The newest history row by finish time is used. First throws
-                                    // when the machine has no such row, and the catch block then
-                                    // ends the run.
-                                    dt_agvtask_hty dt_Agvtask_Hty = agvrep.Find(f => f.agv_toaddress == FQSBPLC.PLCDescroption && f.agv_operatetype != "ManualDeletion").OrderByDescending(o => o.agv_finishedtime).First();
+                                    // The newest history row by finish time is used; a machine
+                                    // with no such row yet counts as served long ago.
+                                    dt_agvtask_hty dt_Agvtask_Hty = agvrep.Find(f => f.agv_toaddress == FQSBPLC.PLCDescroption && f.agv_operatetype != "ManualDeletion").OrderByDescending(o => o.agv_finishedtime).FirstOrDefault();
                                     var isSBWork = "False";
                                     // The load request is only read when the last finished task to
                                     // this machine, excluding manual deletions, ended more than 5
                                     // minutes ago; otherwise isSBWork stays "False" and no direct
                                     // delivery to the machine is planned in this run.
-                                    if ((DateTime.Now - Convert.ToDateTime(dt_Agvtask_Hty.agv_finishedtime)).TotalMinutes > 5)
+                                    if (dt_Agvtask_Hty == null || (DateTime.Now - Convert.ToDateTime(dt_Agvtask_Hty.agv_finishedtime)).TotalMinutes > 5)
                                     {
                                         isSBWork = FQSBPLC.ReadValue(ConveyorLineInfoDBName.LoadRequest.ToString(), FQSBPLC.PLCDescroption).ToString();
                                     }
@@ -514,11 +513,11 @@ namespace TORVOBEX.Jobs
                                         if (bool.Parse(isSBWork) && SBtask == null)
                                         {
                                             // The newest stock row on the buffer location gives
-                                            // the roll's barcode and material type. First throws
-                                            // when the location has no stock rows.
-                                            var fromMM = stockrep.Find(f => f.location_id == fromaddress.id).OrderByDescending(o => o.created_time).First();
+                                            // the roll's barcode and material type; with none,
+                                            // nothing is delivered.
+                                            var fromMM = stockrep.Find(f => f.location_id == fromaddress.id).OrderByDescending(o => o.created_time).FirstOrDefault();
                                             //大极卷库是否有空货位，空货位需要是大极卷并且大极卷型号需要与库中物料属性一致
-                                            if (fromaddress.location_state == LocationStateEnum.Free.ToString() && fromMM.MaterialType == batchNo)
+                                            if (fromaddress.location_state == LocationStateEnum.Free.ToString() && fromMM?.MaterialType == batchNo)
                                             {
                                                 dt_agvtask dt_Agvtask = new dt_agvtask()
                                                 {

@@ -181,15 +181,15 @@ namespace TORVOBEX.Jobs
                                 {
 
                                     // Takes the latest finished task to this press, ignoring
-                                    // manual deletions. If there is no such history, First throws
-                                    // and the rest of the run is abandoned.
-                                    dt_agvtask_hty hty = dt_Agvtask_HtyRepository.Find(f => f.agv_toaddress == plc.PLCDescroption && f.agv_operatetype != "ManualDeletion").OrderByDescending(o => o.agv_finishedtime).First();
+                                    // manual deletions; a press with no such history yet counts
+                                    // as served long ago.
+                                    dt_agvtask_hty hty = dt_Agvtask_HtyRepository.Find(f => f.agv_toaddress == plc.PLCDescroption && f.agv_operatetype != "ManualDeletion").OrderByDescending(o => o.agv_finishedtime).FirstOrDefault();
                                     string isnoagv = "False";
                                     // The Isnoagv signal is read only when the last delivery
                                     // finished more than 5 minutes ago; otherwise isnoagv stays
                                     // "False". For example, a task finished 3 minutes ago means no
                                     // read and no direct release.
-                                    if ((DateTime.Now - Convert.ToDateTime(hty.agv_finishedtime)).TotalMinutes > 5)
+                                    if (hty == null || (DateTime.Now - Convert.ToDateTime(hty.agv_finishedtime)).TotalMinutes > 5)
                                     {
                                         isnoagv = plc.ReadValue(ConveyorLineInfoDBName.Isnoagv.ToString(), plc.PLCDescroption).ToString();
                                     }
@@ -307,15 +307,14 @@ namespace TORVOBEX.Jobs
                                         if (bool.Parse(isnoagv) && agv == null)//表示没有下发过请求的调整为直接放行
                                         {
                                             // Takes the newest group-stock row for the source
-                                            // location. If there is none, First throws and the run
-                                            // ends.
+                                            // location; with none, nothing is released.
                                             bill_group_stock? billgroup = billgroupStockRepository.Find(f => f.location_id == fromaddress.id)
-                                                                                                  .OrderByDescending(o => o.created_time).First();
+                                                                                                  .OrderByDescending(o => o.created_time).FirstOrDefault();
 
                                             // Released only if the source is Free and its newest
                                             // stock holds the material the press asks for. The
                                             // barcode from that stock goes on the task.
-                                            if (fromaddress.location_state == LocationStateEnum.Free.ToString() && billgroup.MaterialType == GYSB_getmaterieltypeup)
+                                            if (fromaddress.location_state == LocationStateEnum.Free.ToString() && billgroup?.MaterialType == GYSB_getmaterieltypeup)
                                             {
                                                 dt_agvtask model = new dt_agvtask
                                                 {

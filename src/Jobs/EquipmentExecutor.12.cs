@@ -346,15 +346,14 @@ namespace TORVOBEX.Jobs
                                         if (bool.Parse(Task_CompleteSignal))
                                         {
                                             // The newest stock row by created_time at the staging
-                                            // location is taken. First() throws if that location
-                                            // has no stock rows.
-                                            var bill_Group_Stock = _bill_group_stockRepository.Find(f => f.location_id == fromaddress.id).OrderByDescending(o => o.created_time).First();
+                                            // location is taken; with none, nothing is sent.
+                                            var bill_Group_Stock = _bill_group_stockRepository.Find(f => f.location_id == fromaddress.id).OrderByDescending(o => o.created_time).FirstOrDefault();
 
                                             // The staging state must equal the name of
                                             // LocationStateEnum's default (zero) member, not 可用.
                                             // The newest stock at that location must also match
                                             // the material the machine asks for.
-                                            if (fromaddress.location_state == default(LocationStateEnum).ToString() && bill_Group_Stock.MaterialType == material)
+                                            if (fromaddress.location_state == default(LocationStateEnum).ToString() && bill_Group_Stock?.MaterialType == material)
                                             {
                                                 //创建任务
                                                 dt_agvtask tasks = new dt_agvtask

@@ -362,13 +362,13 @@ namespace TORVOBEX.Jobs
 								                    else
 								                    {
 									                    // The highest barcode is picked again. The task
-									                    // starts from that rack's upper_code.
+									                    // starts from that rack's code in the request list.
 									                    var TBstock = storedlocaion.OrderByDescending(o => o.BarCode).First();
 									                    islocation = locRepository.FindFirst(f => f.id == TBstock.location_id);
 									                    newtask.agv_materbarcode = TBstock.BarCode;
 								                    }
 
-								                    newtask.agv_fromaddress = islocation.upper_code;
+								                    newtask.agv_fromaddress = storedHCJ.Find(c => c == islocation.upper_code || c == islocation.down_code);
 
 								                    newtask.agv_barcode = "";
 								                    newtask.agv_code = "正极1号AGV";
@@ -398,9 +398,8 @@ namespace TORVOBEX.Jobs
 							                    {
 								                    var CBJstock = new bill_group_stock();
 
-								                    // With one stocked rack, the task starts from the
-								                    // rack code reported in the request list, not from
-								                    // the location's up or down code.
+								                    // With one stocked rack too, the task starts from
+								                    // the rack code reported in the request list.
 								                    var hcjloc = locRepository.FindFirst(f => f.upper_code == storedHCJ[0] || f.down_code == storedHCJ[0]);
 								                    CBJstock = groupStockRepository.FindFirst(f => f.MaterialType == batchNo && f.location_id == hcjloc.id);
 

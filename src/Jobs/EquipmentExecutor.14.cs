@@ -47,28 +47,28 @@ namespace TORVOBEX.Jobs
                 {
                     string barcode = "";
                     string fromAdd = "ZJXL-WLX002";
-                    // Only one open task may start from this pickup address. While one exists, the
-                    // method returns without checking the second lift.
+                    // Only one open task may start from this pickup address. While one exists, this
+                    // lift is skipped and the anode lift is checked.
                     var tasklist = dt_AgvTaskRepository.FindFirst(v => v.agv_fromaddress == fromAdd);
                     if (tasklist != null)
                     {
-                        return;
+                        goto Anode;
                     }
                     var taskNumberinfo = dt_task_numberRepository.FindFirst(v => v.taskno == 1);
                     // The stored queue is a ";"-separated barcode list. For example, "A;B;C;D;"
                     // splits into A, B, C, D and a trailing empty entry.
                     string[] BarCodelist = taskNumberinfo.numtype.Split(";");
-                    // With two or fewer entries, both must be non-empty. A queue with no ";" gives
-                    // one entry, and indexing [1] then throws.
+                    // With two or fewer entries, both must be non-empty. An empty queue, or one with
+                    // no ";", gives one entry and waits for more.
                     if (BarCodelist.Length <= 2)
                     {
-                        if (!string.IsNullOrEmpty(BarCodelist[1]) && !string.IsNullOrEmpty(BarCodelist[0]))
+                        if (BarCodelist.Length == 2 && !string.IsNullOrEmpty(BarCodelist[1]) && !string.IsNullOrEmpty(BarCodelist[0]))
                         {
 
                         }
                         else
                         {
-                            if (string.IsNullOrEmpty(BarCodelist[0]))
+                            if (BarCodelist.Length == 2 && string.IsNullOrEmpty(BarCodelist[0]))
                             {
                                 // A leading ";" gives an empty first entry. One character is
                                 // removed so the next poll sees the real head; nothing is
@@ -76,7 +76,7 @@ namespace TORVOBEX.Jobs
                                 taskNumberinfo.numtype = taskNumberinfo.numtype.Substring(1, taskNumberinfo.numtype.Length - 1);
                                 dt_task_numberRepository.Update(taskNumberinfo, true);
                             }
-                            return;
+                            goto Anode;
                         }
                     }
                     // Contains matches substrings, so a barcode that is part of a longer stored
@@ -93,7 +93,7 @@ namespace TORVOBEX.Jobs
                     if (stock == null)
                     {
                         DORDEBEX_Common.Tools.WriteLog.Info("Z_TSJ_DownTask").Write("提升机有下料请求，但请求条码未查询到库存信息，条码是" + BarCodelist[0] + DateTime.Now, "Z_TSJ_DownTask");
-                        return;
+                        goto Anode;
                     }
                     string materbarcode = BarCodelist[0] + ";" + BarCodelist[1];
                     DORDEBEX_Common.Tools.WriteLog.Info("正极提升机下料时的两个烘箱条码").Write(materbarcode + "\t" + DateTime.Now, "正极提升机下料时的两个烘箱条码");
@@ -132,8 +132,9 @@ namespace TORVOBEX.Jobs
                     DORDEBEX_Common.Tools.WriteLog.Info("Z_TSJ_DownTask").Write("Z_TSJ_DownTask" + dt_AgvTask.agv_tasknum + DateTime.Now, "Z_TSJ_DownTask");
 
                 }
-                // The anode branch runs only if the cathode branch did not return early. An early
-                // return there skips this request until the next poll.
+            Anode:
+                // A cathode lift that is skipped above comes here, so the anode lift is checked on
+                // every poll.
                 if (bool.Parse(ZTSJdrawer1))
                 {
                     string barcode = "";
@@ -151,13 +152,13 @@ namespace TORVOBEX.Jobs
                     string[] BarCodelist = taskNumber.numtype.Split(";");
                     if (BarCodelist.Length <= 2)
                     {
-                        if (!string.IsNullOrEmpty(BarCodelist[1]) && !string.IsNullOrEmpty(BarCodelist[0]))
+                        if (BarCodelist.Length == 2 && !string.IsNullOrEmpty(BarCodelist[1]) && !string.IsNullOrEmpty(BarCodelist[0]))
                         {
 
                         }
                         else
                         {
-                            if (string.IsNullOrEmpty(BarCodelist[0]))
+                            if (BarCodelist.Length == 2 && string.IsNullOrEmpty(BarCodelist[0]))
                             {
                                 // This drops the leading ";" so the next poll starts from a real
                                 // barcode.

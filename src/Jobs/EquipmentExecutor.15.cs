@@ -89,8 +89,9 @@ namespace TORVOBEX.Jobs
                                 if(str.Count()==0)
                                 {
                                     // When no live task targets a ZX row, the newest finished or
-                                    // manually completed task from history supplies the last row.
-                                    l = htyRepository.Find(f => f.agv_toaddress.Contains("ZX") && (f.agv_taskstate=="Finished"||f.agv_taskstate=="ManualCompletion")).OrderByDescending(o => o.agv_createtime).First().agv_toaddress.Substring(2, 1);
+                                    // manually completed task from history supplies the last row;
+                                    // with none yet, "A" does, so the rotation starts at D.
+                                    l = htyRepository.Find(f => f.agv_toaddress.Contains("ZX") && (f.agv_taskstate=="Finished"||f.agv_taskstate=="ManualCompletion")).OrderByDescending(o => o.agv_createtime).FirstOrDefault()?.agv_toaddress.Substring(2, 1) ?? "A";
                                 }
                                 else
                                 {
@@ -157,7 +158,7 @@ namespace TORVOBEX.Jobs
 
                                  if(str.Count()==0)
                                 {
-                                    l = htyRepository.Find(f => f.agv_toaddress.Contains("FX") && (f.agv_taskstate == "Finished" || f.agv_taskstate == "ManualCompletion")).OrderByDescending(o => o.agv_createtime).First().agv_toaddress.Substring(2, 1);
+                                    l = htyRepository.Find(f => f.agv_toaddress.Contains("FX") && (f.agv_taskstate == "Finished" || f.agv_taskstate == "ManualCompletion")).OrderByDescending(o => o.agv_createtime).FirstOrDefault()?.agv_toaddress.Substring(2, 1) ?? "A";
                                 }
                                 else
                                 {

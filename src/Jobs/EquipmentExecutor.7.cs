@@ -126,9 +126,10 @@ namespace TORVOBEX.Jobs
 
                                         // The AGV PLC reports each rack as "2" when it holds a
                                         // roll and "1" when it is empty. Any other value leaves
-                                        // the rack out of both lists.
+                                        // the rack out of both lists, and so does a task that
+                                        // already takes the roll from the rack.
                                         cacheRackIsEmpty = AGVPLC.ReadValue(ConveyorLineInfoDBName.sLocation.ToString(), r.route_began).ToString();
-                                        if (cacheRackIsEmpty == "2")
+                                        if (cacheRackIsEmpty == "2" && dt_agv_Repository.FindFirst(f => f.agv_fromaddress == CHJWarelocation.upper_code || f.agv_fromaddress == CHJWarelocation.down_code) == null)
                                         {
                                             storedHCJ.Add(r.route_began);
                                         }
@@ -375,7 +376,7 @@ namespace TORVOBEX.Jobs
                                                 agv_barcode = "",
                                                 agv_code = "负极1号AGV",
                                                 agv_createtime = DateTime.Now,
-                                                agv_fromaddress = location.upper_code,
+                                                agv_fromaddress = storedHCJ.Find(c => c == location.upper_code || c == location.down_code),
                                                 agv_grade = 1,
                                                 agv_materielid = batchNo,
                                                 agv_qty = 1,

@@ -231,6 +231,12 @@ namespace TORVOBEX.Jobs
                     adds.Add("FJXL-KPHLX001");
                     foreach (var toadd in adds)
                     {
+                        // While a task from this address is open, the pallet the flag reports
+                        // already has its task.
+                        if (agvRepository.FindFirst(f => f.agv_fromaddress == toadd) != null)
+                        {
+                            continue;
+                        }
                         // If the lift client is missing, client is null and the ReadValue call
                         // throws. The empty catch swallows this, and the run ends with no log.
                         PLCClient client = WCSService.Clients.Find(v => v.PLCName == "正极提升机");
@@ -250,8 +256,6 @@ namespace TORVOBEX.Jobs
                             // check runs only when spallet1 is false.
                             if (bool.Parse(spallet1))
                             {
-                                // A new task is added on every run while the PLC flag stays true.
-                                // No check here looks for an existing task from this address.
                                 dt_agvtask task = new dt_agvtask()
                                 {
                                     agv_materbarcode = "",

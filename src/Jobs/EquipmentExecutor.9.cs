@@ -82,9 +82,9 @@ namespace TORVOBEX.Jobs
                                         List<dt_agvtask> locjss = Repository.Find(f => f.agv_toaddress.Contains("ZX"));
                                         if (locjss.Count() == 0)
                                         {
-                                            // First() throws when no matching history row exists.
-                                            // In that case the pass ends in the catch block.
-                                            last = htyRepository.Find(f => f.agv_toaddress.Contains("ZX") && f.agv_toaddress.Contains("0101") && (f.agv_taskstate == "Finished" || f.agv_taskstate == "ManualCompletion")).OrderByDescending(o => o.agv_createtime).First().agv_toaddress.Substring(2, 1);
+                                            // With no such history row yet, "A" counts as the row
+                                            // used last, so the rotation starts at D.
+                                            last = htyRepository.Find(f => f.agv_toaddress.Contains("ZX") && f.agv_toaddress.Contains("0101") && (f.agv_taskstate == "Finished" || f.agv_taskstate == "ManualCompletion")).OrderByDescending(o => o.agv_createtime).FirstOrDefault()?.agv_toaddress.Substring(2, 1) ?? "A";
                                         }
                                         else
                                         {
@@ -203,9 +203,8 @@ namespace TORVOBEX.Jobs
                                         List<dt_agvtask> locjss = Repository.Find(f => f.agv_toaddress.Contains("FX"));
                                         if (locjss.Count() == 0)
                                         {
-                                            // First() throws when no history exists. The pass then
-                                            // ends in the catch block.
-                                            last = htyRepository.Find(f => f.agv_toaddress.Contains("FX") && f.agv_toaddress.Contains("0101") && (f.agv_taskstate == "Finished" || f.agv_taskstate == "ManualCompletion")).OrderByDescending(o => o.agv_createtime).First().agv_toaddress.Substring(2, 1);
+                                            // With no history yet, the rotation starts at D.
+                                            last = htyRepository.Find(f => f.agv_toaddress.Contains("FX") && f.agv_toaddress.Contains("0101") && (f.agv_taskstate == "Finished" || f.agv_taskstate == "ManualCompletion")).OrderByDescending(o => o.agv_createtime).FirstOrDefault()?.agv_toaddress.Substring(2, 1) ?? "A";
                                         }
                                         else
                                         {

@@ -233,6 +233,7 @@ namespace TORVOBEX.Tests
 
             EquipmentExecutor.ZF_XJJK_DownTask();
             EquipmentExecutor.ZF_KPHLX_DownTask();
+            EquipmentExecutor.ZF_KPHLX_DownTask();
             EquipmentExecutor.Z_ZZLJ_Task();
 
             p.HasTasks("nou>FJXL-ZZLJ001 WaitStockOut", "ZJXL-KPHLX001>nou WaitBind", "ZJXL-ZZLJ001>ZXC0101 Create");
@@ -271,6 +272,133 @@ namespace TORVOBEX.Tests
 
             p.HasTasks("ZJXL-WLX001>ZXC0101 Create");
             p.HasStates("ZXC0101=ReservedOutStock", "ZXD0101=None");
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void WithNoFinishedTaskYetTheRackRowRotationStartsAtItsFirstRow(bool finalStations)
+        {
+            using var p = new Plant();
+            if (finalStations)
+            {
+                foreach (base_ware_location station in p.FinalStations().Where(l => l.down_code.EndsWith("001")))
+                {
+                    p.Add(new bill_group_stock { stock_id = Guid.NewGuid(), location_id = station.id, BarCode = station.down_code, MaterialType = "M1", FQ_Status = "OK" });
+                }
+                p.RackRows("Empty");
+                EquipmentExecutor.Z_ZZLJ_Task();
+                EquipmentExecutor.Z_ZZLJ_Task();
+            }
+            else
+            {
+                p.Plc("正极提升机", "ZJSL-TSJ001", "", ("ZTSJdrawer", "ZJSL-TSJ001", true), ("FTSJdrawer", "ZJSL-TSJ001", true));
+                p.RackRows("None");
+                EquipmentExecutor.ZF_WLX_DownTask();
+            }
+
+            string from = finalStations ? "XL-ZZLJ001>" : "XL-WLX001>";
+            p.HasTasks("ZJ" + from + "ZXD0101 Create", "FJ" + from + "FXD0101 Create");
+        }
+
+        [Theory]
+        [InlineData("", false)]
+        [InlineData("R1;R2;", true)]
+        [InlineData("R7;R8;", false)]
+        public void TheAnodeLiftIsServedWhateverHoldsBackTheCathodeLift(string cathodeQueue, bool cathodeTaskOpen)
+        {
+            using var p = new Plant();
+            p.Plc("正极提升机", "ZJSL-TSJ001", "", ("ZTSJdrawer", "ZJSL-TSJ001", true), ("FTSJdrawer", "ZJSL-TSJ001", true));
+            p.Add(new dt_task_number { taskno = 1, numtype = cathodeQueue }, new dt_task_number { taskno = 2, numtype = "R3;R4;" });
+            p.Stock(null, "R3", "M1", "FJSL-HKSB003");
+            if (cathodeTaskOpen)
+            {
+                p.Add(new dt_agvtask { agv_id = Guid.NewGuid(), agv_fromaddress = "ZJXL-WLX002", agv_toaddress = "ZJSL-HKSB003", agv_taskstate = "Create", agv_tasktype = "TaskType_Outbound" });
+            }
+
+            EquipmentExecutor.Z_TSJ_DownTask();
+
+            Assert.Contains("FJXL-WLX002>FJSL-HKSB003 Create", p.Tasks());
+            Assert.Equal(cathodeQueue, new VOLContext().Set<dt_task_number>().Single(n => n.taskno == 1).numtype);
+        }
+
+        [Fact]
+        public void PressesAndTheSlitterWithNoFinishedTaskYetAreFedPastAPressWhoseRackHoldsNoStock()
+        {
+            using var p = new Plant();
+            const string Z1 = "ZJSL-GYSB001", Z2 = "ZJSL-GYSB002", S = "ZJSL-FQSB001";
+            foreach ((string name, string press) in new[] { ("正极1号辊压机", Z1), ("正极2号辊压机", Z2) })
+            {
+                p.Plc(name, press, "", ("GYSB_GetEnable", press, true), ("Isnoagv", press, true), ("GYSB_GetMaterielTypeUp", press, "M2"), ("GYSB_getmaterielDT", press, "D1"));
+            }
+            p.Plc("正机2号分切机5010", S, "", ("MachineStatus", S, true), ("LoadRequest", S, true), ("BatchNo", S, "M3"), ("ProcessName", S, "P3"));
+            p.Plc("正极1号AGV", "", "", ("HKSB_DownloadDone", "ZJSL-GYHCJ001", 2), ("HKSB_DownloadDone", "ZJSL-GYHCJ002", 2), ("BarcodeValid", "ZJSL-FQHCJ001", 0));
+            p.Feeds("ZJSL-GYHCJ001", Z1, "Free");
+            p.Stock(p.Feeds("ZJSL-GYHCJ002", Z2, "Free"), "R2", "M2");
+            p.Stock(p.Feeds("ZJSL-FQHCJ001", S, "Free"), "R3", "M3");
+
+            EquipmentExecutor.Z_GYSB_UpTask();
+            EquipmentExecutor.Z_FQSB_UpTask();
+
+            p.HasTasks("ZJSL-GYHCJ002>" + Z2 + " Create", "ZJSL-FQHCJ001>" + S + " Create");
+        }
+
+        [Fact]
+        public void ASlitterUnloadWiderThanOneVehicleOnAxisAAloneBooksNoLeg()
+        {
+            using var p = new Plant();
+            const string Z = "ZJSL-FQSB001";
+            p.Plc("正机2号分切机5010", Z, "ZJXL-FQSB001", ("UnloadRequest", Z, true), ("UnloadMaterial", Z, "M2"), ("RollWidth", Z, 800), ("AAxisRollCount", Z, 1), ("BAxisRollCount", Z, 0));
+            p.Plc("正极1号AGV", "", "", ("BarcodeValid", "ZJSL-FQCJ001", 0));
+            p.Unloads("ZJXL-FQSB001", "ZJSL-FQCJ001", "Stored");
+
+            EquipmentExecutor.Z_FQSB_DownTask();
+
+            Assert.Empty(p.Tasks());
+            p.HasStates("ZJSL-FQCJ001=Stored");
+        }
+
+        [Fact]
+        public void CoatersWithTwoLoadedRacksAreFedFromTheRackCodeTheRouteNames()
+        {
+            using var p = new Plant();
+            const string Z = "ZJSL-TBSB001", F = "FJSL-TBSB001";
+            p.Plc("正极1号涂布机", Z, "", ("CanUseWorkOrder", Z, true), ("OrderQty", Z, true), ("MaterialType", Z, "M1"), ("ProcessName", Z, "TB-01"),
+                ("SingleFaceMode", Z, false), ("DoubleFaceMode", Z, false));
+            p.Plc("正极1号AGV", "", "", ("Request", "ZJSL-TBHCJ001", 2), ("Request", "ZJXL-TBHCJ002", 2));
+            p.Plc("负极1号涂布机", F, "", ("sProduct", F, true), ("sProductLatch", F, true), ("sMaterialLotNo", F, "M2"), ("sVLSCode", F, "TB-02"),
+                ("sSingleMode", F, false), ("sDoubleMode", F, false));
+            p.Plc("负极1号AGV", "", "", ("sLocation", "FJSL-TBHCJ001", 2), ("sLocation", "FJXL-TBHCJ002", 2));
+            foreach ((string side, string machine, string material) in new[] { ("Z", Z, "M1"), ("F", F, "M2") })
+            {
+                p.Stock(p.Feeds(side + "JSL-TBHCJ001", machine, "Stored"), side + "R1", material);
+                p.Route(side + "JXL-TBHCJ002", machine);
+                p.Stock(p.Loc(side + "JSL-TBHCJ002", "Stored", side + "JXL-TBHCJ002"), side + "R2", material);
+            }
+
+            EquipmentExecutor.Z_TBSB_UpTask();
+            EquipmentExecutor.TBSB_UpTask();
+
+            p.HasTasks("ZJXL-TBHCJ002>" + Z + " Create", "FJXL-TBHCJ002>" + F + " Create");
+        }
+
+        [Fact]
+        public void ACoaterRackWhoseRollIsBeingMovedIsNotDeliveredFromAgain()
+        {
+            using var p = new Plant();
+            const string F = "FJSL-TBSB001";
+            p.Plc("负极1号涂布机", F, "", ("sProduct", F, true), ("sProductLatch", F, true), ("sMaterialLotNo", F, "M2"), ("sVLSCode", F, "TB-02"),
+                ("sSingleMode", F, true), ("sDoubleMode", F, false), ("sKGSLMaterialCode", F, "C1*P1"));
+            p.Plc("负极1号AGV", "", "", ("sLocation", "FJSL-TBHCJ001", 2), ("sLocation", "FJSL-TBHCJ002", 1));
+            p.Route("FJSL-TBHCJ001", F);
+            p.Route("FJSL-TBHCJ001", "FJSL-TBHCJ002");
+            p.Feeds("FJSL-TBHCJ002", F, "Free");
+            p.Add(new bill_group_stock { stock_id = Guid.NewGuid(), location_id = p.Loc("FJSL-TBHCJ001", "Stored", "FJXL-TBHCJ001").id, BarCode = "R1", MaterialType = "M2", Remark2 = "C1", Remark3 = "P1" });
+
+            EquipmentExecutor.TBSB_UpTask();
+            EquipmentExecutor.TBSB_UpTask();
+
+            p.HasTasks("FJXL-TBHCJ001>FJSL-TBHCJ002 Create");
         }
 
         [Fact]
@@ -316,10 +444,7 @@ namespace TORVOBEX.Tests
             p.Plc("负极1号涂布机", F, "FJXL-TBSB001", ("SBsfkxwl", F, false), ("SBlwlh", F, "W1"));
             p.Plc("负极1号AGV", "", "", ("huowei", "FJSL-GYHCJ001", 1));
             p.Unloads("FJXL-TBSB001", "FJSL-GYHCJ001", "Outing");
-            foreach (string station in new[] { "ZJXL-ZZLJ001", "ZJXL-ZZLJ002", "ZJXL-ZZLJ003", "ZJXL-ZZLJ004", "FJXL-ZZLJ001", "FJXL-ZZLJ002", "FJXL-ZZLJ003", "FJXL-ZZLJ004" })
-            {
-                p.Loc(station.Replace("XL", "SL"), "Free", station);
-            }
+            p.FinalStations();
             var job = new EquiJob();
 
             job.Run(null);
@@ -347,9 +472,9 @@ namespace TORVOBEX.Tests
             p.Plc("负极1号涂布机", F, "FJXL-TBSB001", ("SBsfkxwl", F, true), ("SBlwlh", F, "W1"));
             p.Plc("负极1号AGV", "", "", ("huowei", "FJSL-GYHCJ001", 1));
             p.Unloads("FJXL-TBSB001", "FJSL-GYHCJ001", "Null");
+            p.FinalStations();
 
-            // The cleaner's feed step throws on the rack with no stock row, as it always has.
-            Assert.ThrowsAny<Exception>(() => new EquiJob().Run(null));
+            new EquiJob().Run(null);
 
             p.HasTasks("FJXL-TBSB001>FJSL-GYHCJ001 Create");
         }
@@ -424,8 +549,13 @@ namespace TORVOBEX.Tests
                 return location;
             }
 
-            /// <summary>The positive rack rows of the final stations and the logistics line.</summary>
-            public void RackRows(string state) => Array.ForEach(new[] { "ZXD0101", "ZXB0101", "ZXC0101", "ZXA0101" }, row => Loc(row, state));
+            /// <summary>The rows of the eight final stations, which Z_ZZLJ_Task reads on every run.</summary>
+            public List<base_ware_location> FinalStations() =>
+                new[] { "ZJXL-ZZLJ001", "ZJXL-ZZLJ002", "ZJXL-ZZLJ003", "ZJXL-ZZLJ004", "FJXL-ZZLJ001", "FJXL-ZZLJ002", "FJXL-ZZLJ003", "FJXL-ZZLJ004" }
+                    .Select(station => Loc(station.Replace("XL", "SL"), "Free", station)).ToList();
+
+            /// <summary>The positive and negative rack rows of the final stations and the logistics line.</summary>
+            public void RackRows(string state) => Array.ForEach(new[] { "ZXD0101", "ZXB0101", "ZXC0101", "ZXA0101", "FXD0101", "FXB0101", "FXC0101", "FXA0101" }, row => Loc(row, state));
 
             public void SetState(string state, params string[] codes)
             {
