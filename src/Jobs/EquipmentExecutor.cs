@@ -265,9 +265,9 @@ namespace TORVOBEX.Jobs
                                                 base_ware_locationRepository.Update(model, true);
                                                 break;
                                             }
-                                            // Only axis A holds reels, so a single A pickup plus
-                                            // the return task is enough.
-                                            if (Weight_B == 0 && Weight_A != 0)
+                                            // Only axis A holds reels, within one vehicle's
+                                            // 750, so a single A pickup plus the return task is enough.
+                                            if (Weight_B == 0 && Weight_A != 0 && Weight_A <= 750)
                                             {
                                                 dt_agvtask dt_Agvtask = new dt_agvtask
                                                 {
@@ -311,9 +311,8 @@ namespace TORVOBEX.Jobs
                                                 base_ware_locationRepository.Update(model, true);
                                                 break;
                                             }
-                                            // The two branches above already catch every total
-                                            // over 750 where either axis is non-zero, so this exit
-                                            // only fires when neither branch did. Past this point
+                                            // An axis-A-only total over 750 fits neither branch
+                                            // above and leaves here with no task. Past this point
                                             // the total is at most 750. That includes both counts
                                             // being zero, which still creates the three tasks
                                             // below.

@@ -351,11 +351,16 @@ namespace TORVOBEX.Tests
             p.Plc("正机2号分切机5010", Z, "ZJXL-FQSB001", ("UnloadRequest", Z, true), ("UnloadMaterial", Z, "M2"), ("RollWidth", Z, 800), ("AAxisRollCount", Z, 1), ("BAxisRollCount", Z, 0));
             p.Plc("正极1号AGV", "", "", ("BarcodeValid", "ZJSL-FQCJ001", 0));
             p.Unloads("ZJXL-FQSB001", "ZJSL-FQCJ001", "Stored");
+            const string F = "FJSL-FQSB001";
+            p.Plc("负机2号分切机", F, "FJXL-FQSB001", ("极卷组号", F, true), ("极卷组放卷呼叫", F, "M1"), ("目前最大库存宽度", F, 800), ("A轴待切入数量", F, 1), ("B轴待切入数量", F, 0));
+            p.Plc("负极1号AGV", "", "", ("提升机处请求", "FJSL-FQCJ001", 0));
+            p.Unloads("FJXL-FQSB001", "FJSL-FQCJ001", "入货");
 
             EquipmentExecutor.Z_FQSB_DownTask();
+            EquipmentExecutor.F_FQSB_DownTask();
 
             Assert.Empty(p.Tasks());
-            p.HasStates("ZJSL-FQCJ001=Stored");
+            p.HasStates("ZJSL-FQCJ001=Stored", "FJSL-FQCJ001=入货");
         }
 
         [Fact]
