@@ -419,16 +419,16 @@ namespace TORVOBEX
             try
             {
                 JobKey jobKey = new JobKey(job.JobName.ToString(), job.JobGroup);
-                // A job that does not exist yet is added, fired once and then deleted, so it does
-                // not stay scheduled.
+                // A job that does not exist yet is added, fired once and loses its own trigger, so
+                // Quartz removes it after that firing and it does not stay scheduled.
                 if (!await _scheduler.Result.CheckExists(jobKey))
                 {
                     //创建不启动
                     await AddScheduleJobAsync(job);
-                    // TriggerJob only queues a firing; the job may still be running when the
-                    // delete below is issued.
+                    // TriggerJob only queues a firing; unscheduling the job's own trigger keeps
+                    // that firing, where deleting the job would drop it.
                     await _scheduler.Result.TriggerJob(jobKey);
-                    await StopScheduleJobAsync(job);//任务执行后，再把任务停止掉
+                    await _scheduler.Result.UnscheduleJob(new TriggerKey(job.JobName, job.JobGroup));//任务执行后，再把任务停止掉
                     result.Status = true;
                     result.Message = "立即执行计划任务:【" + job.JobName + "】成功";
                     return result;
