@@ -1491,6 +1491,10 @@ namespace TORVOBEX
                             WriteLog.Info("出库物料绑定MES调我们的接口").Write("结束，任务号：" + request.TaskID + "\t物料类型：" + request.MaterialType + "\t物料状态" + request.MaterialStatus + "\t物料条码" + request.BarCode + "\t缓存架编号:" + request.Devid + "\t数量:" + request.sum + "\t反馈结果:" + result.Code + "\t反馈信息:" + result.Message + "\t" + DateTime.Now, "出库物料绑定");
                             return WebResponseContent.Instance.OK();
                         });
+                        if (!content.Status)
+                        {
+                            throw new Exception(content.Message);
+                        }
                     }
                     else if (agvtask.agv_toaddress.Contains("SB"))
                     {
@@ -1688,7 +1692,7 @@ namespace TORVOBEX
                             mESback = MESAPIInvoke.OutStockMaterMove(agvTask.agv_fromaddress, agvTask.agv_materielid, 4, Convert.ToInt32(entry.agv_qty));
                             if (mESback.Code > 0)
                             {
-                                Exception ex = new Exception(mESback.Message);
+                                throw new Exception(mESback.Message);
                             }
                         }
                     }
@@ -1702,7 +1706,7 @@ namespace TORVOBEX
                         if (mESback.Code > 0)
                         {
                             //烘烤物料条码是字符串不为字符串报错
-                            Exception ex = new Exception(mESback.Message);
+                            throw new Exception(mESback.Message);
                         }
                     }
                     else
@@ -1801,7 +1805,7 @@ namespace TORVOBEX
                             MESback mESback = MESAPIInvoke.InStockMaterBind(agvTask.agv_toaddress, agvTask.agv_materielid, agvTask.agv_materbarcode, agvTask.agv_materbarcode.Split('*')[6], 3);
                             if (mESback.Code > 0)
                             {
-                                Exception ex = new Exception(mESback.Message);
+                                throw new Exception(mESback.Message);
                             }
                         }
 
@@ -1847,7 +1851,7 @@ namespace TORVOBEX
                             MESback mESback = MESAPIInvoke.InStockMaterBind(agvTask.agv_toaddress, agvTask.agv_materielid, agvTask.agv_materbarcode, agvTask.agv_materbarcode.Split('*')[6], 1);
                             if (mESback.Code > 0)
                             {
-                                Exception ex = new Exception(mESback.Message);
+                                throw new Exception(mESback.Message);
                             }
                         }
                         else if (agvTask.agv_toaddress.Contains("F"))
@@ -1855,7 +1859,7 @@ namespace TORVOBEX
                             MESback mESback = MESAPIInvoke.InStockMaterBind(agvTask.agv_toaddress, agvTask.agv_materielid, agvTask.agv_materbarcode, agvTask.agv_materbarcode.Split('*')[6], 2);
                             if (mESback.Code > 0)
                             {
-                                Exception ex = new Exception(mESback.Message);
+                                throw new Exception(mESback.Message);
                             }
                         }
                     }
@@ -1958,7 +1962,7 @@ namespace TORVOBEX
                         // the stock row and the task removed together, in one transaction.
                         if (value31 == 0)
                         {
-                            agvtaskRepository.DbContextBeginTransaction(() =>
+                            content = agvtaskRepository.DbContextBeginTransaction(() =>
                             {
                                 WriteLog.Info("DeleteAGVTaskState").Write("DeleteAGVTaskState" + agvTask.agv_tasknum + DateTime.Now.ToString(), "DeleteAGVTaskState");
                                 agvtask_HtyRepository.AddTaskHistory(agvTask, OperateType.Delete.ToString());
@@ -1983,6 +1987,11 @@ namespace TORVOBEX
                                 result.Code = 0;
                                 return WebResponseContent.Instance.OK();
                             });
+                            if (!content.Status)
+                            {
+                                result.Code = 1;
+                                result.Message = content.Message;
+                            }
                         }
                         else
                         {
@@ -2379,7 +2388,7 @@ namespace TORVOBEX
                 IRepositories.Idt_task_numberRepository tasknumberRep = new dt_task_numberRepository(db);//注入
                 IRepositories.Ibill_group_stockRepository group_StockRepository = new bill_group_stockRepository(db);
 
-                tasknumberRep.DbContextBeginTransaction(() =>
+                content = tasknumberRep.DbContextBeginTransaction(() =>
                 {
                     string num = "";
                     dt_task_number task_number1 = tasknumberRep.FindFirst(v => v.taskno == 1);
@@ -2437,6 +2446,11 @@ namespace TORVOBEX
                     result.Code = 0;
                     return WebResponseContent.Instance.OK();
                 });
+                if (!content.Status)
+                {
+                    result.Code = 1;
+                    result.Message = content.Message;
+                }
             }
             catch (Exception)
             {
@@ -2455,7 +2469,7 @@ namespace TORVOBEX
                 IRepositories.Idt_task_numberRepository tasknumberRep = new dt_task_numberRepository(db);//注入
                 IRepositories.Ibill_group_stockRepository group_StockRepository = new bill_group_stockRepository(db);
 
-                tasknumberRep.DbContextBeginTransaction(() =>
+                content = tasknumberRep.DbContextBeginTransaction(() =>
                 {
                     string num = "";
                     // This is the same as DeleteZHXBarCode, but it works on the taskno 2 row,
@@ -2504,6 +2518,11 @@ namespace TORVOBEX
                     result.Code = 0;
                     return WebResponseContent.Instance.OK();
                 });
+                if (!content.Status)
+                {
+                    result.Code = 1;
+                    result.Message = content.Message;
+                }
             }
             catch (Exception)
             {

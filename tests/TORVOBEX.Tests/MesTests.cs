@@ -160,7 +160,9 @@ namespace TORVOBEX.Tests
             Assert.Equal((rack.id, "OK", ""), (stock.location_id, stock.FQ_Status, stock.TB_Status));
             Assert.Equal("InStock", Rows<base_ware_location>().Single().location_state);
 
-            // A winding task records the barcodes bound at the dispatch table.
+            // A winding task records the barcodes bound at the dispatch table; a table with no binding row is refused.
+            var unbound = new MEStockMaterBindRequest { TaskID = "KH-2", Devid = "ZJXL-FBT003", BarCodes = new List<string>(), MaterialType = "M1", sum = 1 };
+            Assert.Equal(1, rig.Host.Post<ResultMaterstateUp>("/api/MES/OutStockMaterBind", unbound).Code);
             var toWinder = new MEStockMaterBindRequest { TaskID = "KH-2", Devid = "ZJXL-FBT001", BarCode = "R1", BarCodes = new List<string> { "A1", "A2" }, MaterialType = "M1", sum = 2 };
             Assert.Equal(0, rig.Host.Post<ResultMaterstateUp>("/api/MES/OutStockMaterBind", toWinder).Code);
             JROutBind bind = Rows<JROutBind>().Single();
@@ -200,6 +202,28 @@ namespace TORVOBEX.Tests
         }
 
         [Fact]
+        public void UpdateAGVTaskState_KeepsTheTaskWhenTheMesRefuses()
+        {
+            using var rig = new Rig();
+            rig.Host.Add(Location("ZJSL-TBHCJ001", "ZJSL", "TBHCJ", "InStock"), Location("ZXA0101", "ZJXL", "HCJ"),
+                new dt_agvtask { agv_tasknum = "KH-1", agv_code = "正极2号AGV", agv_fromaddress = "ZJXL-FBT002", agv_toaddress = "ZJSL-JRSB003", agv_taskstate = "Complete", agv_remark = "true", agv_materielid = "M1", agv_qty = 2 },
+                new dt_agvtask { agv_tasknum = "KH-2", agv_code = "正极1号AGV", agv_fromaddress = "ZJSL-TBHCJ001", agv_toaddress = "ZXA0101", agv_materbarcode = "P*01*ZT1*a*b*c*OK", agv_materielid = "ZT1" });
+            rig.Plc("正极2号AGV", Z2, ("MesRes_1", "ZJSL-JRSB003", "int"));
+            rig.Connect();
+
+            // The MES knows no material at the winder's dispatch table, and refuses a bind without its token.
+            Assert.Equal((1, "未知库位:ZJXL-FBT002"), Result(rig.Host.Post<ResultMaterstateUp>("/api/MES/UpdateAGVTaskState", new MEStockMaterBindRequest { TaskID = "KH-1" })));
+            DORDEBEX.Helper.Token = null;
+            Assert.Equal((1, "token无效"), Result(rig.Host.Post<ResultMaterstateUp>("/api/MES/UpdateAGVTaskState", new MEStockMaterBindRequest { TaskID = "KH-2" })));
+            Assert.Equal(new[] { "KH-1", "KH-2" }, Rows<dt_agvtask>().Select(t => t.agv_tasknum).OrderBy(t => t));
+            Assert.Empty(Rows<dt_agvtask_hty>());
+
+            DORDEBEX.Helper.GetToken();
+            Assert.Equal(0, rig.Host.Post<ResultMaterstateUp>("/api/MES/UpdateAGVTaskState", new MEStockMaterBindRequest { TaskID = "KH-2" }).Code);
+            Assert.Equal("ZXA0101", rig.Store.Calls.OfType<InStockMaterBindRequest>().Single().Devid);
+        }
+
+        [Fact]
         public void UpdateAGVTaskState_TellsTheMesOfTraysBoundAndOvenFeeds()
         {
             using var rig = new Rig();
@@ -227,6 +251,7 @@ namespace TORVOBEX.Tests
             rig.Host.Add(Location("ZJSL-TBHCJ001", "ZJSL", "TBHCJ", "InStock"), Location("ZJSL-GYHCJ001", "ZJSL", "GYHCJ", "InStock"),
                 new dt_agvtask { agv_tasknum = "KH-1", agv_code = "正极1号AGV", agv_fromaddress = "ZJSL-TBHCJ001", agv_toaddress = "ZJSL-GYHCJ001", agv_materbarcode = "P1" },
                 new dt_agvtask { agv_tasknum = "KH-2", agv_code = "负极1号AGV", agv_fromaddress = "FJSL-A", agv_toaddress = "FJSL-B" },
+                new dt_agvtask { agv_tasknum = "KH-3", agv_code = "正极1号AGV", agv_fromaddress = "ZJSL-A", agv_toaddress = "ZJSL-B" },
                 new bill_group_stock { BarCode = "P1" });
             PlcServer agv = rig.Plc("正极1号AGV", Z1, ("task_Id", "AGV", "string"), ("taskInteractiveW", "AGV", "int"), ("taskInteractiveR", "AGV", "int"));
             rig.Connect();
@@ -242,6 +267,11 @@ namespace TORVOBEX.Tests
             });
 
             Assert.Equal((1, "取消任务失败"), Result(rig.Host.Post<ResultMaterstateUp>("/api/MES/DeleteAGVTaskState", new MEStockMaterBindRequest { TaskID = "KH-2" })));
+            // The MES deletes KH-3 while its cancel waits on the AGV, so the cancel's own archiving fails.
+            Task<ResultMaterstateUp> cancel = Task.Run(() => rig.Host.Post<ResultMaterstateUp>("/api/MES/DeleteAGVTaskState", new MEStockMaterBindRequest { TaskID = "KH-3" }));
+            for (int i = 0; i < 100 && Word(agv, 1) != 2; i++) Thread.Sleep(100);
+            Assert.Equal(0, rig.Host.Post<ResultMaterstateUp>("/api/MES/DeleteTask", new MESDeleteRequest { taskid = "KH-3" }).Code);
+            Assert.Equal(1, (await cancel).Code);
             Assert.Equal(0, rig.Host.Post<ResultMaterstateUp>("/api/MES/DeleteAGVTaskState", new MEStockMaterBindRequest { TaskID = "KH-1" }).Code);
             stop.Cancel();
             await vehicle;
@@ -250,7 +280,7 @@ namespace TORVOBEX.Tests
             Assert.All(Rows<base_ware_location>(), l => Assert.Equal("NoStock", l.location_state));
             Assert.Empty(Rows<bill_group_stock>());
             Assert.Equal("KH-2", Rows<dt_agvtask>().Single().agv_tasknum);
-            Assert.Equal(("KH-1", "Delete"), Rows<dt_agvtask_hty>().Select(h => (h.agv_tasknum, h.agv_operatetype)).Single());
+            Assert.Equal(new[] { ("KH-1", "Delete"), ("KH-3", "Cancel") }, Rows<dt_agvtask_hty>().Select(h => (h.agv_tasknum, h.agv_operatetype)).OrderBy(h => h.agv_tasknum));
         }
 
         [Fact]
@@ -312,6 +342,8 @@ namespace TORVOBEX.Tests
         public void DeleteOvenBarCodes_DropTheFirstTwoListedBarcodesOfEachSide()
         {
             using var rig = new Rig();
+            // Without their counter rows both are refused.
+            Assert.Equal((1, 1), (rig.Host.Post<ResultMaterstateUp>("/api/MES/DeleteZHXBarCode").Code, rig.Host.Post<ResultMaterstateUp>("/api/MES/DeleteFHXBarCode").Code));
             rig.Host.Add(new dt_task_number { taskno = 1, numtype = "A;B;C;" }, new dt_task_number { taskno = 2, numtype = "D;" },
                 new bill_group_stock { BarCode = "A" }, new bill_group_stock { BarCode = "B" }, new bill_group_stock { BarCode = "C" }, new bill_group_stock { BarCode = "D" });
 
