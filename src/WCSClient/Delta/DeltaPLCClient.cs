@@ -171,9 +171,7 @@ namespace TORVOBEX.WCSClient.Delta
                 for (int i = 0; i < pLCDBItem.Count(); i++)
                 {
                     // Dictionary.Add throws if two items for the same equipment share an ItemName.
-                    // The value is looked up again by name only, so it reads the first item with
-                    // that name, which may belong to other equipment.
-                    list.Add(pLCDBItem[i].ItemName, ReadValue(pLCDBItem[i].ItemName));
+                    list.Add(pLCDBItem[i].ItemName, ReadValue(pLCDBItem[i]));
                 }
                 return JsonConvert.SerializeObject(list);
             }
@@ -435,20 +433,20 @@ namespace TORVOBEX.WCSClient.Delta
                 switch (type.ToLower())
                 {
                     case "int":
-                        value = (object)DeltaDvpTcpNetClient.ReadUInt16(adress).Content;
+                        value = (object)DeltaDvpTcpNetClient.ReadUInt16(adress).SuccessContent();
 
                         break;
                     case "dint":
-                        value = (object)(DeltaDvpTcpNetClient.ReadUInt32(adress)).Content;
+                        value = (object)(DeltaDvpTcpNetClient.ReadUInt32(adress)).SuccessContent();
                         break;
 
                     case "string":
                         var values = DeltaDvpTcpNetClient.ReadString(adress, 20);
-                        values.Content = values.Content?.Replace("\\", "")?.Replace("\0", "")?.Replace("\u0014", "");
+                        values.Content = values.SuccessContent()?.Replace("\\", "")?.Replace("\0", "")?.Replace("\u0014", "");
                         value = values.Content == null ? "" : values.Content.Trim();
                         break;
                     case "bool":
-                        value = (object)DeltaDvpTcpNetClient.ReadBool(adress).Content;
+                        value = (object)DeltaDvpTcpNetClient.ReadBool(adress).SuccessContent();
                         break;
 
                     // Only int, dint, string and bool are readable here. Array types must go

@@ -76,7 +76,7 @@ namespace TORVOBEX.WCSClient.Melsec
         }
         public void Disconnect()
         {
-            // Only logs; the underlying connection is not closed here.
+            MelsecMcNetClient?.ConnectClose();
             WriteLog.GetLog(PLCName).Write("Info：" + $"已断开与{PLCName}的连接！", $"{PLCName}");
         }
 
@@ -163,10 +163,8 @@ namespace TORVOBEX.WCSClient.Melsec
                 List<DBItemGroup> items = PLCDBItems.Where(x => x.EquipNum == equipNum).ToList();
                 for (int i = 0; i < items.Count(); i++)
                 {
-                    // Reads by name, not by the item itself, so when several equipment share an
-                    // item name every entry gets the value of the first match. A duplicate item
-                    // name within one equipment makes Add throw.
-                    keyValuePairs.Add(items[i].ItemName, ReadValue(items[i].ItemName));
+                    // A duplicate item name within one equipment makes Add throw.
+                    keyValuePairs.Add(items[i].ItemName, ReadValue(items[i]));
                 }
                 return JsonConvert.SerializeObject(keyValuePairs);
             }
@@ -209,10 +207,7 @@ namespace TORVOBEX.WCSClient.Melsec
                 }
 
 
-                // This overload reads from the configured address with its last character removed,
-                // so "D1001" is read as "D100"; the other ReadValue overloads and both WriteValue
-                // overloads use the full address.
-                string adress = item.ItemAddress.Substring(0, item.ItemAddress.Length - 1);
+                string adress = item.ItemAddress;
 
                 string type = item.ItemDataType;
                 try
@@ -282,8 +277,7 @@ namespace TORVOBEX.WCSClient.Melsec
                 HslCommunication.OperateResult result = new HslCommunication.OperateResult();
                 bool CG = false;
                 string CGFlag = "";
-                // The match uses both name and equipment number, and unlike the reading overload
-                // the address is used in full.
+                // The match uses both name and equipment number.
                 DBItemGroup? item = PLCDBItems.Where(x => x.ItemName == itemName && x.EquipNum == equipNum).FirstOrDefault();
                 if (item == null)
                 {
@@ -380,32 +374,29 @@ namespace TORVOBEX.WCSClient.Melsec
 
         public object Read(string adress, string type)
         {
-            // -1 is returned when the read throws, including an unknown type; when the read fails
-            // without throwing, the default Content is returned instead.
+            // -1 is returned when the read fails or throws, including an unknown type.
             object obj = -1;
             try
             {
                 switch (type.ToLower())
                 {
                     case "int"://WORD类型
-                        // A WORD is read signed here, but Write converts the same "int" type with
-                        // Convert.ToUInt16, so negative values throw on write and large values
-                        // come back negative on read.
-                        obj = MelsecMcNetClient.ReadInt16(adress).Content;
+                        // A WORD is read unsigned, as Write and ReadArray take the same "int" type.
+                        obj = (ushort)MelsecMcNetClient.ReadInt16(adress).SuccessContent();
                         break;
                     case "dint":
                         // Read as unsigned 32-bit while the array write for "dint" sends int[].
-                        obj = MelsecMcNetClient.ReadUInt32(adress).Content;
+                        obj = MelsecMcNetClient.ReadUInt32(adress).SuccessContent();
                         break;
                     case "string":
                         // Always reads 20 units from the address regardless of the configured
                         // item.
                         HslCommunication.OperateResult<string> strs = MelsecMcNetClient.ReadString(adress, 20);
-                        strs.Content = strs.Content?.Replace("\\", "")?.Replace("\0", "")?.Replace("\u0014", "");
+                        strs.Content = strs.SuccessContent()?.Replace("\\", "")?.Replace("\0", "")?.Replace("\u0014", "");
                         obj = strs.Content == null ? "" : strs.Content.Trim();
                         break;
                     case "bool":
-                        obj = MelsecMcNetClient.ReadBool(adress).Content;
+                        obj = MelsecMcNetClient.ReadBool(adress).SuccessContent();
                         break;
                     default:
                         // Unknown types land in the catch below, are logged with the call stack

@@ -80,6 +80,7 @@ namespace TORVOBEX.WCSClient.Melsec
 
         public void Disconnect()
         {
+            MelsecMcNetClient5002?.ConnectClose();
             WriteLog.GetLog(PLCName).Write("Info：已断开与" + PLCName + "的连接！", PLCName);
         }
         
@@ -167,7 +168,7 @@ namespace TORVOBEX.WCSClient.Melsec
                 {
                     // Dictionary.Add throws if two items of this equipment share an ItemName. That
                     // exception is not caught here and leaves the method.
-                    dic.Add(items[i].ItemName, ReadValue(items[i].ItemName));
+                    dic.Add(items[i].ItemName, ReadValue(items[i]));
                 }
 
                 // This returns a JSON object keyed by item name. An unknown equipNum gives an
@@ -449,23 +450,22 @@ namespace TORVOBEX.WCSClient.Melsec
                 switch (type.ToLower())
                 {                    
                     case "int":
-                        // "int" is read as a signed 16-bit value, but Write sends it as an
-                        // unsigned one. For example, a stored 40000 reads back as -25536.
-                        value = MelsecMcNetClient5002.ReadInt16(adress).Content;
+                        // "int" is read as an unsigned 16-bit value, as Write sends it.
+                        value = (ushort)MelsecMcNetClient5002.ReadInt16(adress).SuccessContent();
                         break;
                     case "dint":
-                        value = MelsecMcNetClient5002.ReadUInt32(adress).Content;
+                        value = MelsecMcNetClient5002.ReadUInt32(adress).SuccessContent();
                         break;
                     case "string":
                         // A fixed 20 words are read, which comes to 40 bytes of text.
                         OperateResult<string> result = MelsecMcNetClient5002.ReadString(adress, (ushort)20);
                         // Backslash, NUL and 0x14 characters are stripped before trimming. A null
                         // Content becomes an empty string rather than null.
-                        result.Content = result.Content?.Replace("\\", "")?.Replace("\0", "")?.Replace("\x14", "");
+                        result.Content = result.SuccessContent()?.Replace("\\", "")?.Replace("\0", "")?.Replace("\x14", "");
                         value = result.Content == null ? "" : result.Content.Trim();
                         break;
                     case "bool":
-                        value = MelsecMcNetClient5002.ReadBool(adress).Content;
+                        value = MelsecMcNetClient5002.ReadBool(adress).SuccessContent();
                         break;
                     
                     default:

@@ -87,8 +87,7 @@ namespace TORVOBEX.WCSClient.Melsec
         /// </summary>
         public void Disconnect()
         {
-
-            // Only logs. The socket is not closed here and IsConnected is not changed.
+            this.MelsecMcNetClient?.ConnectClose();
             WriteLog.GetLog(PLCName).Write(string.Concat("Info：已断开与", this.PLCName, "的连接！"), PLCName);
         }
         /// <summary>
@@ -176,10 +175,8 @@ namespace TORVOBEX.WCSClient.Melsec
                 for (int i = 0; i < itemList.Count(); i++)
                 {
 
-                    // Reads by ItemName and not by item. If another equipment shares the same
-                    // ItemName, the first configured item's address is read for every entry.
                     // Duplicate ItemNames within one equipment make Dictionary.Add throw.
-                    items.Add(itemList[i].ItemName, this.ReadValue(itemList[i].ItemName));
+                    items.Add(itemList[i].ItemName, this.ReadValue(itemList[i]));
 
                 }
 
@@ -437,8 +434,7 @@ namespace TORVOBEX.WCSClient.Melsec
         /// <summary>
         /// Central typed read that every ReadValue overload goes through. Type names are matched
         /// case-insensitively ("INT" and "int" both work). It never throws: a failure is logged
-        /// together with a full stack dump and the boxed int -1 is returned, so callers cannot tell
-        /// a failed read from a real value of -1.
+        /// together with a full stack dump and the boxed int -1 is returned.
         /// </summary>
         public object Read(string adress, string type)
         {
@@ -450,32 +446,31 @@ namespace TORVOBEX.WCSClient.Melsec
                 switch (type.ToLower())
                 {
                     case "int":
-                        // "int" is read as a signed Int16 here, while Write sends "int" as UInt16,
-                        // so 65535 written comes back as -1.
+                        // "int" is read unsigned, as Write sends it as UInt16 and ReadArray reads it.
                         var list1 = MelsecMcNetClient.ReadInt16(adress);
-                        result = list1.Content;
+                        result = (ushort)list1.SuccessContent();
                         break;
                     case "dint":
                         // "dint" is read as UInt32, so a negative 32-bit value comes back as a
                         // large positive number.
                         var list2 = MelsecMcNetClient.ReadUInt32(adress);
-                        result = list2.Content;
+                        result = list2.SuccessContent();
                         break;
                     case "string":
                         // A string is read as a fixed 10-unit block, so longer text is cut off.
                         // After padding is stripped, a null Content becomes "".
                         var str = MelsecMcNetClient.ReadString(adress, 10);
-                        str.Content = str.Content?.Replace("\\", "")?.Replace("\0", "")?.Replace("\u0014", "");
+                        str.Content = str.SuccessContent()?.Replace("\\", "")?.Replace("\0", "")?.Replace("\u0014", "");
                         result = str.Content == null ? "" : str.Content.Trim();
                         
                         break;
                     case "bool":
                         var bol =  MelsecMcNetClient.ReadBool(adress);
-                        result = bol.Content;
+                        result = bol.SuccessContent();
                         break;
                     case "float":
                         var flo = MelsecMcNetClient.ReadFloat(adress);
-                        result = flo.Content;
+                        result = flo.SuccessContent();
                         break;
                     default:
                         throw new Exception("未找到该数据类型:"+type);

@@ -96,6 +96,7 @@ namespace TORVOBEX.WCSClient.Melsec
         /// </summary>
         public void Disconnect()
         {
+            MelsecMcNetClient5011?.ConnectClose();
             WriteLog.GetLog(PLCName).Write("Info：已断开与" + PLCName + "的连接！", PLCName);
         }
         /// <summary>
@@ -176,7 +177,7 @@ namespace TORVOBEX.WCSClient.Melsec
                 {
                     // Each nested ReadValue call takes the same lock again. This works because
                     // Monitor locks are re-entrant on the same thread.
-                    dicResult.Add(Items[i].ItemName, ReadValue(Items[i].ItemName));
+                    dicResult.Add(Items[i].ItemName, ReadValue(Items[i]));
                 }
                 // The dictionary is serialised to a JSON object. A device with no items gives
                 // "{}".
@@ -423,30 +424,28 @@ namespace TORVOBEX.WCSClient.Melsec
         /// <returns></returns>
         public object Read(string adress, string type)
         {
-            // This stays -1 only when the type is not recognised or a call throws. A failed read
-            // that does not throw returns whatever Content holds.
+            // This stays -1 when the type is not recognised, the read fails or a call throws.
             object returnValue = -1;
             try
             {
                 switch (type.ToLower())
                 {
                     case "int":
-                        returnValue = MelsecMcNetClient5011.ReadInt16(adress).Content;
+                        returnValue = (ushort)MelsecMcNetClient5011.ReadInt16(adress).SuccessContent();
                         break;
                     case "dint":
-                        returnValue = MelsecMcNetClient5011.ReadUInt32(adress).Content;
+                        returnValue = MelsecMcNetClient5011.ReadUInt32(adress).SuccessContent();
                         break;
                     case "string":
                         // A string is always read as a fixed length of 20, whatever the configured
                         // item holds.
                         OperateResult<string> readStringValue = MelsecMcNetClient5011.ReadString(adress, 20);
-                        readStringValue.Content = readStringValue.Content?.Replace("\\", "")?.Replace("\0", "")?.Replace("\u0014", "");
-                        // A failed read gives null content, which is returned as an empty string
-                        // rather than -1.
+                        readStringValue.Content = readStringValue.SuccessContent()?.Replace("\\", "")?.Replace("\0", "")?.Replace("\u0014", "");
+                        // A null content is returned as an empty string.
                         returnValue = readStringValue.Content == null ? "" : readStringValue.Content.Trim();
                         break;
                     case "bool":
-                        returnValue = MelsecMcNetClient5011.ReadBool(adress).Content;
+                        returnValue = MelsecMcNetClient5011.ReadBool(adress).SuccessContent();
                         break;
                     default:
                         // Unknown types are thrown only so that the catch below logs them. The

@@ -127,7 +127,7 @@ namespace TORVOBEX.WCSClient.Omron
                 List<DBItemGroup> vItems = this.PLCDBItems.Where(x => x.EquipNum == equipNum).ToList();
                 for (int i = 0; i < vItems.Count; i++)
                 {
-                    vlist.Add(vItems[i].ItemName, this.ReadValue(vItems[i].ItemName));
+                    vlist.Add(vItems[i].ItemName, this.ReadValue(vItems[i]));
                 }
                 return JsonConvert.SerializeObject(vlist);
             }
@@ -362,18 +362,18 @@ namespace TORVOBEX.WCSClient.Omron
                 switch (type.ToLower())
                 {
                     case "int":
-                        vValue = this.OmronConnectedCipNetClient.ReadUInt16(adress).Content;
+                        vValue = this.OmronConnectedCipNetClient.ReadUInt16(adress).SuccessContent();
                         break;
                     case "dint":
-                        vValue = this.OmronConnectedCipNetClient.ReadUInt32(adress).Content;
+                        vValue = this.OmronConnectedCipNetClient.ReadUInt32(adress).SuccessContent();
                         break;
                     case "string":
                         // Padding is trimmed, and missing content becomes an empty string, not
                         // null.
-                        vValue = OmronConnectedCipNetClient.ReadString(adress).Content?.Trim() ?? ""; ;
+                        vValue = OmronConnectedCipNetClient.ReadString(adress).SuccessContent()?.Trim() ?? ""; ;
                         break;
                     case "bool":
-                        vValue = this.OmronConnectedCipNetClient.ReadBool(adress).Content;
+                        vValue = this.OmronConnectedCipNetClient.ReadBool(adress).SuccessContent();
                         break;
                     default:
                         // Thrown only to be caught below, so an unknown type is logged like any

@@ -155,14 +155,12 @@ namespace TORVOBEX.WCSClient.Omron
             {
                 Dictionary<string, object> keyValuePairs = new Dictionary<string, object>();
                 // Keys are item names, so two entries for this equipment with the same name make
-                // Dictionary.Add throw. Each value is looked up again by name alone, so a name
-                // shared with other equipment can return the first matching entry's value rather
-                // than this one's.
+                // Dictionary.Add throw.
                 List<DBItemGroup> li = PLCDBItems.Where(x => x.EquipNum == equipNum).ToList();
 
                 for (int i = 0; i < li.Count(); i++)
                 {
-                    keyValuePairs.Add(li[i].ItemName, ReadValue(li[i].ItemName));
+                    keyValuePairs.Add(li[i].ItemName, ReadValue(li[i]));
                 }
                 return JsonConvert.SerializeObject(keyValuePairs);
             }
@@ -387,18 +385,18 @@ namespace TORVOBEX.WCSClient.Omron
         /// <param name="type">数据类型</param>
         public object Read(string adress, string type)
         {
-            // Starts as -1 and is returned as-is when the read throws or the type is unknown, so
-            // callers cannot tell a failed read from a genuine value without checking the log.
+            // Starts as -1 and is returned as-is when the read fails or throws or the type is
+            // unknown.
             object result = -1;
             try
             {
                 switch (type.ToLower())
                 {
                     case "int":
-                        result = OmronFinsNetClient.ReadUInt16(adress).Content;
+                        result = OmronFinsNetClient.ReadUInt16(adress).SuccessContent();
                         break;
                     case "dint":
-                        result = OmronFinsNetClient.ReadUInt32(adress).Content;
+                        result = OmronFinsNetClient.ReadUInt32(adress).SuccessContent();
                         break;
                     case "string":
                         // The length is fixed at 10 word units, so a longer configured string is
@@ -407,11 +405,11 @@ namespace TORVOBEX.WCSClient.Omron
                         // Strips backslash, NUL and 0x14 characters that pad the fixed 10-unit
                         // read, then trims, so a short string comes back without trailing filler;
                         // a null read yields "" rather than null.
-                        readString.Content = readString.Content?.Replace("\\", "")?.Replace("\0", "")?.Replace("\x14", "");
+                        readString.Content = readString.SuccessContent()?.Replace("\\", "")?.Replace("\0", "")?.Replace("\x14", "");
                         result = readString.Content == null ? "" : readString.Content.Trim();
                         break;
                     case "bool":
-                        result = OmronFinsNetClient.ReadBool(adress).Content;
+                        result = OmronFinsNetClient.ReadBool(adress).SuccessContent();
                         break;
                     default:
                         throw new Exception("未找到该数据类型:" + type);

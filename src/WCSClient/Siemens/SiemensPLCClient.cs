@@ -79,12 +79,12 @@ namespace TORVOBEX.WCSClient.Siemens
         /// </summary>
         public void Start(Action action)
         {
-            // A background loop that runs for the life of the process. No code shown ever ends it.
-            // Disconnect only sets isRun to false, which pauses the work but keeps the thread
-            // polling every 100 ms. Calling Start again creates a second loop.
+            // A background loop that runs until Start is called again, which ends it in favour of
+            // the new one; it does not keep the process alive. Disconnect only sets isRun to
+            // false, which pauses the work but keeps the thread polling every 100 ms.
             Thread = new Thread(new ThreadStart(delegate
             {
-                while (true)
+                while (Thread == Thread.CurrentThread)
                 {
                     if (isRun)
                     {
@@ -115,7 +115,7 @@ namespace TORVOBEX.WCSClient.Siemens
                     // while the loop is paused.
                     Thread.Sleep(100);
                 }
-            }));
+            })) { IsBackground = true };
             Thread.Start();
         }
 
@@ -266,7 +266,7 @@ namespace TORVOBEX.WCSClient.Siemens
                 {
                     // Dictionary.Add throws if one line has two items with the same name. The
                     // values come back as a JSON object keyed by item name.
-                    dic.Add(itemGroup[i].ItemName, ReadValue(itemGroup[i].ItemName));
+                    dic.Add(itemGroup[i].ItemName, ReadValue(itemGroup[i]));
                 }
                 return JsonConvert.SerializeObject(dic);
             }
@@ -628,9 +628,8 @@ namespace TORVOBEX.WCSClient.Siemens
         /// <returns></returns>
         public object Read(string adress, string type)
         {
-            // -1 is the default result, so an unknown type, a thrown read, or a failure logged by
-            // the catch all return -1 rather than null. Callers cannot tell -1 from a real value
-            // of -1 on a signed read, though "int" and "dint" read unsigned values.
+            // -1 is the default result, so an unknown type, a failed or thrown read, all logged by
+            // the catch, return -1 rather than null.
             object result = -1;
             try
             {
@@ -638,14 +637,12 @@ namespace TORVOBEX.WCSClient.Siemens
                 {
                     case "int":
 
-                        // Only .Content is used, so a failed read does not throw. It returns the
-                        // default of the type (0 or false) with no log entry.
-                        result = SiemensS7NetClient.ReadUInt16(adress).Content;
+                        result = SiemensS7NetClient.ReadUInt16(adress).SuccessContent();
 
                         break;
                     case "dint":
 
-                        result = SiemensS7NetClient.ReadUInt32(adress).Content;
+                        result = SiemensS7NetClient.ReadUInt32(adress).SuccessContent();
 
                         break;
                     case "string":
@@ -654,13 +651,13 @@ namespace TORVOBEX.WCSClient.Siemens
                         // The order matters: each shorter suffix of "emptyID" is removed after the
                         // longer ones. Any "ID" anywhere in real data is also removed, so values
                         // that contain "ID" lose those letters.
-                        s.Content = s.Content?.Replace(@"\", "")?.Replace("\0", "")?.Replace("\u0004", "")?.Replace('\u0003'.ToString(), "")?.Replace('\u0014'.ToString(), "")?.Replace("\u001E", "")?.Replace("\u0006", "")?.Replace("emptyID", "")?.Replace("mptyID", "")?.Replace("ptyID", "")?.Replace("tyID", "")?.Replace("yID", "")?.Replace("ID", "")?.Replace("\u0007", "");
+                        s.Content = s.SuccessContent()?.Replace(@"\", "")?.Replace("\0", "")?.Replace("\u0004", "")?.Replace('\u0003'.ToString(), "")?.Replace('\u0014'.ToString(), "")?.Replace("\u001E", "")?.Replace("\u0006", "")?.Replace("emptyID", "")?.Replace("mptyID", "")?.Replace("ptyID", "")?.Replace("tyID", "")?.Replace("yID", "")?.Replace("ID", "")?.Replace("\u0007", "");
 
                         result = s.Content == null ? "" : s.Content.Trim();
                         break;
                     case "bool":
 
-                        result = SiemensS7NetClient.ReadBool(adress).Content;
+                        result = SiemensS7NetClient.ReadBool(adress).SuccessContent();
                         // The bool is read a second time just for the log line. This makes every
                         // bool read cost two round trips, and the logged value can differ from the
                         // one returned.
@@ -695,12 +692,12 @@ namespace TORVOBEX.WCSClient.Siemens
                 {
                     case "int":
 
-                        result = SiemensS7NetClient.ReadUInt16(adress).Content;
+                        result = SiemensS7NetClient.ReadUInt16(adress).SuccessContent();
 
                         break;
                     case "dint":
 
-                        result = SiemensS7NetClient.ReadUInt32(adress).Content;
+                        result = SiemensS7NetClient.ReadUInt32(adress).SuccessContent();
 
                         break;
                     case "string":
@@ -708,13 +705,13 @@ namespace TORVOBEX.WCSClient.Siemens
                         // no length, so the two paths can return different text for the same
                         // address.
                         HslCommunication.OperateResult<string> s = SiemensS7NetClient.ReadString(adress, 0);
-                        s.Content = s.Content?.Replace(@"\", "")?.Replace("\0", "")?.Replace("\u0004", "")?.Replace('\u0003'.ToString(), "")?.Replace('\u0014'.ToString(), "")?.Replace("\u001E", "")?.Replace("\u0006", "")?.Replace("emptyID", "")?.Replace("mptyID", "")?.Replace("ptyID", "")?.Replace("tyID", "")?.Replace("yID", "")?.Replace("ID", "")?.Replace("\u0007", "");
+                        s.Content = s.SuccessContent()?.Replace(@"\", "")?.Replace("\0", "")?.Replace("\u0004", "")?.Replace('\u0003'.ToString(), "")?.Replace('\u0014'.ToString(), "")?.Replace("\u001E", "")?.Replace("\u0006", "")?.Replace("emptyID", "")?.Replace("mptyID", "")?.Replace("ptyID", "")?.Replace("tyID", "")?.Replace("yID", "")?.Replace("ID", "")?.Replace("\u0007", "");
 
                         result = s.Content == null ? "" : s.Content.Trim();
                         break;
                     case "bool":
 
-                        result = SiemensS7NetClient.ReadBool(adress).Content;
+                        result = SiemensS7NetClient.ReadBool(adress).SuccessContent();
                         break;
                     default:
                         throw new Exception("未找到该数据类型:" + type + "");
