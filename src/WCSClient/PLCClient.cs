@@ -56,8 +56,6 @@ namespace TORVOBEX.WCSClient
 
     /// <summary>
     /// Wraps one controller connection and routes each call to the vendor client chosen by PLCType.
-    /// Each method has its own set of case labels, so a type string may be handled by one method
-    /// and fall to the default in another.
     /// </summary>
     public class PLCClient
     {
@@ -362,8 +360,23 @@ namespace TORVOBEX.WCSClient
                 case "OmronPLCClient":
                     result = OmronPLCClient.ReadValue(itemName);
                     break;
-                case "MelsecPLCClient":
+                case "MecselPLCClient":
                     result = MelsecPLCClient.ReadValue(itemName);
+                    break;
+                case "DeltaPLCClient":
+                    result = DeltaPLCClient.ReadValue(itemName);
+                    break;
+                case "MecselPLCClient5010":
+                    result = MelsecPLCClient5010.ReadValue(itemName);
+                    break;
+                case "MecselPLCClient5011":
+                    result = MelsecPLCClient5011.ReadValue(itemName);
+                    break;
+                case "MecselPLCClient5002":
+                    result = MelsecPLCClient5002.ReadValue(itemName);
+                    break;
+                case "OmronCIPPLCClient":
+                    result = OmronCIPPLCClient.ReadValue(itemName);
                     break;
                 default:
                     break;
@@ -389,10 +402,11 @@ namespace TORVOBEX.WCSClient
                 case "OmronPLCClient":
                     result = OmronPLCClient.ReadValue(itemName);
                     break;
-                case "MelsecPLCClient":
+                case "MecselPLCClient":
                     result = MelsecPLCClient.ReadValue(itemName);
                     break;
                 default:
+                    result = ReadValue(itemName);
                     break;
             }
             return result;
@@ -404,19 +418,32 @@ namespace TORVOBEX.WCSClient
         /// <returns></returns>
         public virtual object ReadValue(DBItemGroup item)
         {
-            // This overload, ReadValues and ReadValuesByItemName switch on labels without the
-            // "Client" suffix, so they only dispatch when PLCType holds those shorter names.
             object result = null;
             switch (PLCType)
             {
-                case "SiemensPLC":
+                case "SiemensPLCClient":
                     result = SiemensPLCClient.ReadValue(item);
                     break;
-                case "OmronPLC":
+                case "OmronPLCClient":
                     result = OmronPLCClient.ReadValue(item);
                     break;
-                case "MelsecPLC":
+                case "MecselPLCClient":
                     result = MelsecPLCClient.ReadValue(item);
+                    break;
+                case "DeltaPLCClient":
+                    result = DeltaPLCClient.ReadValue(item);
+                    break;
+                case "MecselPLCClient5010":
+                    result = MelsecPLCClient5010.ReadValue(item);
+                    break;
+                case "MecselPLCClient5011":
+                    result = MelsecPLCClient5011.ReadValue(item);
+                    break;
+                case "MecselPLCClient5002":
+                    result = MelsecPLCClient5002.ReadValue(item);
+                    break;
+                case "OmronCIPPLCClient":
+                    result = OmronCIPPLCClient.ReadValue(item);
                     break;
                 default:
                     break;
@@ -436,14 +463,29 @@ namespace TORVOBEX.WCSClient
             object result = null;
             switch (PLCType)
             {
-                case "SiemensPLC":
+                case "SiemensPLCClient":
                     result = SiemensPLCClient.ReadValues(equipNum);
                     break;
-                case "OmronPLC":
+                case "OmronPLCClient":
                     result = OmronPLCClient.ReadValues(equipNum);
                     break;
-                case "MelsecPLC":
+                case "MecselPLCClient":
                     result = MelsecPLCClient.ReadValues(equipNum);
+                    break;
+                case "DeltaPLCClient":
+                    result = DeltaPLCClient.ReadValues(equipNum);
+                    break;
+                case "MecselPLCClient5010":
+                    result = MelsecPLCClient5010.ReadValues(equipNum);
+                    break;
+                case "MecselPLCClient5011":
+                    result = MelsecPLCClient5011.ReadValues(equipNum);
+                    break;
+                case "MecselPLCClient5002":
+                    result = MelsecPLCClient5002.ReadValues(equipNum);
+                    break;
+                case "OmronCIPPLCClient":
+                    result = OmronCIPPLCClient.ReadValues(equipNum);
                     break;
                 default:
                     break;
@@ -458,24 +500,38 @@ namespace TORVOBEX.WCSClient
         /// <returns></returns>
         public string ReadValuesByItemName(string itemName)
         {
-            // Passes an item name to the same vendor ReadValues used for equipment numbers. The
-            // result is serialized to a string before returning.
+            // The vendor client returns the values as JSON text keyed by equipment number.
             object result = null;
             switch (PLCType)
             {
-                case "SiemensPLC":
-                    result = SiemensPLCClient.ReadValues(itemName);
+                case "SiemensPLCClient":
+                    result = SiemensPLCClient.ReadValuesByItemName(itemName);
                     break;
-                case "OmronPLC":
-                    result = OmronPLCClient.ReadValues(itemName);
+                case "OmronPLCClient":
+                    result = OmronPLCClient.ReadValuesByItemName(itemName);
                     break;
-                case "MelsecPLC":
-                    result = MelsecPLCClient.ReadValues(itemName);
+                case "MecselPLCClient":
+                    result = MelsecPLCClient.ReadValuesByItemName(itemName);
+                    break;
+                case "DeltaPLCClient":
+                    result = DeltaPLCClient.ReadValuesByItemName(itemName);
+                    break;
+                case "MecselPLCClient5010":
+                    result = MelsecPLCClient5010.ReadValuesByItemName(itemName);
+                    break;
+                case "MecselPLCClient5011":
+                    result = MelsecPLCClient5011.ReadValuesByItemName(itemName);
+                    break;
+                case "MecselPLCClient5002":
+                    result = MelsecPLCClient5002.ReadValuesByItemName(itemName);
+                    break;
+                case "OmronCIPPLCClient":
+                    result = OmronCIPPLCClient.ReadValuesByItemName(itemName);
                     break;
                 default:
                     break;
             }
-            return result.Serialize();
+            return (string)result;
         }
 
         /// <summary>
@@ -540,8 +596,23 @@ namespace TORVOBEX.WCSClient
                 case "OmronPLCClient":
                     result = OmronPLCClient.WriteValue(itemName, value);
                     break;
-                case "MelsecPLCClient":
+                case "MecselPLCClient":
                     result = MelsecPLCClient.WriteValue(itemName, value);
+                    break;
+                case "DeltaPLCClient":
+                    result = DeltaPLCClient.WriteValue(itemName, value);
+                    break;
+                case "MecselPLCClient5010":
+                    result = MelsecPLCClient5010.WriteValue(itemName, value);
+                    break;
+                case "MecselPLCClient5011":
+                    result = MelsecPLCClient5011.WriteValue(itemName, value);
+                    break;
+                case "MecselPLCClient5002":
+                    result = MelsecPLCClient5002.WriteValue(itemName, value);
+                    break;
+                case "OmronCIPPLCClient":
+                    result = OmronCIPPLCClient.WriteValue(itemName, value);
                     break;
                 default:
                     break;
@@ -556,8 +627,8 @@ namespace TORVOBEX.WCSClient
         /// <returns></returns>
         public virtual bool WriteBarcodeValue(string itemName, Object value)
         {
-            // As with reads, only Siemens has a separate barcode write. Omron and Melsec fall back
-            // to their ordinary WriteValue.
+            // As with reads, only Siemens has a separate barcode write. The other vendors fall
+            // back to their ordinary WriteValue.
             bool result = false;
             switch (PLCType)
             {
@@ -567,10 +638,11 @@ namespace TORVOBEX.WCSClient
                 case "OmronPLCClient":
                     result = OmronPLCClient.WriteValue(itemName, value);
                     break;
-                case "MelsecPLCClient":
+                case "MecselPLCClient":
                     result = MelsecPLCClient.WriteValue(itemName, value);
                     break;
                 default:
+                    result = WriteValue(itemName, value);
                     break;
             }
             return result;

@@ -34,19 +34,18 @@ namespace TORVOBEX.Tests
 
         // count, ready, code: "db|value" of the int, bool and string items; hand: where the int
         // item's value 258 lies in the stand-in ("area offset hex"). CIP string items are
-        // "tag.index" by the code's design. By name alone PLCClient dispatches only Siemens and
-        // Omron FINS. E2 has an int item of the same name as E1's at the string's address; after
-        // Disconnect every read gives the failure marker -1.
+        // "tag.index" by the code's design. E2 has an int item of the same name as E1's at the
+        // string's address; after Disconnect every read gives the failure marker -1.
         [Theory]
-        [InlineData("SiemensPLCClient", "127.0.3.2:102", "DB1002|10", "DB1002|20.3", "DB1002|32", "DB1002 10 0102", true)]
-        [InlineData("OmronPLCClient", "127.0.3.3:9600", "D100|0", "D101|3", "D110|0", "D 200 0102", true)]
-        [InlineData("OmronCIPPLCClient", "127.0.3.4:44818", "Count|", "Ready|", "Code.0|", "COUNT 0 0201", false)]
-        [InlineData("MecselPLCClient", "127.0.3.5:5001", "D100|0", "M10|0", "D110|0", "D 200 0201", false)]
-        [InlineData("MecselPLCClient5011", "127.0.3.6:5011", "D100|0", "M10|0", "D110|0", "D 200 0201", false)]
-        [InlineData("MecselPLCClient5010", "127.0.3.11:5010", "D100|0", "M10|0", "D110|0", "D 200 0201", false)]
-        [InlineData("MecselPLCClient5002", "127.0.3.10:5002", "D100|0", "M10|0", "D110|0", "D 200 0201", false)]
-        [InlineData("DeltaPLCClient", "127.0.3.7:502", "D100|0", "D101|3", "D110|0", "D 200 0201", false)]
-        public void ConnectedClientReadsAndWritesIntBoolAndStringItems(string type, string endPoint, string count, string ready, string code, string hand, bool byName)
+        [InlineData("SiemensPLCClient", "127.0.3.2:102", "DB1002|10", "DB1002|20.3", "DB1002|32", "DB1002 10 0102")]
+        [InlineData("OmronPLCClient", "127.0.3.3:9600", "D100|0", "D101|3", "D110|0", "D 200 0102")]
+        [InlineData("OmronCIPPLCClient", "127.0.3.4:44818", "Count|", "Ready|", "Code.0|", "COUNT 0 0201")]
+        [InlineData("MecselPLCClient", "127.0.3.5:5001", "D100|0", "M10|0", "D110|0", "D 200 0201")]
+        [InlineData("MecselPLCClient5010", "127.0.3.11:5010", "D100|0", "M10|0", "D110|0", "D 200 0201")]
+        [InlineData("MecselPLCClient5011", "127.0.3.6:5011", "D100|0", "M10|0", "D110|0", "D 200 0201")]
+        [InlineData("MecselPLCClient5002", "127.0.3.10:5002", "D100|0", "M10|0", "D110|0", "D 200 0201")]
+        [InlineData("DeltaPLCClient", "127.0.3.7:502", "D100|0", "D101|3", "D110|0", "D 200 0201")]
+        public void ConnectedClientReadsAndWritesIntBoolAndStringItems(string type, string endPoint, string count, string ready, string code, string hand)
         {
             using var host = new WcsHost();
             var plcServer = host.StartPlc(endPoint);
@@ -65,24 +64,24 @@ namespace TORVOBEX.Tests
             Assert.Equal(true, plc.ReadValue("Ready", "E1"));
             Assert.True(plc.WriteValue("Code", "E1", "A12"));
             Assert.Equal("A12", plc.ReadValue("Code", "E1"));
-            if (byName)
-            {
-                Assert.True(plc.WriteValue("Ready", false));
-                Assert.Equal(false, plc.ReadValue("Ready", "E1"));
-                Assert.True(plc.WriteValue("Code", "B34"));
-                Assert.Equal("B34", plc.ReadValue("Code"));
-                Assert.Equal(40000, Convert.ToInt32(plc.ReadValue("Count")));
-            }
+            // By name alone, by the item, and all items of the equipment or of the name.
+            Assert.True(plc.WriteValue("Ready", false));
+            Assert.Equal(false, plc.ReadValue("Ready", "E1"));
+            Assert.True(plc.WriteBarcodeValue("Code", "C56"));
+            Assert.Equal("C56", plc.ReadBarcodeValue("Code"));
+            Assert.True(plc.WriteValue("Code", "B34"));
+            Assert.Equal("B34", plc.ReadValue("Code"));
+            Assert.Equal(40000, Convert.ToInt32(plc.ReadValue("Count")));
+            Assert.Equal(40000, Convert.ToInt32(plc.ReadValue(new DBItemGroup { ItemAddress = count.TrimEnd('|').Replace('|', '.'), ItemDataType = "int" })));
+            Assert.Equal("{\"Count\":40000,\"Ready\":false,\"Code\":\"B34\"}", plc.ReadValues("E1"));
             object countE2 = plc.ReadValue("Count", "E2");
             Assert.DoesNotContain(Convert.ToInt32(countE2), new[] { 40000, -1 });
             Assert.Equal(JsonConvert.SerializeObject(new Dictionary<string, object> { ["Count"] = countE2 }), (string)vendor.ReadValues("E2"));
+            Assert.Equal(JsonConvert.SerializeObject(new Dictionary<string, object> { ["E1"] = 40000, ["E2"] = countE2 }), plc.ReadValuesByItemName("Count"));
 
             vendor.Disconnect();
             Assert.Equal(new object[] { -1, -1, -1 }, new[] { "Count", "Ready", "Code" }.Select(n => plc.ReadValue(n, "E1")));
-            if (byName)
-            {
-                Assert.Equal(-1, plc.ReadBarcodeValue("Code"));
-            }
+            Assert.Equal(-1, plc.ReadBarcodeValue("Code"));
         }
 
         [Fact]
