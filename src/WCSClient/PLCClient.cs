@@ -313,13 +313,21 @@ namespace TORVOBEX.WCSClient
             // link is left as is and IsConnected is not changed.
             switch (PLCType)
             {
-                case "SiemensPLCClient1111":
+                case "SiemensPLCClient":
                     SiemensPLCClient.Disconnect();
                     IsConnected = SiemensPLCClient.IsConnected;
                     break;
                 case "OmronPLCClient":
                     OmronPLCClient.Disconnect();
                     IsConnected = OmronPLCClient.IsConnected;
+                    break;
+                case "MecselPLCClient":
+                    MelsecPLCClient.Disconnect();
+                    IsConnected = MelsecPLCClient.IsConnected;
+                    break;
+                case "DeltaPLCClient":
+                    DeltaPLCClient.Disconnect();
+                    IsConnected = DeltaPLCClient.IsConnected;
                     break;
                 case "MecselPLCClient5010":
                     MelsecPLCClient5010.Disconnect();

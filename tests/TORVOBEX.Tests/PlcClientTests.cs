@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
+using System.Net.NetworkInformation;
 using System.Threading;
 using DORDEBEX_Core.Utilities;
 using DORDEBEX_Entity.DomainModels;
@@ -117,6 +118,24 @@ namespace TORVOBEX.Tests
             var plc = new PLCClient(unserved.plcinfo_type, unserved) { PLCName = unserved.plcinfo_name };
             Assert.StartsWith("连接失败,错误信息：", plc.Connect());
             Assert.False(plc.IsConnected);
+        }
+
+        [Fact]
+        public void DisconnectServerClosesTheSiemensMelsecAndDeltaLinks()
+        {
+            using var host = new WcsHost();
+            var endPoints = new[] { "127.0.3.14:102", "127.0.3.13:502", "127.0.3.15:5001" };
+            Array.ForEach(endPoints, e => host.StartPlc(e));
+            AddPlc(host, "SiemensPLCClient", "S", "127.0.3.14");
+            AddPlc(host, "DeltaPLCClient", "D", "127.0.3.13");
+            AddPlc(host, "MecselPLCClient", "M", "127.0.3.15");
+            int Links() => IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpConnections()
+                .Count(c => c.State == TcpState.Established && endPoints.Contains(c.RemoteEndPoint.ToString()));
+
+            Assert.True(host.Post<WebResponseContent>("/api/WCS/ConnectServer").Status);
+            Assert.Equal(3, Links());
+            Assert.True(host.Post<WebResponseContent>("/api/WCS/DisconnectServer").Status);
+            Assert.Equal(0, Links());
         }
     }
 }
