@@ -73,16 +73,16 @@ namespace TORVOBEX.Jobs
                                 {
 
                                     // This takes the newest finished delivery to this slitter,
-                                    // ignoring records closed as ManualDeletion. First needs at
-                                    // least one such record. With none, the exception goes to the
-                                    // catch and the rest of the run is skipped.
-                                    var htystate = agv_htyRepository.Find(f => f.agv_toaddress == plc.PLCDescroption && f.agv_operatetype != "ManualDeletion").OrderByDescending(o => o.agv_finishedtime).First();
+                                    // ignoring records closed as ManualDeletion; null when the
+                                    // slitter has had none yet.
+                                    var htystate = agv_htyRepository.Find(f => f.agv_toaddress == plc.PLCDescroption && f.agv_operatetype != "ManualDeletion").OrderByDescending(o => o.agv_finishedtime).FirstOrDefault();
                                     string isSBWork = "False";
                                     // The machine's auto/manual signal is only read once five
-                                    // minutes have passed since the last delivery finished. Inside
-                                    // that window isSBWork stays "False", so neither
-                                    // direct-to-machine path below can trigger.
-                                    if ((DateTime.Now - Convert.ToDateTime(htystate.agv_finishedtime)).TotalMinutes > 5)
+                                    // minutes have passed since the last delivery finished, or
+                                    // at once when there was none. Inside that window isSBWork
+                                    // stays "False", so neither direct-to-machine path below can
+                                    // trigger.
+                                    if (htystate == null || (DateTime.Now - Convert.ToDateTime(htystate.agv_finishedtime)).TotalMinutes > 5)
                                     {
                                         isSBWork = plc.ReadValue(ConveyorLineInfoDBName.IsNEAutoManual.ToString(), plc.PLCDescroption).ToString();
                                     }
@@ -306,11 +306,12 @@ namespace TORVOBEX.Jobs
                         {
                             var AGVtask = agvRepository.FindFirst(f => f.agv_fromaddress == plc.PLCDownLoc);
                             // This takes the newest finished pickup from this press's unload
-                            // position; First needs at least one record.
-                            var htystate = agv_htyRepository.Find(f => f.agv_fromaddress == plc.PLCDownLoc).OrderByDescending(o => o.agv_finishedtime).First();
-                            TimeSpan timelong = TimeSpan.Parse(($"{DateTime.Now - htystate.agv_finishedtime}"));
+                            // position; null when the press has had none yet.
+                            var htystate = agv_htyRepository.Find(f => f.agv_fromaddress == plc.PLCDownLoc).OrderByDescending(o => o.agv_finishedtime).FirstOrDefault();
+                            TimeSpan timelong = htystate == null ? TimeSpan.MaxValue : TimeSpan.Parse(($"{DateTime.Now - htystate.agv_finishedtime}"));
                             // A press is skipped for five minutes after its last pickup finished,
-                            // giving the signals time to change after a move.
+                            // giving the signals time to change after a move; a press with no
+                            // pickup yet is not skipped.
                             if (timelong.TotalMinutes < 5)
                             {
                                 continue;

@@ -75,18 +75,16 @@ namespace TORVOBEX.Jobs
                                 }
                                 else
                                 {
-                                    // First() throws when this machine has no finished task
-                                    // history yet; the exception ends the whole pass in the catch
-                                    // below, so machines later in the list are not checked in that
-                                    // run.
-                                    var lastagvtask = agvtaskRepository.Find(f => f.agv_toaddress == plc.PLCDescroption && f.agv_operatetype != "ManualDeletion").OrderByDescending(o => o.agv_finishedtime).First();
+                                    // lastagvtask is null when this machine has no finished task
+                                    // history yet.
+                                    var lastagvtask = agvtaskRepository.Find(f => f.agv_toaddress == plc.PLCDescroption && f.agv_operatetype != "ManualDeletion").OrderByDescending(o => o.agv_finishedtime).FirstOrDefault();
                                     var Cgks = "False";
                                     // Only after more than 5 minutes since the last
-                                    // non-manually-deleted task to this machine finished is the
-                                    // start signal read; before that Cgks stays "False", so the
-                                    // task goes to the buffer rack rather than straight to the
-                                    // machine.
-                                    if ((DateTime.Now - Convert.ToDateTime(lastagvtask.agv_finishedtime)).TotalMinutes > 5)
+                                    // non-manually-deleted task to this machine finished, or with
+                                    // no such task, is the start signal read; before that Cgks
+                                    // stays "False", so the task goes to the buffer rack rather
+                                    // than straight to the machine.
+                                    if (lastagvtask == null || (DateTime.Now - Convert.ToDateTime(lastagvtask.agv_finishedtime)).TotalMinutes > 5)
                                     {
                                         //生产开始工单
                                         Cgks = plc.ReadValue(ConveyorLineInfoDBName.BeginInfor.ToString(), plc.PLCDescroption).ToString();
@@ -202,12 +200,12 @@ namespace TORVOBEX.Jobs
                                     // from buffer to machine.
                                     if (bool.Parse(Cgks) && DTAgv == null)
                                     {
-                                        // First() throws if the buffer location has no stock
-                                        // record, ending this pass through the catch.
-                                        var stock = panRepository.Find(f => f.location_id == wlrFrom.id).OrderByDescending(o => o.created_time).First();
+                                        // stock is null if the buffer location has no stock
+                                        // record; then nothing is moved.
+                                        var stock = panRepository.Find(f => f.location_id == wlrFrom.id).OrderByDescending(o => o.created_time).FirstOrDefault();
                                         // The newest stock record on the location decides the
                                         // material; older records are ignored.
-                                        if (wlrFrom.location_state == DORDEBEX_Common.LocationStateEnum.OStock.ToString() && stock.MaterialType == CpCode)
+                                        if (wlrFrom.location_state == DORDEBEX_Common.LocationStateEnum.OStock.ToString() && stock != null && stock.MaterialType == CpCode)
                                         {
                                             dt_agvtask agvtask = new dt_agvtask
                                             {

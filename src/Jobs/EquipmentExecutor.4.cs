@@ -138,10 +138,10 @@ namespace TORVOBEX.Jobs
 
 
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
-                    // Exceptions are dropped here without logging. The finally block still clears
-                    // the flag.
+                    // The message is logged; the finally block still clears the flag.
+                    WriteLog.Info("F_QXSB_DownTask").Write("F_QXSB_DownTask" + ex.Message + DateTime.Now.ToString(), "F_QXSB_DownTask");
                     return;
                 }
                 finally
@@ -329,16 +329,16 @@ namespace TORVOBEX.Jobs
                                         if (bool.Parse(sb_FQLSBIsRequesting))
                                         {
 
-                                            // This uses the newest stock record for the location.
-                                            // First() throws when the location has none.
-                                            var _BillGroupStockService = _IBillGroupStockRepository.Find(f => f.location_id == fromaddress.id).OrderByDescending(o => o.created_time).First();
+                                            // This uses the newest stock record for the location,
+                                            // null when the location has none.
+                                            var _BillGroupStockService = _IBillGroupStockRepository.Find(f => f.location_id == fromaddress.id).OrderByDescending(o => o.created_time).FirstOrDefault();
 
 
 
                                             // Material is moved only when the location is InStock
                                             // and its newest record matches the requested
                                             // material.
-                                            if (fromaddress.location_state == LocationStateEnum.InStock.ToString() && _BillGroupStockService.MaterialType == sb_FQLSBMaterielid)
+                                            if (fromaddress.location_state == LocationStateEnum.InStock.ToString() && _BillGroupStockService != null && _BillGroupStockService.MaterialType == sb_FQLSBMaterielid)
                                             {
 
                                                 // 创建任务

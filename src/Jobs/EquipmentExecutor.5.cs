@@ -189,8 +189,8 @@ namespace TORVOBEX.Jobs
                                             // The material field is read as "mm*ss". The two parts
                                             // must match Remark2 and Remark3 of the stock row. A
                                             // value with no '*' gives only one part, so the [1]
-                                            // index throws, and the empty catch then ends the run
-                                            // for all machines.
+                                            // index throws, and the catch then logs it and ends
+                                            // the run for all machines.
                                             string mm = materialModel.Split('*')[0];
                                             string ss = materialModel.Split('*')[1];
                                             // Candidate rolls come from the positions that route
@@ -403,7 +403,7 @@ namespace TORVOBEX.Jobs
                                                 // the task is stored. The result of the write is not
                                                 // checked, so the task is created whether the write
                                                 // succeeds or fails.
-                                                bool startWriteGS = plcTBSB.WriteValue(ConveyorLineInfoDBName.PLC_Request_GSBD.ToString(), plcTBSB.PLCDescroption, xTranDis);
+                                                bool startWriteGS = plcTBSB.WriteValue(ConveyorLineInfoDBName.PLC_Request_GSBD.ToString(), plcTBSB.PLCDescroption, new string(xTranDis));
                                                 startWriteGS.ToString();
                                                 WriteLog.Info("W_TBSB_BatchNo").Write("W_TBSB_BatchNo" + task.agv_tasknum + x1 + DateTime.Now.ToString(), "W_TBSB_BatchNo");
                                                 agvRepository.Add(task, true);
@@ -463,16 +463,14 @@ namespace TORVOBEX.Jobs
                                                 xLocation.location_state = LocationStateEnum.锁定.ToString();
                                                 locRepository.Update(xLocation, true);
                                                 char[] xTranDis = new char[100];
-                                                // This writes TBstocks[0], which is not necessarily
-                                                // TBstock, the roll ordered first above. If the
-                                                // written value must match the roll being moved,
-                                                // check this choice before changing either line.
-                                                string x1 = TBstocks[0].BarCode.Split('*')[0];
+                                                // The batch written is that of TBstock, the roll
+                                                // being moved.
+                                                string x1 = TBstock.BarCode.Split('*')[0];
                                                 for (int i = 0; i < x1.Length; i++)
                                                 {
                                                     xTranDis[i] = x1[i];
                                                 }
-                                                bool startWriteGS = plcTBSB.WriteValue(ConveyorLineInfoDBName.PLC_Request_GSBD.ToString(), plcTBSB.PLCDescroption, xTranDis);
+                                                bool startWriteGS = plcTBSB.WriteValue(ConveyorLineInfoDBName.PLC_Request_GSBD.ToString(), plcTBSB.PLCDescroption, new string(xTranDis));
                                                 startWriteGS.ToString();
                                                 WriteLog.Info("W_TBSB_BatchNo").Write("W_TBSB_BatchNo" + task.agv_tasknum + x1 + DateTime.Now.ToString(), "W_TBSB_BatchNo");
                                                 break;
@@ -515,7 +513,7 @@ namespace TORVOBEX.Jobs
                                                     {
                                                         xTranDis[i] = x1[i];
                                                     }
-                                                    bool startWriteGS = plcTBSB.WriteValue(ConveyorLineInfoDBName.PLC_Request_GSBD.ToString(), plcTBSB.PLCDescroption, xTranDis);
+                                                    bool startWriteGS = plcTBSB.WriteValue(ConveyorLineInfoDBName.PLC_Request_GSBD.ToString(), plcTBSB.PLCDescroption, new string(xTranDis));
                                                     startWriteGS.ToString();
                                                     WriteLog.Info("W_TBSB_BatchNo").Write("W_TBSB_BatchNo" + task.agv_tasknum + x1 + DateTime.Now.ToString(), "W_TBSB_BatchNo");
                                                     break;
@@ -534,7 +532,7 @@ namespace TORVOBEX.Jobs
                 }
                 catch (Exception Ex)
                 {
-
+                    WriteLog.Info("F_TBSB_UpTask").Write("F_TBSB_UpTask" + Ex.Message + DateTime.Now.ToString(), "F_TBSB_UpTask");
                 }
                 finally
                 {

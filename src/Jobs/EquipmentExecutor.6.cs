@@ -218,7 +218,7 @@ namespace TORVOBEX.Jobs
                             {
                                 // The first two characters of the row's barcode must appear in the
                                 // task's destination address. A barcode shorter than two
-                                // characters throws, and the run ends silently in the catch.
+                                // characters throws, and the run ends in the catch, which logs it.
                                 List<dt_agvtask> dt_agvtasks = dt_AgvTaskRepository.Find(v => v.agv_materielid == jROutBinds[k].materialtype && v.agv_toaddress.Contains(jROutBinds[k].barcode.Substring(0, 2)) && v.agv_toaddress.Contains("JR") && v.agv_taskstate == TaskAGVStatusEnum.WaitStockOut.ToString()).ToList();  //查询满足条件的任务
                                 if (dt_agvtasks.Count() > 0)
                                 {
@@ -256,10 +256,9 @@ namespace TORVOBEX.Jobs
                                                 dt_agvtasks[i].agv_remark = "true";
                                                 dt_agvtasks[i].agv_qty = dt_agvtasks.Count();
                                             }
-                                            // Each task is saved on its own. An exception partway
-                                            // through leaves the earlier tasks bound while the row
-                                            // still holds its sum.
-                                            dt_AgvTaskRepository.Update(dt_agvtasks[i], isSaveChanges: true);
+                                            // The tasks are saved together with the cleared row
+                                            // below, so an exception partway through binds none.
+                                            dt_AgvTaskRepository.Update(dt_agvtasks[i], isSaveChanges: false);
 
 
                                         }
@@ -294,7 +293,7 @@ namespace TORVOBEX.Jobs
                                                 dt_agvtasks[i].agv_remark = "true";
                                                 dt_agvtasks[i].agv_qty = dt_agvtasks.Count();
                                             }
-                                            dt_AgvTaskRepository.Update(dt_agvtasks[i], isSaveChanges: true);
+                                            dt_AgvTaskRepository.Update(dt_agvtasks[i], isSaveChanges: false);
                                         }
                                         jROutBinds[k].barcode = "";
                                         jROutBinds[k].materialtype = "";
@@ -311,8 +310,9 @@ namespace TORVOBEX.Jobs
 
 
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    WriteLog.Info("JROutBind").Write("JROutBind" + ex.Message + DateTime.Now.ToString(), "JROutBind");
                 }
                 finally
                 {

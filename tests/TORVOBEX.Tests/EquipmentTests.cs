@@ -95,6 +95,23 @@ namespace TORVOBEX.Tests
         }
 
         [Fact]
+        public void NegativeCoaterIsLoadedWithTheHighestRollOfItsBatchAndToldThatRollsBatch()
+        {
+            using var p = new Plant();
+            const string F = "FJSL-TBSB001";
+            p.Plc("负极1号AGV", "", "", ("TBSBDW_PLC_Request_ZT", "FJSL-TBHCJ001", 2), ("TBSBDW_PLC_Request_ZT", "FJSL-TBHCJ002", 2));
+            p.Plc("负极1号涂布机", F, "", ("PLC_Request", F, true), ("PLC_Request_VX", F, true), ("PLC_Request_CPHAO", F, "M1"), ("PLC_Request_GxDM", F, "P1"),
+                ("PLC_Request_DTSM", F, false), ("PLC_Request_SSSM", F, false), ("PLC_Request_GSBD", F, ""));
+            p.Stock(p.Feeds("FJSL-TBHCJ001", F, "空货位"), "A1*01", "M1");
+            p.Stock(p.Feeds("FJSL-TBHCJ002", F, "空货位"), "B1*01", "M1");
+
+            EquipmentExecutor.F_TBSB_UpTask();
+
+            p.HasTasks("FJSL-TBHCJ002>FJSL-TBSB001 Create");
+            Assert.Equal("B1", p.Read("负极1号涂布机", "PLC_Request_GSBD", F).TrimEnd('\0'));
+        }
+
+        [Fact]
         public void RollerPressesAreFedAndUnloaded()
         {
             using var p = new Plant();
@@ -153,6 +170,35 @@ namespace TORVOBEX.Tests
             Assert.Equal(new[] { ":1 A", ":1 B", ":2 B", ":2,END ", ":3,END " }, p.AgvTasks().Where(t => t.agv_toaddress == "")
                 .Select(t => t.agv_tasknum.Substring(t.agv_tasknum.IndexOf(':')) + " " + t.agv_barcode).OrderBy(t => t, StringComparer.Ordinal));
             p.HasStates("FJXL-JJK001=库存锁定", "ZJSL-FQHCJ001=Inbound", "FJSL-FQCJ001=出货", "ZJSL-FQCJ001=Inbound");
+        }
+
+        [Fact]
+        public void MachinesWithNoTaskHistoryOrAnEmptyRackAreServed()
+        {
+            using var p = new Plant();
+            const string S = "FJSL-FQSB001", Q = "FJSL-QXSB001";
+            p.Plc("负极1号AGV", "", "", ("Is_Idle", "FJSL-GYHCJ001", 0), ("Is_Idle", "FJSL-GYHCJ002", 0), ("CacheOutMandrillReq", "FJSL-QXHCJ001", 1),
+                ("CacheOutMandrillReq", "FJSL-FQHCJ001", 0), ("huowei", "FJSL-QXHCJ002", 2));
+            foreach ((string name, string press) in new[] { ("负极1号辊压机", "FJSL-GYSB001"), ("负极2号辊压机", "FJSL-GYSB002") })
+            {
+                p.Plc(name, press, press.Replace("SL", "XL"), ("PalletReq_PLC", press, true), ("BeginInfor", press, true), ("MaterialCode_PLC", press, "M1"),
+                    ("QRCode_PLC", press, "Q1"), ("IsNEAutoManual", press, true), ("DownScanningBarCodeInside", press, "M1"));
+            }
+            // Press 1's rack is empty, press 2's holds its roll; neither press has a task in the history.
+            p.Feeds("FJSL-GYHCJ001", "FJSL-GYSB001", "OStock");
+            p.Stock(p.Feeds("FJSL-GYHCJ002", "FJSL-GYSB002", "OStock"), "R2", "M1");
+            p.Unloads("FJXL-GYSB001", "FJSL-QXHCJ001", "库存有货");
+            p.Plc("负机2号分切机", S, "FJXL-FQSB001", ("EnablingwOrder", S, true), ("IsNEAutoManual", S, true), ("NotSHScanCode", S, "M1"), ("UpimmediateScanFeedback", S, "P1"));
+            p.Stock(p.Feeds("FJSL-FQHCJ001", S, "库存无货"), "R3", "M1");
+            p.Plc("负极清洗机", Q, "FJXL-QXSB001", ("SBkrkq", Q, true), ("SBsqrkbz", Q, true), ("SBrkwlh", Q, "M1"), ("SBrkstr", Q, "C1"));
+            p.Feeds("FJSL-QXHCJ002", Q, "Outing");
+
+            EquipmentExecutor.F_GYSB_UpTask();
+            EquipmentExecutor.F_GYSB_DownTask();
+            EquipmentExecutor.F_FQSB_UpTask();
+            EquipmentExecutor.F_QXSB_UpTask();
+
+            p.HasTasks("FJSL-GYHCJ002>FJSL-GYSB002 Create", "FJXL-GYSB001>FJSL-QXHCJ001 Create", "FJSL-FQHCJ001>FJSL-FQSB001 Create");
         }
 
         [Fact]
@@ -421,6 +467,16 @@ namespace TORVOBEX.Tests
             p.HasTasks("FJXL-FBT001>FJSL-JRSB001-B Create", "FJXL-FBT001>FJSL-JRSB002-B Create");
             Assert.Equal(new[] { "R1", "R2" }, p.AgvTasks().Select(t => t.agv_materbarcode).OrderBy(b => b));
             Assert.Equal(0, new VOLContext().Set<JROutBind>().Single().sum);
+
+            // Stock reported with fewer barcodes than its sum binds none of the tasks it matches.
+            p.Set(J, "Y_in", J, true);
+            p.Set(J, "H_in", J, true);
+            p.Add(new JROutBind { Devid = "ZJXL-FBT001", sum = 2, materialtype = "M1", barcode = "ZJR1", barcodes = "R3" });
+            EquipmentExecutor.JRSB_UpTask();
+            EquipmentExecutor.JROutBind();
+
+            p.HasTasks("FJXL-FBT001>FJSL-JRSB001-B Create", "FJXL-FBT001>FJSL-JRSB002-B Create", "nou>ZJSL-JRSB003-B WaitStockOut", "nou>ZJSL-JRSB004-B WaitStockOut");
+            Assert.Equal(2, new VOLContext().Set<JROutBind>().Single(r => r.Devid == "ZJXL-FBT001").sum);
         }
 
         [Fact]
