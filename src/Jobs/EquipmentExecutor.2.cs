@@ -211,14 +211,14 @@ namespace TORVOBEX.Jobs
                                         if (bool.Parse(isSBWork) && SBtask == null)
                                         {
                                             // This takes the newest group-stock record at the
-                                            // cache location; First needs at least one. Its
+                                            // cache location, null when it holds none. Its
                                             // barcode becomes the pickup barcode of the task.
-                                            var add = bill_group_stockRepository.Find(f => f.location_id == fromaddress.id).OrderByDescending(o => o.created_time).First();
+                                            var add = bill_group_stockRepository.Find(f => f.location_id == fromaddress.id).OrderByDescending(o => o.created_time).FirstOrDefault();
 
                                             // A task is created only when the location state reads
                                             // 库存无货 and the latest stock record's MaterialType
                                             // equals the batch the slitter scanned.
-                                            if (fromaddress.location_state == LocationStateEnum.库存无货.ToString() && add.MaterialType == batchNo)
+                                            if (fromaddress.location_state == LocationStateEnum.库存无货.ToString() && add != null && add.MaterialType == batchNo)
                                             {
                                                 dt_agvtask add2 = new dt_agvtask
                                                 {
