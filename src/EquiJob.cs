@@ -129,7 +129,7 @@ namespace TORVOBEX
             EquipmentExecutor.JROutBind();
             // 盖膜换空的任务
             EquipmentExecutor.GMHKSB_UpTask();
-            // 清洗机上料: last, since a cleaner asking for a roll while the store is busy throws
+            // 清洗机上料: last, so that a throw there skips no other step
             lock (Zrequest)
             {
                 EquipmentExecutor.Z_QXSB_UpTask();
