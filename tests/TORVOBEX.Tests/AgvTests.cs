@@ -66,6 +66,28 @@ namespace TORVOBEX.Tests
         }
 
         [Fact]
+        public void SendAGVTasks_ReadTheNumberBackPastABackspaceAndParkATaskTheAgvRefuses()
+        {
+            // This AGV reports the task number it holds at DB1004, after a backspace.
+            using var host = new WcsHost();
+            var plc = host.StartPlc("127.0.7.2:102");
+            var client = Connect(host, (Agv, "SiemensPLCClient", "127.0.7.2", "TORVOBEX.AGVJob", AgvItems.Select(i => i.Item1 == "TaskTarget" ? (i.Item1, "DB1004.0", i.Item3, i.Item4) : i).ToArray())).Single();
+            foreach (var (num, answer, state) in new[] { ("KH-001", 1, "Execute"), ("KH-002", 11, "WaitForAgvHandle") })
+            {
+                host.Add(AgvTask(num, "NoStart"));
+                plc.Memory.Write("DB1004", 0, S7String("\b" + num, 30));
+                Answered(plc, () => AGVSchedulerExecute.SendAGVTask1(client), answer);
+                Assert.Equal(state, Tasks().Last().agv_taskstate);
+            }
+
+            // SendAGVTask raises the request for the task it rewrote.
+            host.Add(AgvTask("KH-003", "WaitLoading"));
+            plc.Memory.Write("DB1004", 0, S7String("\bKH-003", 30));
+            AGVSchedulerExecute.SendAGVTask(client);
+            Assert.Equal(1, Word(plc, "DB1001", 0));
+        }
+
+        [Fact]
         public void UpdateState_MovesTaskFromStartThroughPickUpAndPutDownToHistory()
         {
             using var mes = new FakeMes("http://127.0.7.1:8707/");
@@ -282,17 +304,17 @@ namespace TORVOBEX.Tests
         // ---- helpers ----
 
         /// <summary>
-        /// Runs a pass while the AGV answers as its PLC does: IsTestRequest follows IsRequest, 1 when
-        /// a request is up and 0 once it is cleared.
+        /// Runs a pass while the AGV answers as its PLC does: IsTestRequest follows IsRequest, the
+        /// answer (1, or the error 11) when a request is up and 0 once it is cleared.
         /// </summary>
-        private static void Answered(PlcServer plc, Action pass)
+        private static void Answered(PlcServer plc, Action pass, int answer = 1)
         {
             bool answering = true;
             var agv = new Thread(() =>
             {
                 while (Volatile.Read(ref answering))
                 {
-                    SetWord(plc, "DB1001", 2, Word(plc, "DB1001", 0));
+                    SetWord(plc, "DB1001", 2, Word(plc, "DB1001", 0) * answer);
                     Thread.Sleep(50);
                 }
             });

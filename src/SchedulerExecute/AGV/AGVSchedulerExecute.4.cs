@@ -104,9 +104,9 @@ namespace TORVOBEX.SchedulerExecute.AGV
                         AGVBaseInfo.TaskWrite(plcClient, dt_agvtask, AGVJobEnum.Run);
                         // A task already in WaitLoading is rewritten without changing its state.
                         // The request is raised only when the PLC's task number reads back equal
-                        // to the database number. On a mismatch nothing is raised, and the same
-                        // task is tried again on the next pass.
-                        if (plcClient.ReadValue(TaskDBName.TaskTarget.ToString()).ToString() == dt_agvtask.agv_tasknum)
+                        // to the database number, past a leading backspace. On a mismatch nothing
+                        // is raised, and the same task is tried again on the next pass.
+                        if (plcClient.ReadValue(TaskDBName.TaskTarget.ToString()).ToString().TrimStart('\u0008') == dt_agvtask.agv_tasknum)
                         {
                             plcClient.WriteValue(TaskDBName.IsRequest.ToString(), 1);//请求
                             WriteLog.Info("SendAGVTask").Write($"SendAGVTask{dt_agvtask.agv_tasknum}{DateTime.Now.ToString()}", "SendAGVTask");
@@ -301,11 +301,11 @@ namespace TORVOBEX.SchedulerExecute.AGV
 
                         #region 将任务号写入PLC后再次判断PLC中任务号确保一致后才能请发送任务
 
-                        // Wait 1 s before reading back the task number. A mismatch sets recovery
-                        // mode and throws before any request is raised. The exception is logged by
-                        // the catch below.
+                        // Wait 1 s before reading back the task number (past a leading backspace).
+                        // A mismatch sets recovery mode and throws before any request is raised.
+                        // The exception is logged by the catch below.
                         System.Threading.Thread.Sleep(1000);
-                        var query = plcClient.ReadValue(TaskDBName.TaskTarget.ToString()).ToString();
+                        var query = plcClient.ReadValue(TaskDBName.TaskTarget.ToString()).ToString().TrimStart('\u0008');
                         if (query != dt_agvtask.agv_tasknum)
                         {
                             //重新写入
@@ -330,10 +330,10 @@ namespace TORVOBEX.SchedulerExecute.AGV
                             {
                                 plcClient.WriteValue(TaskDBName.IsRequest.ToString(), 0);//请求,PLC看到0消去显示任务号
                                 System.Threading.Thread.Sleep(2000);//请0,等待2秒，读取PLC中的请求信号是否正确为0;如果不为0说明没有正确收到任务数据则不做处理，等着PLC主动请求读取任务数据; 时间低于2秒可能读取的不稳定
-                                // Both 1 and 11 lead to the same path. The task becomes Execute
-                                // only if IsTestRequest falls back to 0 within 2 s of clearing the
-                                // request. Otherwise recovery mode is set and the state is left
-                                // unchanged.
+                                // 1 and 11 take the same handshake. The task becomes Execute (on 11
+                                // WaitForAgvHandle) only if IsTestRequest falls back to 0 within 2 s
+                                // of clearing the request. Otherwise recovery mode is set and the
+                                // state is left unchanged.
                                 if (Convert.ToInt32(plcClient.ReadValue(TaskDBName.IsTestRequest.ToString())) == 0)
                                 {
                                     dt_agvtask.agv_taskstate = AGVTaskStateEnum.Execute.ToString();
@@ -354,7 +354,7 @@ namespace TORVOBEX.SchedulerExecute.AGV
                                 System.Threading.Thread.Sleep(2000);//请0,等待2秒，读取PLC中的请求信号是否正确为0;如果不为0说明没有正确收到任务数据则不做处理，等着PLC主动请求读取任务数据; 时间低于2秒可能读取的不稳定
                                 if (Convert.ToInt32(plcClient.ReadValue(TaskDBName.IsTestRequest.ToString())) == 0)
                                 {
-                                    dt_agvtask.agv_taskstate = AGVTaskStateEnum.Execute.ToString();
+                                    dt_agvtask.agv_taskstate = AGVTaskStateEnum.WaitForAgvHandle.ToString();
                                     dt_agvtask.agv_realesstime = DateTime.Now;
                                     _idt_agvRepository.Update(dt_agvtask, true);
                                 }
