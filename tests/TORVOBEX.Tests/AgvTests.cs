@@ -117,8 +117,14 @@ namespace TORVOBEX.Tests
             Assert.Null(Stock("B001").location_id);
             Assert.Equal(0, Word(plc, "DB1003", 0));
             Assert.Equal("OutStockMaterMove {\"Devid\":\"ZJXL-JJK001\",\"MaterialType\":\"M1\",\"Kind\":1,\"Qty\":0}", mes.Calls.Last());
+            // A repeated pick-up report is only confirmed: no second move.
+            Feedback(plc, client, "KH-001", 2);
+            Assert.Equal((3, 1), (mes.Calls.Count, Word(plc, "DB1001", 10)));
 
             Feedback(plc, client, "KH-001", 3);
+            Assert.Equal("ExecutingEnd", Tasks().Single().agv_taskstate);
+            // So is a late one: the task stays ExecutingEnd.
+            Feedback(plc, client, "KH-001", 2);
             Assert.Equal("ExecutingEnd", Tasks().Single().agv_taskstate);
 
             Feedback(plc, client, "KH-001", 4);
@@ -163,6 +169,55 @@ namespace TORVOBEX.Tests
             Assert.Equal(Location("ZXB0101").id, Stock("B002").location_id);
             Assert.Equal(new[] { "InStockMaterBind {\"Devid\":\"ZXB0101\",\"MaterialType\":\"M1\",\"BarCode\":\"B002\",\"MaterialStatus\":\"OK\",\"Kind\":3}" }, mes.Calls);
             Assert.Equal(1, Word(plc, "DB1001", 10));
+        }
+
+        [Fact]
+        public void UpdateState_SegmentGroupEndsAndFreesItsOwnZzljSlots()
+        {
+            using var host = new WcsHost();
+            var client = StartAgv(host, out PlcServer plc);
+            // A slot whose down code is the tasks' destination comes first.
+            host.Add(new base_ware_location { upper_code = "X", down_code = To, location_state = "Stored" });
+            host.Add(new base_ware_location { upper_code = "ZJXL-ZZLJ001", location_state = "Stored" }, new base_ware_location { upper_code = "ZJXL-ZZLJ002", location_state = "Stored" });
+            var tasks = new[] { AgvTask("A100:1", "Executing"), AgvTask("A100:2", "Executing"), AgvTask("A100:3", "Executing"), AgvTask("KA100:1", "Executing") };
+            tasks[0].agv_fromaddress = "ZJXL-ZZLJ001";
+            tasks[1].agv_fromaddress = "ZJXL-ZZLJ002";
+            host.Add(tasks);
+
+            // A segment picked up at ZZLJ001 ends there; A100:3 fails its group, A100:2 with it.
+            Feedback(plc, client, "A100:1", 2);
+            Feedback(plc, client, "A100:3", 3);
+
+            Assert.Equal(new[] { "KA100:1" }, Tasks().Select(t => t.agv_tasknum));
+            Assert.Equal(("Stored", "EMPTY", "EMPTY"), (Location("X").location_state, Location("ZJXL-ZZLJ001").location_state, Location("ZJXL-ZZLJ002").location_state));
+        }
+
+        [Fact]
+        public void UpdateState_TakesLoadsThatHaveNoStockRecord()
+        {
+            using var host = new WcsHost();
+            var client = StartAgv(host, out PlcServer plc);
+            var to = new base_ware_location { upper_code = To, location_state = "Empty" };
+            host.Add(to, new base_ware_location { upper_code = "ZJSL-HCJ001", location_state = "Stored" });
+            var oven = AgvTask("KH-001", "Executing");
+            (oven.agv_fromaddress, oven.agv_toaddress, oven.agv_materbarcode) = ("ZJSL-HCJ001", "ZJ-HXWLX001", "B009");
+            var rack = AgvTask("KH-002", "ExecutingEnd");
+            rack.agv_materbarcode = "B010";
+            var cancelled = AgvTask("KH-003", "FinishedStart");
+            cancelled.agv_materbarcode = "B011";
+            host.Add(oven, rack, cancelled);
+
+            // Picked up from a rack for the horizontal oven with one barcode.
+            Feedback(plc, client, "KH-001", 2);
+            Assert.Equal(("FinishedStart", "UsedFree"), (Tasks().First().agv_taskstate, Location("ZJSL-HCJ001").location_state));
+            // Put down, or cancelled after the pick-up, at a rack: a "nou" stock row is added there, NG raised.
+            foreach (var (num, stage, barCode) in new[] { ("KH-002", 4, "B010"), ("KH-003", 5, "B011") })
+            {
+                SetWord(plc, "DB1003", 6, 0);
+                Feedback(plc, client, num, stage);
+                Assert.DoesNotContain(num, Tasks().Select(t => t.agv_tasknum));
+                Assert.Equal((to.id, "nou", 1), (Stock(barCode).location_id, Stock(barCode).MaterialStatus, Word(plc, "DB1003", 6)));
+            }
         }
 
         [Fact]

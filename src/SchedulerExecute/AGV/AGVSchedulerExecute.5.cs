@@ -107,6 +107,7 @@ namespace TORVOBEX.SchedulerExecute.AGV
                             {
                                 plcClient.WriteValue(TaskDBName.FeedBackAGV_DataOver.ToString(), 1);
                                 WriteLog.Info("AGV更新任务状态").Write("WCS写入AGV任务号,当前任务号不存在任务列表里，" + taskId + DateTime.Now.ToString() + "任务起点执行中状态确认1", "AGV更新任务状态");
+                                return;
                             }
                             if (agvTask.agv_taskstate == AGVTaskStateEnum.Executing.ToString())
                             {
@@ -146,11 +147,13 @@ namespace TORVOBEX.SchedulerExecute.AGV
                             {
                                 plcClient.WriteValue(TaskDBName.FeedBackAGV_DataOver.ToString(), 1);
                                 WriteLog.Info("AGV更新任务状态").Write("WCS再次写入AGV任务号" + taskId + DateTime.Now.ToString() + "任务起点完成状态确认1", "AGV更新任务状态");
+                                return;
                             }
                             else if (agvTask.agv_taskstate != AGVTaskStateEnum.Executing.ToString())
                             {
                                 plcClient.WriteValue(TaskDBName.FeedBackAGV_DataOver.ToString(), 1);
                                 WriteLog.Info("AGV更新任务状态").Write("WCS写入AGV任务号,当前任务号的任务状态不是起点执行中，" + taskId + DateTime.Now.ToString() + "任务起点完成状态确认1", "AGV更新任务状态");
+                                return;
                             }
                             // For a segment task (number contains ':'), start-completion finishes
                             // the segment outright, with history and delete. It does not move to
@@ -159,9 +162,12 @@ namespace TORVOBEX.SchedulerExecute.AGV
                             {
                                 if (agvTask.agv_fromaddress.Contains("ZZLJ"))
                                 {
-                                    base_ware_location locationFrom = warelocation.FindFirst(f => f.upper_code == agvTask.agv_fromaddress || f.down_code == agvTask.agv_toaddress);
-                                    locationFrom.location_state = LocationStateEnum.EMPTY.ToString();
-                                    warelocation.Update(locationFrom, true);
+                                    base_ware_location locationFrom = warelocation.FindFirst(f => f.upper_code == agvTask.agv_fromaddress || f.down_code == agvTask.agv_fromaddress);
+                                    if (locationFrom != null)
+                                    {
+                                        locationFrom.location_state = LocationStateEnum.EMPTY.ToString();
+                                        warelocation.Update(locationFrom, true);
+                                    }
                                 }
                                 dt_AGVTask_HisRepository.AddTaskHistory(agvTask, OperateType.Finshed.ToString());
                                 dt_AGVTaskRepository.Delete(agvTask, true);
@@ -210,10 +216,8 @@ namespace TORVOBEX.SchedulerExecute.AGV
                                                 
                                                 // When the first two barcodes in the list are
                                                 // identical, only the first entry is processed,
-                                                // which avoids updating the same stock twice. The
-                                                // check reads index 1, so the list is expected to
-                                                // hold at least two entries.
-                                                if (materbarcode[0].Equals(materbarcode[1]))
+                                                // which avoids updating the same stock twice.
+                                                if (materbarcode.Length > 1 && materbarcode[0].Equals(materbarcode[1]))
                                                 {
                                                     break;
                                                 }
@@ -244,12 +248,12 @@ namespace TORVOBEX.SchedulerExecute.AGV
                                     #region 料框回传清料
                                     // Clearing the station sends 0 to OnStation when the last
                                     // stock record looked up is "OK" and to NGStation otherwise.
-                                    // bill_Group_Stock is the record found above, or the blank one
-                                    // created at the start of this branch.
+                                    // bill_Group_Stock is the record found above (null if none),
+                                    // or the blank one created at the start of this branch.
                                     if (agvTask.agv_fromaddress.Contains("HCJ") || agvTask.agv_fromaddress.Contains("CBJ") || agvTask.agv_fromaddress.Contains("JJK") || agvTask.agv_fromaddress.Contains("ZZLJ"))
                                     {
                                         //清料
-                                        if (bill_Group_Stock.MaterialStatus == "OK")
+                                        if (bill_Group_Stock?.MaterialStatus == "OK")
                                         {
                                             plcClient.WriteValue(ConveyorLineInfoDBName.OnStation.ToString(), agvTask.agv_fromaddress, 0);
                                         }
@@ -352,6 +356,7 @@ namespace TORVOBEX.SchedulerExecute.AGV
                             {
                                 plcClient.WriteValue(TaskDBName.FeedBackAGV_DataOver.ToString(), 1);
                                 WriteLog.Info("AGV更新任务状态").Write("WCS写入AGV任务号,当前任务号不存在任务列表里，" + taskId + DateTime.Now.ToString() + "任务终点执行中状态确认1", "AGV更新任务状态");
+                                return;
                             }
                             if(agvTask.agv_taskstate == AGVTaskStateEnum.ExecutingEnd.ToString())
                             {
@@ -360,22 +365,25 @@ namespace TORVOBEX.SchedulerExecute.AGV
                             }
                             // A task number containing ':' is one segment of a split task.
                             // Reaching stage 3 on a segment treats the whole group as failed:
-                            // every task whose number contains the text before the first ':' is
-                            // moved to history as Error and deleted. For "A100:2" the prefix is
-                            // "A100", which also matches any other number that contains "A100".
+                            // every task whose number starts with the text before the first ':'
+                            // and then ':' is moved to history as Error and deleted. For "A100:2"
+                            // these are "A100:1", "A100:2", ...
                             if (agvTask.agv_tasknum.Contains(":"))
                             {
                                 var taskidsplit = agvTask.agv_tasknum.Split(":");
-                                foreach (var item in dt_AGVTaskRepository.Find(v => v.agv_tasknum.Contains(taskidsplit[0])).ToList())
+                                foreach (var item in dt_AGVTaskRepository.Find(v => v.agv_tasknum.StartsWith(taskidsplit[0] + ":")).ToList())
                                 {
                                     dt_AGVTask_HisRepository.AddTaskHistory(item, OperateType.Error.ToString());
                                     dt_AGVTaskRepository.Delete(item, true);
 
                                     if (item.agv_fromaddress.Contains("ZZLJ"))
                                     {
-                                        base_ware_location locationFrom = warelocation.FindFirst(f => f.upper_code == agvTask.agv_fromaddress || f.down_code == agvTask.agv_toaddress);
-                                        locationFrom.location_state = LocationStateEnum.EMPTY.ToString();
-                                        warelocation.Update(locationFrom, true);
+                                        base_ware_location locationFrom = warelocation.FindFirst(f => f.upper_code == item.agv_fromaddress || f.down_code == item.agv_fromaddress);
+                                        if (locationFrom != null)
+                                        {
+                                            locationFrom.location_state = LocationStateEnum.EMPTY.ToString();
+                                            warelocation.Update(locationFrom, true);
+                                        }
                                     }
                                 }
                                 plcClient.WriteValue(TaskDBName.FeedBackAGV_DataOver.ToString(), 1);
@@ -570,6 +578,7 @@ namespace TORVOBEX.SchedulerExecute.AGV
                                                 updated_user = "WCS"
                                             };
                                         group_StockRepository.Add(bill_add,true);
+                                        bill_Group_Stock = bill_add;
                                     }
                                     else
                                     {
@@ -766,6 +775,7 @@ namespace TORVOBEX.SchedulerExecute.AGV
                             {
                                 plcClient.WriteValue(TaskDBName.FeedBackAGV_DataOver.ToString(), 1);
                                 WriteLog.Info("AGV更新任务状态").Write("WCS写入AGV任务号,当前任务号不存在任务列表里，" + taskId + DateTime.Now.ToString() + "任务取消状态确认1", "AGV更新任务状态");
+                                return;
                             }
                             // When the task was still executing at the start point, cancelling
                             // re-creates it as a fresh Create task with the same route, barcode
@@ -937,6 +947,7 @@ namespace TORVOBEX.SchedulerExecute.AGV
                                                 updated_user = "WCS"
                                             };
                                             group_StockRepository.Add(bill_add, true);
+                                            bill_Group_Stock = bill_add;
                                         }
                                         else
                                         {
